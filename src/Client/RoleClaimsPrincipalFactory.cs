@@ -21,7 +21,7 @@ public class RoleClaimsPrincipalFactory : AccountClaimsPrincipalFactory<RemoteUs
         {
             var userIdentity = (ClaimsIdentity)initialUser.Identity;
 
-            var roleClaims = userIdentity.FindAll(userIdentity.RoleClaimType);
+            var roleClaims = userIdentity.FindAll(userIdentity.RoleClaimType).ToList();
 
             if (roleClaims != null && roleClaims.Any())
             {

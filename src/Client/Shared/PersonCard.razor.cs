@@ -56,7 +56,7 @@ namespace Website.Client.Shared
                     avatar.OpenComponent<MudAvatar>(8);
                     avatar.AddAttribute(9, "Color", Color.Dark);
                     avatar.AddAttribute(10, "Variant", Variant.Outlined);
-                    avatar.AddAttribute(11, "Image", UserProvider.User.AvatarImageURL);
+                    avatar.AddAttribute(11, "ChildContent", (RenderFragment)(image => { image.OpenComponent<MudImage>(0); image.AddAttribute(1, "Src", UserProvider.User.AvatarImageURL); image.CloseComponent(); }));
                     avatar.CloseComponent();
                 }));
                 card.AddAttribute(12, "CardHeaderContent", (RenderFragment)(header =>

@@ -15,7 +15,7 @@ public class FormValidator
         }
     }
 
-    public virtual (bool, string?) Validate(string name, params string[] values)
+    public virtual ValidationResult Validate(string name, params string[] values)
     {
         if (Validators.TryGetValue(name, out var validators))
         {
@@ -36,10 +36,10 @@ public class FormValidator
                 allValid &= thisValid;
             }
 
-            return (allValid, GetErrors(name));
+            return new(allValid, GetErrors(name));
         }
 
-        return (true, null);
+        return new(true, null);
     }
 
     public bool AllValid()
@@ -51,4 +51,11 @@ public class FormValidator
     {
         return string.Join(", ", Errors[name]);
     }
+}
+
+/// <summary>The outcome of <see cref="FormValidator.Validate"/>: callers deconstruct it or read it by either pair of names.</summary>
+public readonly record struct ValidationResult(bool IsValid, string? Message)
+{
+    public bool valid => IsValid;
+    public string? message => Message;
 }

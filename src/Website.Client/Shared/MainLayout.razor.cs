@@ -64,6 +64,9 @@ public class MainLayout:LayoutComponentBase
         builder.OpenComponent<MudSnackbarProvider>(5);
         builder.CloseComponent();
 
+        builder.OpenComponent<MudPopoverProvider>(6);
+        builder.CloseComponent();
+
         builder.OpenComponent<MudLayout>(7);
         builder.AddAttribute(8, "ChildContent", (RenderFragment)(layout =>
         {
@@ -149,7 +152,7 @@ public class MainLayout:LayoutComponentBase
         appBar.AddAttribute(50, "Variant", Variant.Outlined);
         appBar.AddAttribute(51, "Size", Size.Large);
         appBar.AddAttribute(52, "Style", "position: absolute;right: 315px;top:6px");
-        appBar.AddAttribute(53, "Image", selected.icon);
+        appBar.AddAttribute(53, "ChildContent", (RenderFragment)(avatar => { avatar.OpenComponent<MudImage>(0); avatar.AddAttribute(1, "Src", selected.icon); avatar.CloseComponent(); }));
         appBar.CloseComponent();
 
         appBar.OpenComponent<MudSelect<Organization>>(55);
@@ -159,7 +162,7 @@ public class MainLayout:LayoutComponentBase
         appBar.AddAttribute(59, "Label", "Network");
         appBar.AddAttribute(60, "Variant", Variant.Outlined);
         appBar.AddAttribute(61, "AnchorOrigin", Origin.CenterCenter);
-        appBar.AddAttribute(62, "DisableUnderLine", true);
+        appBar.AddAttribute(62, "Underline", false);
         appBar.AddAttribute(63, "OpenIcon", "");
         appBar.AddAttribute(64, "Value", selected);
         appBar.AddAttribute(65, "ValueChanged", EventCallback.Factory.Create<Organization>(this, value => selected = value));
@@ -177,12 +180,15 @@ public class MainLayout:LayoutComponentBase
 
     private void BuildMainContent(RenderTreeBuilder content)
     {
+        content.OpenComponent<Toolbar>(102);
+        content.CloseComponent();
+
         content.OpenComponent<MudHidden>(80);
         content.AddAttribute(81, "Breakpoint", Breakpoint.SmAndDown);
         content.AddAttribute(82, "ChildContent", (RenderFragment)(hidden =>
         {
             hidden.OpenComponent<MudToolBar>(83);
-            hidden.AddAttribute(84, "DisableGutters", true);
+            hidden.AddAttribute(84, "Gutters", false);
             hidden.AddAttribute(85, "ChildContent", (RenderFragment)(toolBar =>
             {
                 toolBar.OpenComponent<MudIconButton>(86);
@@ -207,6 +213,15 @@ public class MainLayout:LayoutComponentBase
         content.AddAttribute(98, "MaxWidth", MaxWidth.False);
         content.AddAttribute(99, "Class", "mt-4");
         content.AddAttribute(100, "ChildContent", (RenderFragment)(container => container.AddContent(101, Body)));
+        content.CloseComponent();
+
+        content.OpenComponent<ModalDialog>(103);
+        content.CloseComponent();
+        content.OpenComponent<Notifier>(104);
+        content.CloseComponent();
+        content.OpenComponent<ZoomImage>(105);
+        content.CloseComponent();
+        content.OpenComponent<AccountPicker>(106);
         content.CloseComponent();
     }
 

@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using Website.Client.Services;
-using Website.Shared.DTOs;
 
 namespace Website.Client.Pages.Personal;
 

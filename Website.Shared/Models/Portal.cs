@@ -1,0 +1,37 @@
+namespace Website.Shared.Models
+{
+    /// <summary>The signed-in portal member (a Steam account).</summary>
+    public class PortalUser
+    {
+        public string SteamID { get; set; }
+        public string DiscordName { get; set; }
+        public Guid CurrentOrg { get; set; }
+        public string Name { get; set; }
+        public string Biography { get; set; }
+        public string Color { get; set; }
+        public string AvatarImageURL { get; set; }
+        public string BMToken { get; set; }
+        public string Role { get; set; }
+        public List<Invite> Invites { get; set; } = new();
+    }
+
+    public class Organization
+    {
+        public Guid id { get; set; }
+        public string name { get; set; }
+        public string icon { get; set; }
+        public string color { get; set; }
+        public string owner { get; set; }
+        public List<Invite> invites { get; set; } = new();
+    }
+
+    public class Invite
+    {
+        public Guid OrgID { get; set; }
+        public string PlayerSteamID { get; set; }
+        public string PlayerName { get; set; }
+        public string PlayerIcon { get; set; }
+        public string Color { get; set; }
+        public string Manager { get; set; }
+    }
+}

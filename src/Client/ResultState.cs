@@ -1,0 +1,8 @@
+namespace Website.Client;
+
+public enum ResultState
+{
+    Invalid,
+    Success,
+    Failure
+}

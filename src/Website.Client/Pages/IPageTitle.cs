@@ -1,0 +1,7 @@
+namespace Website.Client.Pages
+{
+    public interface IPageTitle
+    {
+        string Title { get; set; }
+    }
+}

@@ -6,7 +6,7 @@ using Website.Shared.Models;
 
 namespace Website.Server;
 
-public class Store
+public partial class Store
 {
     public const string PortalScheme = "Portal";
 

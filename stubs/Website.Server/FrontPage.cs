@@ -5,7 +5,7 @@ namespace Website.Server;
 
 public static class FrontPage
 {
-    const string Placeholder = "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"400\" height=\"300\" viewBox=\"0 0 400 300\"><rect width=\"400\" height=\"300\" fill=\"#dcdcdc\"/></svg>";
+    internal const string Placeholder = "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"400\" height=\"300\" viewBox=\"0 0 400 300\"><rect width=\"400\" height=\"300\" fill=\"#dcdcdc\"/></svg>";
 
     public static void MapFrontPage(this WebApplication app)
     {

@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.Mvc.Testing.Handlers;
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Website.Client;
@@ -20,6 +21,9 @@ public abstract class ClientContext : BunitContext
     protected readonly WebApplicationFactory<Store> Server = new();
     private readonly CookieContainer cookies = new();
 
+    // A first load starts the stub server and loads its data, which takes longer than bUnit's one second on a busy machine.
+    static ClientContext() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+
     protected ClientContext()
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
@@ -27,6 +31,8 @@ public abstract class ClientContext : BunitContext
         // bUnit's placeholders give way to the real authorization services the client registers.
         Services.RemoveAll<IAuthorizationService>();
         Services.RemoveAll<IAuthorizationPolicyProvider>();
+        // The host builder reads the client's wwwroot/appsettings.json into IConfiguration.
+        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddJsonFile("appsettings.json").Build());
         Services.AddClientServices(new Uri("http://localhost/"),
             () => new CookieContainerHandler(cookies) { InnerHandler = Server.Server.CreateHandler() });
     }

@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.Configuration;
 using MudBlazor;
 using System;
 using System.Collections.Generic;
@@ -20,6 +21,9 @@ namespace Website.Client.Pages.MiscTools
 
         [Inject]
         private HttpClient httpClient { get; set; }
+
+        [Inject]
+        private IConfiguration Configuration { get; set; }
 
         [Parameter]
         public List<Entity> Page { get; set; } = new List<Entity>();
@@ -178,7 +182,7 @@ namespace Website.Client.Pages.MiscTools
         {
 
 
-            List<string> allLines = (await (await httpClient.GetAsync("https://raw.githubusercontent.com/docs-author/Rust-Docs/master/Entities.md")).Content.ReadAsStringAsync()).Split('\n').ToList();
+            List<string> allLines = (await (await httpClient.GetAsync(Configuration["RustEntitiesUrl"])).Content.ReadAsStringAsync()).Split('\n').ToList();
 
             allLines.RemoveRange(0, 4);
 

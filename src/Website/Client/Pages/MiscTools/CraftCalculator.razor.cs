@@ -8,8 +8,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
-using Website.Server.Features.Bases.RustManifestDTO;
-using static Website.Server.Features.Weapons.GetRaid;
+using static Website.Server.Features.Bases.RustManifestDTO;
 
 namespace Website.Client.Pages.MiscTools
 {
@@ -102,8 +101,6 @@ namespace Website.Client.Pages.MiscTools
                     content.AddAttribute(12, "FullWidth", true);
                     content.AddAttribute(13, "Variant", Variant.Filled);
                     content.AddAttribute(14, "Color", Color.Primary);
-                    content.AddAttribute(15, "Typo", "Typo.body2");
-                    content.AddAttribute(16, "Align", "Align.Center");
                     content.AddAttribute(17, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => LoadPreset(preset)));
                     content.AddAttribute(18, "style", "padding: 15px; margin: 5px;");
                     content.AddAttribute(19, "ChildContent", (RenderFragment)(label => label.AddContent(20, preset)));
@@ -161,8 +158,6 @@ namespace Website.Client.Pages.MiscTools
                                 {
                                     paper.OpenComponent<MudButton>(52);
                                     paper.AddAttribute(53, "FullWidth", true);
-                                    paper.AddAttribute(54, "Typo", "Typo.body2");
-                                    paper.AddAttribute(55, "Align", "Align.Center");
                                     paper.AddAttribute(56, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
                                     {
                                         ItemsToCraft.Add(item);
@@ -204,8 +199,6 @@ namespace Website.Client.Pages.MiscTools
                             {
                                 paper.OpenComponent<MudButton>(73);
                                 paper.AddAttribute(74, "FullWidth", true);
-                                paper.AddAttribute(75, "Typo", "Typo.body2");
-                                paper.AddAttribute(76, "Align", "Align.Center");
                                 paper.AddAttribute(77, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ItemsToCraft.Remove(item)));
                                 paper.AddAttribute(78, "ChildContent", (RenderFragment)(image =>
                                 {

@@ -69,8 +69,11 @@ public class SignInTests : ClientContext
         Type(app, "email", "");
         Type(app, "password", "");
 
-        Assert.Contains("Email is required", app.Markup);
-        Assert.Contains("Password is required", app.Markup);
-        Assert.True(app.Find("button").HasAttribute("disabled"));
+        app.WaitForAssertion(() =>
+        {
+            Assert.Contains("Email is required", app.Markup);
+            Assert.Contains("Password is required", app.Markup);
+            Assert.True(app.Find("button").HasAttribute("disabled"));
+        });
     }
 }

@@ -22,7 +22,7 @@ public class LayoutTests : ClientContext
 
         // A marker dot puts its slide under the current one, which fades out.
         app.FindAll(".carousel .marker")[2].Click();
-        Assert.Contains("Winter Kit", app.Find(".carousel .item[style*='z-index: 49'] h1").TextContent);
+        app.WaitForAssertion(() => Assert.Contains("Winter Kit", app.Find(".carousel .item[style*='z-index: 49'] h1").TextContent));
         Assert.Contains("anim-fade-out", app.Find(".carousel .item[style*='z-index: 50']").ClassName);
     }
 
@@ -30,7 +30,7 @@ public class LayoutTests : ClientContext
     public void MenuItemOpensItsPanelAndALinkNavigates()
     {
         var app = Open("/");
-        app.WaitForAssertion(() => { app.Find(".loaded"); app.Find("a.icon-link"); app.Find(".nav-menu-strip-item-link"); });
+        app.WaitForAssertion(() => { app.Find(".loaded"); app.Find("a.icon-link"); app.Find(".nav-menu-strip-item-link"); app.Find(".carousel .marker"); });
 
         app.FindAll(".nav-menu-strip-item-link").First(a => a.TextContent == "Bikes").Click();
 
@@ -41,7 +41,7 @@ public class LayoutTests : ClientContext
         Assert.DoesNotContain("Chains", panel.TextContent);
 
         panel.QuerySelectorAll("p").First(p => p.TextContent == "Race").Click();
-        Assert.EndsWith("/search/race-bikes", Nav.Uri);
+        app.WaitForAssertion(() => Assert.EndsWith("/search/race-bikes", Nav.Uri));
         Assert.Empty(app.FindAll(".nav-menu-expanded"));
     }
 
@@ -50,7 +50,7 @@ public class LayoutTests : ClientContext
     {
         JSInterop.Setup<SizePos>("getBrowserDims").SetResult(new SizePos { Width = 800, Height = 600 });
         var app = Open("/");
-        app.WaitForAssertion(() => { app.Find(".loaded"); app.Find("a.icon-link"); app.Find("svg[aria-label='Nav Menu']"); });
+        app.WaitForAssertion(() => { app.Find(".loaded"); app.Find("a.icon-link"); app.Find("svg[aria-label='Nav Menu']"); app.Find(".carousel .marker"); });
         Assert.Empty(app.FindAll(".nav-menu-strip-item-link"));
 
         app.Find("svg[aria-label='Nav Menu']").Click();
@@ -71,14 +71,14 @@ public class LayoutTests : ClientContext
         app.WaitForAssertion(() => app.Find(".mud-drawer--closed"));
 
         var session = Services.GetRequiredService<SessionData>();
-        app.InvokeAsync(() => session.ShowNotifiction("Item Added To Basket", "There's now 1 item in your basket."));
-        app.WaitForAssertion(() => Assert.Contains("There's now 1 item in your basket.", app.Markup));
-
         bool yes = false;
         app.InvokeAsync(() => session.ShowModalDialog("Delete user", "<b>Are you sure?</b>", DialogButtons.Yes | DialogButtons.No, () => yes = true));
         app.WaitForAssertion(() => Assert.Contains("Are you sure?", app.Markup));
         app.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click();
         Assert.True(yes);
         Assert.Contains("fade-out-anim", app.Find(".dialog").ParentElement.ClassName);
+
+        app.InvokeAsync(() => session.ShowNotifiction("Item Added To Basket", "There's now 1 item in your basket."));
+        app.WaitForAssertion(() => Assert.Contains("There's now 1 item in your basket.", app.Markup));
     }
 }

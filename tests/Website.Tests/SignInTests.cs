@@ -49,8 +49,12 @@ public class SignInTests : ClientContext
         app.Find("button").Click();
         app.WaitForAssertion(() => Assert.Equal("Invalid login attempt", app.Find("span.error").TextContent.Trim()));
 
-        for (int i = 0; i < 4; i++)
+        var user = Data.Users.First(u => u.Email == "browser@cyralor.example");
+        for (int failures = 2; failures <= 5; failures++)
+        {
             app.Find("button").Click();
+            app.WaitForAssertion(() => Assert.True(user.AccessFailedCount == failures || user.LockOutEnd != null));
+        }
         app.WaitForAssertion(() => Assert.Equal("Acount locked", app.Find("span.error").TextContent.Trim()));
 
         // Locked out, the right password is refused too.

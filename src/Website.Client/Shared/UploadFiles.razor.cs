@@ -114,9 +114,9 @@ public class UploadFiles : ComponentBase {
 			// Notification
 			sd.ShowModalDialog(
 				title: "Upload Complete",
-				html: BuildNotificationHtml(uploadResults),
+				message: BuildNotificationHtml(uploadResults),
 				buttons: DialogButtons.Ok,
-				callback: () => {
+				OkYesCallback: () => {
 					DialogClosed.InvokeAsync();
 				});
 		}

@@ -90,7 +90,7 @@ namespace Website.Client.Pages.Admin
                     "<th>&nbsp;</th></tr></thead>");
 
                 builder.OpenElement(24, "tbody");
-                builder.OpenComponent<Virtualize<ClientUser>>(25);
+                builder.OpenComponent<Microsoft.AspNetCore.Components.Web.Virtualization.Virtualize<ClientUser>>(25);
                 builder.AddAttribute(26, "Items", filtered);
                 builder.AddAttribute(27, "ChildContent", (RenderFragment<ClientUser>)(user => row =>
                 {

@@ -30,7 +30,7 @@ namespace Website.Client.Pages.Admin
         private async Task OnFileChange(InputFileChangeEventArgs e)
         {
             users = new List<ImportUser>();
-            if (e.FileCount > 1 && !e.File.Name.ToLower().EndsWith(".txt")) return;
+            if (e.FileCount > 1 || !e.File.Name.ToLower().EndsWith(".txt")) return;
             using var stream = e.File.OpenReadStream(512000);
             using var memStream = new MemoryStream();
             await stream.CopyToAsync(memStream);

@@ -68,7 +68,7 @@ namespace Website.Client.Shared
                 "<th>Account Name</th>" +
                 "</tr></thead>");
             builder.OpenElement(16, "tbody");
-            builder.OpenComponent<Virtualize<AccountInfo>>(17);
+            builder.OpenComponent<Microsoft.AspNetCore.Components.Web.Virtualization.Virtualize<AccountInfo>>(17);
             builder.AddAttribute(18, "Items", filteredAccounts);
             builder.AddAttribute(19, "ChildContent", (RenderFragment<AccountInfo>)(account => row =>
             {

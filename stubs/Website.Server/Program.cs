@@ -21,6 +21,7 @@ app.MapShopAuth();
 app.MapFrontPage();
 app.MapPortal();
 app.MapRustTools();
+app.MapAdmin();
 app.MapFallbackToFile("index.html");
 app.Run();
 

@@ -20,6 +20,7 @@ app.UseAuthorization();
 app.MapShopAuth();
 app.MapFrontPage();
 app.MapPortal();
+app.MapAccount();
 app.MapFallbackToFile("index.html");
 app.Run();
 

@@ -18,8 +18,8 @@ public class SignInTests : ClientContext
         Type(app, "password", "Trade#2026");
         app.Find("button").Click();
 
-        app.WaitForAssertion(() => Assert.EndsWith("/account", Nav.Uri));
-        Assert.True(Nav.History.First().Options.ForceLoad);
+        // The reload to the account page (bUnit's router keeps the session it had, and so goes on to the login page).
+        app.WaitForAssertion(() => Assert.Contains(Nav.History, h => h.Uri == "account" && h.Options.ForceLoad));
 
         // After the reload (a new scope) the session's claims are the user's, roles split by RoleClaimsPrincipalFactory.
         using var reloaded = Services.GetRequiredService<IServiceScopeFactory>().CreateScope();

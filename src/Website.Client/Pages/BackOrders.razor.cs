@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
+using Website.Client.Services;
 using Website.Client.Shared;
 using Website.Shared;
 using Website.Shared.Util;

@@ -21,6 +21,7 @@ app.MapShopAuth();
 app.MapFrontPage();
 app.MapPortal();
 app.MapAccount();
+app.MapAccountSecurity();
 app.MapFallbackToFile("index.html");
 app.Run();
 

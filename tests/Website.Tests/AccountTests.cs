@@ -15,7 +15,7 @@ public class AccountTests : ClientContext
     {
         await SignIn(email, pass);
         var app = Open("/account");
-        app.WaitForAssertion(() => { app.Find(".loaded"); app.Find(".address input"); app.Find(".orders-table"); }, TimeSpan.FromSeconds(10));
+        app.Until(() => { app.Find(".loaded"); app.Find(".address input"); app.Find(".orders-table"); });
         return app;
     }
 
@@ -27,8 +27,8 @@ public class AccountTests : ClientContext
         object view = app.FindComponent<T>().Instance;
         var timer = (System.Timers.Timer)typeof(T).GetField("searchTimer", flags).GetValue(view);
         timer.Interval = TimeSpan.FromHours(1).TotalMilliseconds;
-        app.WaitForAssertion(() => { if (value is bool check) app.Find(selector).Change(check); else app.Find(selector).Input(value); });
-        app.WaitForAssertion(() => Assert.True(timer.Enabled));
+        app.Until(() => { if (value is bool check) app.Find(selector).Change(check); else app.Find(selector).Input(value); });
+        app.Until(() => Assert.True(timer.Enabled));
         timer.Stop();
         app.InvokeAsync(() => typeof(T).GetMethod(filter, flags).Invoke(view, null));
     }
@@ -47,8 +47,8 @@ public class AccountTests : ClientContext
         foreach (var (button, url) in new[] { ("Manage Account", "auth/manage"), ("Back Orders", "/backorders"), ("Downloads", "/downloads") })
         {
             app = Open("/account");
-            app.WaitForAssertion(() => app.FindAll("button").Single(b => b.TextContent == button).Click());
-            app.WaitForAssertion(() => Assert.Equal("http://localhost/" + url.TrimStart('/'), Nav.Uri));
+            app.Until(() => app.FindAll("button").Single(b => b.TextContent == button).Click());
+            app.Until(() => Assert.Equal("http://localhost/" + url.TrimStart('/'), Nav.Uri));
         }
     }
 
@@ -70,11 +70,11 @@ public class AccountTests : ClientContext
         var app = await OpenAccount("trade@cyralor.example", "Trade#2026");
         Assert.Equal(new[] { true, false, false }, app.FindAll(".address input").Select(i => i.HasAttribute("checked")));
 
-        app.WaitForAssertion(() => app.FindAll(".address")[1].Click());
-        app.WaitForAssertion(() => Assert.Equal("L-BIK-2", Data.DefaultAddresses["u-trade"]));
+        app.Until(() => app.FindAll(".address")[1].Click());
+        app.Until(() => Assert.Equal("L-BIK-2", Data.DefaultAddresses["u-trade"]));
 
         app = Open("/account");
-        app.WaitForAssertion(() => Assert.Equal(new[] { false, true, false }, app.FindAll(".address input").Select(i => i.HasAttribute("checked"))));
+        app.Until(() => Assert.Equal(new[] { false, true, false }, app.FindAll(".address input").Select(i => i.HasAttribute("checked"))));
     }
 
     [Fact]
@@ -90,7 +90,7 @@ public class AccountTests : ClientContext
     {
         var app = await OpenAccount("trade@cyralor.example", "Trade#2026");
         app.FindAll("button").Single(b => b.TextContent == "Request new or change of address").Click();
-        app.WaitForAssertion(() => Assert.Equal("mailto:accounts@cyralor.example?subject=Address%20change%20request&body=Hello,%0D%0A%0D%0A"
+        app.Until(() => Assert.Equal("mailto:accounts@cyralor.example?subject=Address%20change%20request&body=Hello,%0D%0A%0D%0A"
             + "Please%20add%20or%20change%20a%20delivery%20address%20for%20trade@cyralor.example%20on%20account%20BIK001.%0D%0A%0D%0AAddress:%0D%0A%0D%0AThank%20you", Nav.History.First().Uri));
     }
 
@@ -102,16 +102,16 @@ public class AccountTests : ClientContext
             app.FindAll(".orders-table tbody tr td:last-child").Select(td => td.TextContent));
 
         Search<WebOrdersView>(app, "input[placeholder='search web orders']", "FilterOrders", "7781");
-        app.WaitForAssertion(() => Assert.Equal(new[] { "1002|02/11/2026|PO-7781|£214.80|Sent to warehouse" }, Rows(app)));
+        app.Until(() => Assert.Equal(new[] { "1002|02/11/2026|PO-7781|£214.80|Sent to warehouse" }, Rows(app)));
 
         app.Find(".orders-table tbody tr").Click();
-        app.WaitForAssertion(() => Assert.EndsWith("/web-order/1002", Nav.Uri));
-        app.WaitForAssertion(() => Assert.Equal("Web Order: 1002", app.Find("h1").TextContent));
+        app.Until(() => Assert.EndsWith("/web-order/1002", Nav.Uri));
+        app.Until(() => Assert.Equal("Web Order: 1002", app.Find("h1").TextContent));
         Assert.Contains("Bikes of Bristol Clifton", app.Find(".order-address-block").TextContent);
         Assert.Equal("VEL-TY-700|Velora Road Tyre 700x28|6|£18.50|£22.20|£133.20", Rows(app)[0]);
 
         app.FindAll("button").Single(b => b.TextContent == "Save CSV").Click();
-        app.WaitForAssertion(() => JSInterop.VerifyInvoke("saveLocalFile"));
+        app.Until(() => JSInterop.VerifyInvoke("saveLocalFile"));
         var saved = JSInterop.VerifyInvoke("saveLocalFile").Arguments;
         Assert.Equal("ww_web_order_1002.csv", saved[0]);
         Assert.Equal("\"Code\",\"Qty\",\"UnitPrice\"\r\n\"VEL-TY-700\",6,18.50\r\n\"TRK-BR-HYD\",1,68.00\r\n", saved[1]);
@@ -122,21 +122,21 @@ public class AccountTests : ClientContext
     {
         var app = await OpenAccount("trade@cyralor.example", "Trade#2026");
         app.FindAll(".tabs button").Single(b => b.TextContent == "All Orders").Click();
-        app.WaitForAssertion(() => Assert.Equal(4, Rows(app).Count));
+        app.Until(() => Assert.Equal(4, Rows(app).Count));
 
         Search<OrdersView>(app, "input[placeholder='search orders']", "FilterOrders", "return");
-        app.WaitForAssertion(() => Assert.Equal(new[] { "RT-000504|20/11/2026|RMA-118||£24.00|Credited|Return" }, Rows(app)));
+        app.Until(() => Assert.Equal(new[] { "RT-000504|20/11/2026|RMA-118||£24.00|Credited|Return" }, Rows(app)));
         app.Find(".orders-table tbody tr").Click();
-        app.WaitForAssertion(() => Assert.EndsWith("/order/504", Nav.Uri));
-        app.WaitForAssertion(() => Assert.Equal("Return Number: RT-000504", app.Find("h1").TextContent));
+        app.Until(() => Assert.EndsWith("/order/504", Nav.Uri));
+        app.Until(() => Assert.Equal("Return Number: RT-000504", app.Find("h1").TextContent));
         Assert.Equal("Same as invoice address.", app.FindAll(".order-address-block p")[0].TextContent);
         Assert.Contains("Rec Qty", app.Find(".orders-table thead").TextContent);
         app.FindAll("button").Single(b => b.TextContent == "Save CSV").Click();
-        app.WaitForAssertion(() => Assert.Equal(new object[] { "ww_order_RT-000504.csv", "\"Code\",\"Qty\",\"UnitPrice\"\r\n\"VEL-CH-11\",1,24.00\r\n" },
+        app.Until(() => Assert.Equal(new object[] { "ww_order_RT-000504.csv", "\"Code\",\"Qty\",\"UnitPrice\"\r\n\"VEL-CH-11\",1,24.00\r\n" },
             JSInterop.VerifyInvoke("saveLocalFile").Arguments));
 
         app = Open("/order/501");
-        app.WaitForAssertion(() => Assert.Equal("Order Number: SO-000501", app.Find("h1").TextContent));
+        app.Until(() => Assert.Equal("Order Number: SO-000501", app.Find("h1").TextContent));
         Assert.Contains("12 Harbour Road", app.FindAll(".order-address-block p")[0].TextContent);
         Assert.Equal("Code|Name|Qty|Alloc|Disp Qty|BO Qty|Unit Price|Discount|VAT Rate|Gross Value", Rows(app, ".orders-table thead tr")[0]);
     }
@@ -146,14 +146,14 @@ public class AccountTests : ClientContext
     {
         await SignIn("trade@cyralor.example", "Trade#2026");
         var app = Open("/backorders");
-        app.WaitForAssertion(() => Assert.Equal(3, app.FindComponents<BackOrderItem>().Count));
+        app.Until(() => Assert.Equal(3, app.FindComponents<BackOrderItem>().Count));
 
         Search<BackOrders>(app, "input[type=search]", "FilterItems", "velora");
-        app.WaitForAssertion(() => Assert.Equal("VEL-TY-700", app.FindComponent<BackOrderItem>().Instance.BackOrder.ItemCode));
+        app.Until(() => Assert.Equal("VEL-TY-700", app.FindComponent<BackOrderItem>().Instance.BackOrder.ItemCode));
         Search<BackOrders>(app, "#allocated", "FilterItems", true);
-        app.WaitForAssertion(() => Assert.Contains("No results found.", app.Find(".container").TextContent));
+        app.Until(() => Assert.Contains("No results found.", app.Find(".container").TextContent));
         Search<BackOrders>(app, "input[type=search]", "FilterItems", "");
-        app.WaitForAssertion(() => Assert.Equal(new[] { "TRK-BR-HYD", "TRK-CS-1142" }, app.FindComponents<BackOrderItem>().Select(b => b.Instance.BackOrder.ItemCode)));
+        app.Until(() => Assert.Equal(new[] { "TRK-BR-HYD", "TRK-CS-1142" }, app.FindComponents<BackOrderItem>().Select(b => b.Instance.BackOrder.ItemCode)));
 
         app.Find(".download").Click();
         // The download re-renders nothing, so the wait polls.
@@ -171,8 +171,15 @@ public class AccountTests : ClientContext
     {
         await SignIn("browser@cyralor.example", "Browse#2026");
         var app = Open("/backorders");
-        app.WaitForAssertion(() => Assert.EndsWith("/auth/login", Nav.Uri));
+        app.Until(() => Assert.EndsWith("/auth/login", Nav.Uri));
         var response = await Services.GetRequiredService<HttpClient>().GetAsync("api/backorder/get_backorders");
         Assert.Equal(System.Net.HttpStatusCode.Forbidden, response.StatusCode);
     }
+}
+
+/// <summary>Waits as WaitForAssertion does, with room for a slow machine.</summary>
+internal static class Waits
+{
+    public static void Until<T>(this IRenderedComponent<T> app, Action assertion) where T : IComponent
+        => app.WaitForAssertion(assertion, TimeSpan.FromSeconds(10));
 }

@@ -59,8 +59,7 @@ namespace Website.Client.Shared
             {
                 < 2 => "red",
                 >= 2 and < 4 => "yellow",
-                >= 4 => "green",
-                _ => "red"
+                >= 4 => "green"
             };
         }
 
@@ -70,8 +69,7 @@ namespace Website.Client.Shared
             {
                 < 2 => "Weak",
                 >= 2 and < 4 => "Medium",
-                >= 4 => "Strong",
-                _ => "Weak"
+                >= 4 => "Strong"
             };
         }
     }

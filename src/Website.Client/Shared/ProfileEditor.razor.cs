@@ -37,10 +37,10 @@ namespace Website.Client.Shared
             var response = await http.PostAsJsonAsync("api/auth/update_profile", User);
             if (!response.IsSuccessStatusCode)
             {
-                session.ShowModalDialog("Error", "Could not update profile data");
+                session.ShowModalDialog("Error", "Could not update profile data", DialogButtons.Ok);
                 return;
             }
-            session.ShowModalDialog("Success", "Profile updated");
+            session.ShowModalDialog("Success", "Profile updated", DialogButtons.Ok);
         }
 
         private void SetAllValid()

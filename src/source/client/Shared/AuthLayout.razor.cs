@@ -11,6 +11,9 @@ namespace Website.Client.Shared
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
+            // The dialog comes first, so that it listens before a page shows a dialog as it initialises.
+            builder.OpenComponent<ModalDialog>(8);
+            builder.CloseComponent();
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "background");
             builder.AddAttribute(2, "style", "background-image: url('content/site-images/login_screen_2.jpg');");
@@ -20,9 +23,6 @@ namespace Website.Client.Shared
             builder.AddContent(6, Body);
             builder.CloseElement();
             builder.CloseElement();
-            builder.AddMarkupContent(7, "\n");
-            builder.OpenComponent<ModalDialog>(8);
-            builder.CloseComponent();
         }
     }
 }

@@ -1,6 +1,5 @@
-// Part of the stand-in back end: the shop's admin API (users, front page, brand pages). The mail the real server
-// would send (invites, password resets) is written to the server's log with its link: the stand-in for e-mail.
-using System.Security.Cryptography;
+// Part of the stand-in back end: the shop's admin API (users, front page, brand pages); the invites and password
+// resets it sends go through the e-mail stand-in (Mail.cs).
 using Website.Shared;
 
 namespace Website.Server;
@@ -11,15 +10,13 @@ public static class Admin
 
     public static void MapAdmin(this WebApplication app)
     {
-        var mail = app.Services.GetRequiredService<ILoggerFactory>().CreateLogger("Mail");
+        var loggers = app.Services.GetRequiredService<ILoggerFactory>();
 
         // Sends the user a link to the page that sets their password, as an invite or a reset.
         void SendLink(Store store, HttpRequest request, ShopUser user, string path, string type, string subject)
         {
-            var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
-            store.UserTokens[user.Id] = token;
-            var link = $"{request.Scheme}://{request.Host}/{path}?user={Uri.EscapeDataString(user.Id)}&token={token}&type={type}";
-            mail.LogInformation("To: {Email}\nSubject: {Subject}\n{Link}", user.Email, subject, link);
+            var token = store.IssueToken(user, type);
+            store.Send(loggers, user.Email, subject, $"{request.Scheme}://{request.Host}/{path}?user={Uri.EscapeDataString(user.Id)}&token={token}&type={type}");
         }
 
         ShopUser NewUser(Store store, HttpRequest request, string email, string firstName, string lastName, string phone, string sageAccount, string role)

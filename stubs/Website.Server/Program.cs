@@ -22,6 +22,8 @@ app.MapFrontPage();
 app.MapPortal();
 app.MapRustTools();
 app.MapAdmin();
+app.MapAccount();
+app.MapAccountSecurity();
 app.MapFallbackToFile("index.html");
 app.Run();
 

@@ -9,9 +9,6 @@ public partial class Store
     public List<BrandPageInfo> BrandPages { get; set; } = new();
     public Dictionary<string, byte[]> BrandImages { get; set; } = new();
 
-    /// <summary>The token of the invite or password-reset link last mailed to each user, by user id.</summary>
-    public Dictionary<string, string> UserTokens { get; set; } = new();
-
     public ClientUser ClientUser(ShopUser user) => new()
     {
         Id = user.Id,

@@ -39,7 +39,7 @@ public class AdminTests : ClientContext
     public async Task ManageUsersListsEveryUserAndTheSearchNarrowsTheList()
     {
         var app = await OpenAsAdmin("/admin/manage-users");
-        app.WaitForAssertion(() => Assert.Equal(4, app.FindAll("tbody tr").Count));
+        app.WaitForAssertion(() => Assert.Equal(Data.Users.Count, app.FindAll("tbody tr").Count));
         Assert.Equal(new[] { "BIK001", "Bikes of Bristol", "Tom Trader", "TradeUser", "trade@cyralor.example", "", "Yes" },
             Row(app, "trade@").QuerySelectorAll("td").Take(7).Select(td => td.TextContent));
 
@@ -75,11 +75,11 @@ public class AdminTests : ClientContext
         app.WaitForAssertion(() => Row(app, "trade@").QuerySelector("svg[aria-label='Reset Password']").Click());
         ClickYes(app, "Send password reset link to trade@cyralor.example?");
         app.WaitForAssertion(() => Assert.Contains("The password reset email has been succesfully sent", app.Find(".list").TextContent));
-        Assert.True(Data.UserTokens.ContainsKey("u-trade"));
+        Assert.Contains(Data.Tokens, t => t.UserId == "u-trade" && t.Purpose == "reset");
 
         Row(app, "trade@").QuerySelector("svg[aria-label=Delete]").Click();
         ClickYes(app, "Delete User");
-        app.WaitForAssertion(() => Assert.Equal(3, app.FindAll("tbody tr").Count));
+        app.WaitForAssertion(() => Assert.Equal(Data.Users.Count, app.FindAll("tbody tr").Count));
         app.WaitForAssertion(() => Assert.Contains("Account: trade@cyralor.example has been deleted", app.Find(".list").TextContent));
         Assert.DoesNotContain(Data.Users, u => u.Id == "u-trade");
         Assert.False((await TryLogin("trade@cyralor.example", "Trade#2026")).Success);
@@ -152,7 +152,7 @@ public class AdminTests : ClientContext
         app.WaitForAssertion(() => Assert.Contains("nina@bikes.example", Row(app, "Nina New").TextContent));
         var user = Data.UserByEmail("nina@bikes.example");
         Assert.False(user.EmailConfirmed);
-        Assert.True(Data.UserTokens.ContainsKey(user.Id));
+        Assert.Contains(Data.Tokens, t => t.UserId == user.Id && t.Purpose == "invite");
     }
 
     [Fact]

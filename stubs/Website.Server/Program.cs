@@ -20,6 +20,8 @@ app.UseAuthorization();
 app.MapShopAuth();
 app.MapFrontPage();
 app.MapPortal();
+app.MapCatalogue();
+app.MapOrders();
 app.MapFallbackToFile("index.html");
 app.Run();
 

@@ -10,7 +10,7 @@ using Website.Client.Services;
 
 namespace Website.Client.Shared
 {
-    public class Virtualize<TItem> : ComponentBase
+    public class VirtualizeRows<TItem> : ComponentBase
     {
         private ElementReference contentElement;
         private int rowsToSkip;

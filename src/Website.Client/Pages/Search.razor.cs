@@ -254,7 +254,7 @@ public class Search : ComponentBase, IDisposable
     private void SelectSingleFacet (long facetType)
     {
         var options = facetPackage!.Facets!
-                     .Where(i => i.FacetType == facetType);
+                     .Where(i => (long)i.FacetType == facetType);
         if (options.Count() == 1)
             options.First().IsChecked = true;
     }
@@ -425,7 +425,7 @@ public class Search : ComponentBase, IDisposable
             .Where(i => i.IsChecked == true).ToList());
         var activeBrand = brandOptions!.FirstOrDefault(i => i.IsChecked == true);
         var activeDiscipline = await Task.Run(() => facetPackage.Facets!
-            .FirstOrDefault(i => i.IsChecked == true && i.FacetType == 2));
+            .FirstOrDefault(i => i.IsChecked == true && (int)i.FacetType == 2));
 
 
 
@@ -548,7 +548,7 @@ public class Search : ComponentBase, IDisposable
         }
 
         var catMatch = false;
-        if (activeFacets.Where(i => i.FacetType == 1).Count() == 0)
+        if (activeFacets.Where(i => (int)i.FacetType == 1).Count() == 0)
         {
             catMatch = true;
         }
@@ -560,7 +560,7 @@ public class Search : ComponentBase, IDisposable
             {
                 var optionGroup = facetPackage!.FacetOptionNames!.First(i => i.Id == option.FacetOptionNameId);
                 var facet = facetPackage!.Facets!.First(i => i.Id == optionGroup.FacetParentId);
-                if (facet.FacetType == 1)
+                if ((int)facet.FacetType == 1)
                 {
                     if (si.CatFacetOptionName0ID == optionGroup.Id)
                         hasOptionForGroup &= si.CatFacetOptionValue0ID == option.Id;

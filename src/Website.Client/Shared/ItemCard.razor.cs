@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Website.Shared;
+using Website.Client.Services;
 
 namespace Website.Client.Shared
 {

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Website.Shared;
+using Website.Client.Services;
 
 namespace Website.Client.Shared
 {

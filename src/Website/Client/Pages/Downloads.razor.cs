@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using System.Net.Http.Json;
 using Website.Shared;
-using static Website.EldatiaModels.ResultHelpers;
+using static Website.Client.ResultHelpers;
 
 namespace Website.Client.Pages
 {

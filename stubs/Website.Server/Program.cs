@@ -24,6 +24,8 @@ app.MapRustTools();
 app.MapAdmin();
 app.MapAccount();
 app.MapAccountSecurity();
+app.MapCatalogue();
+app.MapOrders();
 app.MapFallbackToFile("index.html");
 app.Run();
 

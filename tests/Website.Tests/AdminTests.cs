@@ -203,22 +203,22 @@ public class AdminTests : ClientContext
     public async Task BrandPageEditorSavesANewPageDeletesOneAndUploadsImages()
     {
         var app = await OpenAsAdmin("/admin/edit-brands");
-        app.WaitForAssertion(() => Assert.Equal(2, app.FindAll("tbody tr").Count));
-        var newRow = app.FindAll("tbody tr")[1];
-        Assert.Equal("Trekline", newRow.QuerySelector("option[selected]").TextContent);
-        Assert.Equal("<h1>Trekline</h1>", app.Find(".detail-display textarea").GetAttribute("value"));
+        app.WaitForAssertion(() => Assert.Equal(3, app.FindAll("tbody tr").Count));
+        var newRow = app.FindAll("tbody tr")[2];
+        Assert.Equal("Pedalon", newRow.QuerySelector("option[selected]").TextContent);
+        Assert.Equal("<h1>Pedalon</h1>", app.Find(".detail-display textarea").GetAttribute("value"));
 
         // Each render makes the rows' handlers anew: find and fire them on the renderer's thread, between its renders.
         await app.InvokeAsync(() =>
         {
-            app.Find(".detail-display textarea").Change("<h1>Trekline</h1><p>Trail bikes</p>");
-            app.FindAll("tbody tr")[1].QuerySelectorAll("input[type=checkbox]")[1].Change(false);
-            app.FindAll("tbody tr")[1].QuerySelectorAll("button")[1].Click();
+            app.Find(".detail-display textarea").Change("<h1>Pedalon</h1><p>Trail bikes</p>");
+            app.FindAll("tbody tr")[2].QuerySelectorAll("input[type=checkbox]")[1].Change(false);
+            app.FindAll("tbody tr")[2].QuerySelectorAll("button")[1].Click();
         });
-        app.WaitForAssertion(() => Assert.Equal(3, app.FindAll("tbody tr").Count));
-        var saved = Data.BrandPages.Single(p => p.Brand == "Trekline");
-        Assert.Equal(("<h1>Trekline</h1><p>Trail bikes</p>", true, false, true), (saved.Html, saved.ShowLatest, saved.ShowDeals, saved.ShowPopular));
-        Assert.Contains("hidden", app.FindAll("tbody tr")[1].QuerySelectorAll("button")[1].ClassName);
+        app.WaitForAssertion(() => Assert.Contains(Data.BrandPages, p => p.Brand == "Pedalon"));
+        var saved = Data.BrandPages.Single(p => p.Brand == "Pedalon");
+        Assert.Equal(("<h1>Pedalon</h1><p>Trail bikes</p>", true, false, true), (saved.Html, saved.ShowLatest, saved.ShowDeals, saved.ShowPopular));
+        app.WaitForAssertion(() => Assert.Contains("hidden", app.FindAll("tbody tr")[2].QuerySelectorAll("button")[1].ClassName));
 
         await app.InvokeAsync(() => app.FindAll("tbody tr")[0].QuerySelector("button").Click());
         app.WaitForAssertion(() => Assert.DoesNotContain(Data.BrandPages, p => p.Brand == "Velora"));

@@ -50,6 +50,15 @@ public abstract class ClientContext : BunitContext
         Assert.True((await response.Content.ReadFromJsonAsync<LoginResponse>()).Success);
     }
 
+    /// <summary>Signs a portal member in through the Steam sign-in page and reads the member as the reload after it does.</summary>
+    protected async Task SignInMember(string steamId)
+    {
+        var http = Services.GetRequiredService<HttpClient>();
+        var response = await http.PostAsync("openid/steam/login", new FormUrlEncodedContent(new Dictionary<string, string> { ["steamid"] = steamId }));
+        Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
+        await Services.GetRequiredService<ClientUserProvider>().LoadAsync();
+    }
+
     // MudBlazor's services dispose only asynchronously, and xunit disposes the test class synchronously.
     protected override void Dispose(bool disposing)
     {

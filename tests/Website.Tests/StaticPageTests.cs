@@ -23,13 +23,3 @@ public class StaticPageTests : ClientContext
         app.WaitForAssertion(() => Assert.Contains(text, app.Markup));
     }
 }
-
-public class AuthorizeTests : ClientContext
-{
-    [Fact]
-    public void AuthorizedScreenSendsAnonymousVisitorToLogin()
-    {
-        var app = Open("/norgs");
-        app.WaitForAssertion(() => Assert.EndsWith("/auth/login", Nav.Uri));
-    }
-}

@@ -5,8 +5,23 @@ namespace Website.Shared.Models.Database
     /// <summary>The portal's calls to the server, each on the signed-in member's session.</summary>
     public static class DataCoreDTO
     {
+        /// <summary>The Steam sign-in page the server sends the browser to.</summary>
+        public static Task<string> GetSigninURL(HttpClient http)
+            => http.GetStringAsync("api/portal/signin_url");
+
         public static Task<PortalUser> GetClientInfo(HttpClient http)
             => http.GetFromJsonAsync<PortalUser>("api/portal/client_info");
+
+        public static async Task UpdateClientInfo(HttpClient http, PortalUser user)
+            => (await http.PostAsJsonAsync("api/portal/client_info", user)).EnsureSuccessStatusCode();
+
+        /// <summary>Stores the image as the member's avatar and returns its URL.</summary>
+        public static async Task<string> UpdateClientProfilePicture(HttpClient http, byte[] image)
+        {
+            var response = await http.PostAsync("api/portal/profile_picture", new ByteArrayContent(image));
+            response.EnsureSuccessStatusCode();
+            return await response.Content.ReadAsStringAsync();
+        }
 
         public static Task<List<Organization>> GetOrganizations(HttpClient http, bool withStats)
             => http.GetFromJsonAsync<List<Organization>>($"api/portal/organizations?stats={withStats}");

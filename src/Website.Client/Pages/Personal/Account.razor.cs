@@ -9,7 +9,7 @@ using System.Net.Http.Json;
 using System.Security;
 using Website.Client.Services;
 using Website.Client.Shared;
-using Website.Client.Shared.PersonCard;
+using static Website.Client.Shared.PersonCard;
 using Website.Shared.Models;
 using Website.Shared.Models.Database;
 
@@ -114,7 +114,7 @@ namespace Website.Client.Pages.Personal
                     content.OpenComponent<MudAvatar>(35);
                     content.AddAttribute(36, "Color", Color.Dark);
                     content.AddAttribute(37, "Variant", Variant.Outlined);
-                    content.AddAttribute(38, "Image", AvatarImageURL);
+                    content.AddAttribute(38, "ChildContent", (RenderFragment)(image => { image.OpenComponent<MudImage>(0); image.AddAttribute(1, "Src", AvatarImageURL); image.CloseComponent(); }));
                     content.AddAttribute(39, "Style", "height:100px; width:100px;");
                     content.CloseComponent();
                     content.CloseElement();
@@ -230,7 +230,7 @@ namespace Website.Client.Pages.Personal
                         grid.AddAttribute(125, "ChildContent", (RenderFragment)(field =>
                         {
                             field.OpenComponent<MudColorPicker>(126);
-                            field.AddAttribute(127, "DisableAlpha", true);
+                            field.AddAttribute(127, "ShowAlpha", false);
                             field.AddAttribute(128, "Style", FieldStyle);
                             field.AddAttribute(129, "Label", "Basic Color Picker");
                             field.AddAttribute(130, "Placeholder", "Select Color");
@@ -292,7 +292,7 @@ namespace Website.Client.Pages.Personal
 
             using (var ms = new MemoryStream())
             {
-                await e.File.OpenReadStream(512000).CopyToAsync(ms);
+                await e.File.OpenReadStream(e.File.Size).CopyToAsync(ms);
                 var bytes = ms.ToArray();
                 AvatarImageURL = await DataCoreDTO.UpdateClientProfilePicture(httpClient, bytes);
             }
@@ -303,7 +303,7 @@ namespace Website.Client.Pages.Personal
 
         private async Task SaveChanges()
         {
-            if(UserProvider.Name == Name && BMToken == string.Empty && UserProvider.User.Biography == Description && UserProvider.User.Color == ProfileColor && UserProvider.User.AvatarImageURL == AvatarImageURL)
+            if(UserProvider.User.Name == Name && BMToken == string.Empty && UserProvider.User.Biography == Description && UserProvider.User.Color == ProfileColor && UserProvider.User.AvatarImageURL == AvatarImageURL)
             {
                 Snackbar.Add("You have no edits to save", Severity.Error);
                 return;

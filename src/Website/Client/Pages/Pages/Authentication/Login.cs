@@ -11,7 +11,7 @@ namespace Website.Client.Pages.Pages.Authentication
 	[Authorize]
 	[AllowAnonymous]
 	[Route("/authentication/login")]
-	[Layout(typeof(LoginLayout))]
+	[Layout(typeof(AuthLayout))]
 	public class Login : ComponentBase
 	{
 		[Inject] private HttpClient httpClient { get; set; }

@@ -1,0 +1,31 @@
+// Part of the stand-in back end: the portal's data beside its members and organisations.
+using Website.Shared.Models;
+
+namespace Website.Server;
+
+public partial class Store
+{
+    /// <summary>Who belongs to which organisation, and in which place: Owner, Management, Admin or Moderator.</summary>
+    public List<Membership> Memberships { get; set; } = new();
+    /// <summary>Pending invites, each sent by an organisation to a Steam account.</summary>
+    public List<Invite> Invites { get; set; } = new();
+    /// <summary>SteamIDs of the portal's own administrators.</summary>
+    public List<string> SiteAdmins { get; set; } = new();
+    /// <summary>Organisations trusted to share their mutes and bans.</summary>
+    public List<Guid> ReputableOrgs { get; set; } = new();
+    /// <summary>Uploaded profile pictures by id.</summary>
+    public Dictionary<Guid, byte[]> Pictures { get; set; } = new();
+
+    public Membership Membership(Guid org, string steamId)
+        => Memberships.FirstOrDefault(m => m.Org == org && m.SteamID == steamId);
+
+    public bool Manages(Guid org, string steamId)
+        => Membership(org, steamId)?.Place is "Owner" or "Management";
+}
+
+public class Membership
+{
+    public Guid Org { get; set; }
+    public string SteamID { get; set; }
+    public string Place { get; set; }
+}

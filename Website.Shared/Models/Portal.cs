@@ -22,7 +22,24 @@ namespace Website.Shared.Models
         public string icon { get; set; }
         public string color { get; set; }
         public string owner { get; set; }
+        public int bm_id { get; set; }
+        public Subscription Subscription { get; set; }
+        /// <summary>Whether the signed-in member manages the organisation.</summary>
+        public bool HasManager { get; set; }
+        public Helpers.GraphPacket GraphPacket { get; set; }
         public List<Invite> invites { get; set; } = new();
+    }
+
+    public enum Subscription { None, Beta, Starter, Starter_Plus, Pro, Pro_Plus, Enterprise, Enterprise_Plus }
+
+    /// <summary>A member of an organisation in the place (Owner, Management, Admin or Moderator) the permission board shows.</summary>
+    public class DropItem
+    {
+        public string ID { get; set; }
+        public string Name { get; set; }
+        public string Avatar { get; set; }
+        public string Color { get; set; }
+        public string Place { get; set; }
     }
 
     public class Invite

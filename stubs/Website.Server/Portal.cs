@@ -15,7 +15,7 @@ public static class Portal
     }
 
     /// <summary>Runs the handler for the signed-in member; 401 when no member is signed in.</summary>
-    static async Task<IResult> AsMember(this HttpContext context, Store store, Func<PortalUser, IResult> handler)
+    internal static async Task<IResult> AsMember(this HttpContext context, Store store, Func<PortalUser, IResult> handler)
     {
         var member = await context.Member(store);
         if (member == null)
@@ -27,6 +27,7 @@ public static class Portal
     public static void MapPortal(this WebApplication app)
     {
         app.MapSteamSignIn();
+        app.MapPortalOrganizations();
 
         app.MapGet("api/portal/client_info", async (Store store, HttpContext context) =>
         {
@@ -72,7 +73,11 @@ public static class Portal
         });
 
         app.MapGet("api/portal/organizations", (bool stats, Store store, HttpContext context) => context.AsMember(store, member =>
-            Results.Json(store.Organizations.Where(o => store.Membership(o.id, member.SteamID) != null).ToList())));
+        {
+            var orgs = store.Organizations.Where(o => store.Membership(o.id, member.SteamID) != null).ToList();
+            orgs.ForEach(o => o.HasManager = store.Manages(o.id, member.SteamID));
+            return Results.Json(orgs);
+        }));
 
         app.MapGet("api/portal/organizations/{id:guid}", (Guid id, Store store, HttpContext context) => context.AsMember(store, member =>
         {

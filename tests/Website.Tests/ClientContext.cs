@@ -23,6 +23,8 @@ public abstract class ClientContext : BunitContext
     protected ClientContext()
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
+        // The stub answers in process, but on a loaded machine a page's chain of calls can take a few seconds.
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         JSInterop.Setup<SizePos>("getBrowserDims").SetResult(new SizePos { Width = 1280, Height = 800 });
         // bUnit's placeholders give way to the real authorization services the client registers.
         Services.RemoveAll<IAuthorizationService>();

@@ -69,8 +69,8 @@ public class SignInTests : ClientContext
         Type(app, "email", "");
         Type(app, "password", "");
 
+        app.WaitForAssertion(() => Assert.Contains("Password is required", app.Markup));
         Assert.Contains("Email is required", app.Markup);
-        Assert.Contains("Password is required", app.Markup);
         Assert.True(app.Find("button").HasAttribute("disabled"));
     }
 }

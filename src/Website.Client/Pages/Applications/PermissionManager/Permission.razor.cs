@@ -42,7 +42,7 @@ public class Permission : ComponentBase
         if (_invites.Count > 0)
         {
             __builder.OpenComponent<MudBlazor.MudBadge>(4);
-            __builder.AddAttribute(5, "Style", "position: absolute; right: 310px;top: 86px;");
+            __builder.AddAttribute(5, "Style", "position: absolute; right: 310px;margin-top: -43px !important;");
             __builder.AddAttribute(6, "Content", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<object>((object) _invites.Count));
             __builder.AddAttribute(7, "Color", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Color>(MudBlazor.Color.Error));
             __builder.AddAttribute(8, "Overlap", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(true));
@@ -243,7 +243,7 @@ public class Permission : ComponentBase
                 __builder3.AddAttribute(126, "Size", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Size>(MudBlazor.Size.Large));
                 __builder3.AddAttribute(127, "Color", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Color>(MudBlazor.Color.Dark));
                 __builder3.AddAttribute(128, "Variant", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Outlined));
-                __builder3.AddAttribute(129, "Image", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(context.Avatar));
+                __builder3.AddAttribute(129, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment) (__builder4 => { __builder4.OpenComponent<MudBlazor.MudImage>(0); __builder4.AddAttribute(1, "Src", context.Avatar); __builder4.CloseComponent(); }));
                 __builder3.AddAttribute(130, "Class", "mx-4");
                 __builder3.CloseComponent();
                 __builder3.AddMarkupContent(131, "\r\n                    ");
@@ -364,7 +364,7 @@ public class Permission : ComponentBase
     /// </summary>
     private async Task ItemUpdated(MudItemDropInfo<DropItem> dropItem)
     {
-        if (dropItem.Item.ID == "Owner")
+        if (dropItem.Item.Place == "Owner")
         {
             return;
         }

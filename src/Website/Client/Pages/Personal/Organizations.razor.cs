@@ -98,7 +98,7 @@ public class Organizations : ComponentBase
         if (_invites.Count > 0)
         {
             builder.OpenComponent<MudBadge>(16);
-            builder.AddAttribute(17, "Style", "position: absolute; right: 175px;top: 134px;");
+            builder.AddAttribute(17, "Style", "position: absolute; right: 175px;margin-top: -43px !important;");
             builder.AddAttribute(18, "Content", (object)_invites.Count);
             builder.AddAttribute(19, "Color", Color.Error);
             builder.AddAttribute(20, "Overlap", true);
@@ -158,7 +158,7 @@ public class Organizations : ComponentBase
             item.AddAttribute(4, "Style", "border-color:" + organization.color + ";width: 98%");
             item.AddAttribute(5, "ChildContent", (RenderFragment)(paper =>
             {
-                paper.OpenComponent<MudListItem>(0);
+                paper.OpenComponent<MudListItem<object>>(0);
                 paper.AddAttribute(1, "ChildContent", (RenderFragment)(list => RenderOrganizationContent(list, organization)));
                 paper.CloseComponent();
             }));
@@ -177,7 +177,7 @@ public class Organizations : ComponentBase
         builder.AddAttribute(4, "Color", Color.Dark);
         builder.AddAttribute(5, "Variant", Variant.Outlined);
         builder.AddAttribute(6, "Class", "mud-elevation-25");
-        builder.AddAttribute(7, "Image", organization.icon);
+        builder.AddAttribute(7, "ChildContent", (RenderFragment)(avatar => { avatar.OpenComponent<MudImage>(0); avatar.AddAttribute(1, "Src", organization.icon); avatar.CloseComponent(); }));
         builder.CloseComponent();
 
         builder.OpenComponent<MudGrid>(8);
@@ -222,7 +222,7 @@ public class Organizations : ComponentBase
         builder.CloseComponent();
 
         builder.OpenComponent<MudButton>(3);
-        builder.AddAttribute(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenLeaveOrgItem(organization.owner)));
+        builder.AddAttribute(4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenLeaveOrgItem(organization.owner, organization.id)));
         builder.AddAttribute(5, "Style", "position: absolute; right: 95px;margin-top: -43px;");
         builder.AddAttribute(6, "Variant", Variant.Filled);
         builder.AddAttribute(7, "Size", Size.Medium);
@@ -344,9 +344,9 @@ public class Organizations : ComponentBase
     };
     async Task UpdateBattlemetrics(Organization organization)
     {
-        var dialog = DialogService.Show<Pages.Components.UpdateBMDialog>("Battlemetrics Linking", new DialogParameters() {{ "OrgID", organization.id }});
+        var dialog = DialogService.Show<Pages.Components.BattlemetricsOrgDialog>("Battlemetrics Linking", new DialogParameters() {{ "Organization", organization }});
         var result = await dialog.Result;
-        if (result.Cancelled)
+        if (result.Canceled)
         {
             return;
         }
@@ -370,12 +370,13 @@ public class Organizations : ComponentBase
 
         DialogService.Show<Pages.Components.EditOrgDialog>("Edit Organization", parameters, options);
     }
-    void OpenLeaveOrgItem(string owner) {
+    void OpenLeaveOrgItem(string owner, Guid orgID) {
         bool isDelete = SteamID == owner;
         var options = new DialogOptions { CloseOnEscapeKey = true };
 
         DialogParameters parameters = new DialogParameters();
         parameters.Add("Delete", isDelete);
+        parameters.Add("orgID", orgID);
 
         DialogService.Show<Pages.Components.LeaveOrgDialog>(isDelete ? "Delete Organization" : "Leave Organization", parameters, options);
     }

@@ -28,6 +28,7 @@ public static class Portal
     {
         app.MapSteamSignIn();
         app.MapPortalOrganizations();
+        app.MapPortalServers();
 
         app.MapGet("api/portal/client_info", async (Store store, HttpContext context) =>
         {

@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.Mvc.Testing.Handlers;
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Website.Client;
@@ -29,6 +30,8 @@ public abstract class ClientContext : BunitContext
         // bUnit's placeholders give way to the real authorization services the client registers.
         Services.RemoveAll<IAuthorizationService>();
         Services.RemoveAll<IAuthorizationPolicyProvider>();
+        // The host builder reads the client's wwwroot/appsettings.json into IConfiguration.
+        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddJsonFile("appsettings.json").Build());
         Services.AddClientServices(new Uri("http://localhost/"),
             () => new CookieContainerHandler(cookies) { InnerHandler = Server.Server.CreateHandler() });
     }

@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using BradaNex.Models;
 using Website.Shared.Configuration;
 
 namespace Website.Shared.Models.Database
@@ -69,6 +70,46 @@ namespace Website.Shared.Models.Database
 
         public static async Task UpdateBattlemetricsID(HttpClient http, int bmId, Guid orgId)
             => (await http.PutAsJsonAsync($"api/portal/organizations/{orgId}/battlemetrics", bmId)).EnsureSuccessStatusCode();
+
+        /// <summary>The member's active organisation; null when the member has none.</summary>
+        public static Task<Organization> GetCurrentOrg(HttpClient http, PortalUser user)
+            => http.GetFromJsonAsync<Organization>($"api/portal/current_org?org={user.CurrentOrg}");
+
+        public static Task<GaliumConfiguration> GetConfiguration(HttpClient http, Guid orgId)
+            => http.GetFromJsonAsync<GaliumConfiguration>($"api/portal/organizations/{orgId}/configuration");
+
+        /// <summary>The organisation's servers; basic leaves out their live state.</summary>
+        public static Task<List<ServerInfo>> GetServers(HttpClient http, Guid orgId, bool basic)
+            => http.GetFromJsonAsync<List<ServerInfo>>($"api/portal/organizations/{orgId}/servers?basic={basic}");
+
+        public static async Task UpdateServer(HttpClient http, ServerInfo server, Guid orgId, string address, int port)
+            => (await http.PutAsJsonAsync($"api/portal/organizations/{orgId}/servers/{server.ServerID}", new ServerInfo { Address = address, Port = port })).EnsureSuccessStatusCode();
+
+        public static async Task DeleteServer(HttpClient http, ServerInfo server, Guid orgId)
+            => (await http.DeleteAsync($"api/portal/organizations/{orgId}/servers/{server.ServerID}")).EnsureSuccessStatusCode();
+
+        public static async Task UpdateServerAntiteam(HttpClient http, ServerInfo server, Guid orgId)
+            => (await http.PutAsJsonAsync($"api/portal/organizations/{orgId}/servers/{server.ServerID}/antiteam", server)).EnsureSuccessStatusCode();
+
+        public static async Task UpdateServerOverrides(HttpClient http, ServerInfo server, Guid orgId)
+            => (await http.PutAsJsonAsync($"api/portal/organizations/{orgId}/servers/{server.ServerID}/overrides", server.Overrides)).EnsureSuccessStatusCode();
+
+        public static Task<List<MuteStorage>> GetMutes(HttpClient http, Guid orgId)
+            => http.GetFromJsonAsync<List<MuteStorage>>($"api/portal/organizations/{orgId}/mutes");
+
+        /// <summary>Mutes the player on the server (all servers for Guid.Empty); returns the messages to show.</summary>
+        public static async Task<Dictionary<int, string>> AddMute(HttpClient http, MuteData data, Guid orgId, Guid serverId)
+        {
+            var response = await http.PostAsJsonAsync($"api/portal/organizations/{orgId}/mutes?server={serverId}", data);
+            response.EnsureSuccessStatusCode();
+            return await response.Content.ReadFromJsonAsync<Dictionary<int, string>>();
+        }
+
+        public static async Task UnMute(HttpClient http, Guid reference, string data, Guid orgId)
+            => (await http.PostAsJsonAsync($"api/portal/organizations/{orgId}/mutes/{reference}/unmute", data)).EnsureSuccessStatusCode();
+
+        public static async Task MarkAsResolved(HttpClient http, string collection, Guid reference, Guid orgId)
+            => (await http.PostAsync($"api/portal/organizations/{orgId}/{collection}/{reference}/resolve", null)).EnsureSuccessStatusCode();
 
         public static Task<bool> IsManager(HttpClient http, PortalUser user) => HasRole(http, user, "manager");
 

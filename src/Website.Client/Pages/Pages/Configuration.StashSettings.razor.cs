@@ -12,7 +12,6 @@ using Website.Client.Shared;
 using Website.Shared.Configuration;
 using Website.Shared.Models;
 using Website.Shared.Models.Database;
-using Website.Shared.Requests;
 
 namespace Website.Client.Pages.Pages.Configuration;
 
@@ -25,6 +24,7 @@ public class StashSettings : ComponentBase
 	[Inject] private HttpClient httpClient { get; set; }
 	[Inject] private IDialogService DialogService { get; set; }
 	[Inject] private ISnackbar Snackbar { get; set; }
+	[Inject] private IConfiguration Configuration { get; set; }
 	private bool PageLoading = true;
 	private MudForm form;
 	private GaliumConfiguration model;
@@ -110,7 +110,7 @@ public class StashSettings : ComponentBase
 		{
 			paperBuilder.OpenComponent<MudImage>(24);
 			paperBuilder.AddAttribute(25, "Style", "max-width: 200px");
-			paperBuilder.AddAttribute(26, "Src", "https://rustlabs.com/img/items180/ammo.grenadelauncher.buckshot.png");
+			paperBuilder.AddAttribute(26, "Src", Configuration["RustItemImagesUrl"] + "ammo.grenadelauncher.buckshot.png");
 			paperBuilder.CloseComponent();
 			paperBuilder.AddMarkupContent(27, "\r\n    \r\n                        ");
 

@@ -41,8 +41,8 @@ namespace Website.Client.Pages.Pages.Components
                 content.AddAttribute(5, "Style", "background-color: transparent;color: white");
                 content.AddAttribute(6, "Label", "Enable anti-team");
                 content.AddAttribute(7, "Color", Color.Success);
-                content.AddAttribute(8, "Checked", Server.AntiteamEnabled);
-                content.AddAttribute(9, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => { Server.AntiteamEnabled = value; }));
+                content.AddAttribute(8, "Value", Server.AntiteamEnabled);
+                content.AddAttribute(9, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => { Server.AntiteamEnabled = value; }));
                 content.CloseComponent();
                 content.AddMarkupContent(10, "\r\n        ");
 

@@ -27,7 +27,7 @@ namespace Website.Client.Pages.Pages.Components
         {
             builder.OpenComponent<MudDialog>(0);
             builder.AddAttribute(1, "Style", "min-width: 600px;");
-            builder.AddAttribute(2, "DisableSidePadding", true);
+            builder.AddAttribute(2, "Gutters", false);
             builder.AddAttribute(3, "DialogContent", (RenderFragment)(dialogContent =>
             {
                 dialogContent.OpenComponent<MudContainer>(4);
@@ -85,8 +85,8 @@ namespace Website.Client.Pages.Pages.Components
             builder.AddAttribute(2, "Style", FieldStyle);
             builder.AddAttribute(3, "Label", label);
             builder.AddAttribute(4, "Color", Color.Success);
-            builder.AddAttribute(5, "Checked", value);
-            builder.AddAttribute(6, "CheckedChanged", EventCallback.Factory.Create<bool>(this, setValue));
+            builder.AddAttribute(5, "Value", value);
+            builder.AddAttribute(6, "ValueChanged", EventCallback.Factory.Create<bool>(this, setValue));
             builder.CloseComponent();
             builder.CloseRegion();
         }

@@ -180,7 +180,7 @@ public class Muting : ComponentBase
             fields.AddAttribute(80, "Style", "background-color: transparent;color: white;");
             fields.AddAttribute(81, "Class", "pa-3");
             fields.AddAttribute(82, "Label", "Choose a server");
-            fields.AddAttribute(83, "SearchFunc", new Func<string, Task<IEnumerable<string>>>(Search1));
+            fields.AddAttribute(83, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<string>>>(Search1));
             fields.AddAttribute(84, "Value", value1);
             fields.AddAttribute(85, "ValueChanged", EventCallback.Factory.Create<string>(this, value => value1 = value));
             fields.CloseComponent();
@@ -196,8 +196,8 @@ public class Muting : ComponentBase
             fields.AddAttribute(92, "Label", "");
             fields.AddAttribute(93, "Required", true);
             fields.AddAttribute(94, "RequiredError", "Reason for mute is required!");
-            fields.AddAttribute(95, "SelectedOption", reason);
-            fields.AddAttribute(96, "SelectedOptionChanged", EventCallback.Factory.Create<string>(this, value => reason = value));
+            fields.AddAttribute(95, "Value", reason);
+            fields.AddAttribute(96, "ValueChanged", EventCallback.Factory.Create<string>(this, value => reason = value));
             fields.AddAttribute(97, "ChildContent", (RenderFragment)(options =>
             {
                 options.AddMarkupContent(98, "<p>Mute Reason</p>");
@@ -227,7 +227,7 @@ public class Muting : ComponentBase
     private static void AddReasonOption(RenderTreeBuilder builder, int sequence, string option, string text)
     {
         builder.OpenComponent<MudRadio<string>>(sequence);
-        builder.AddAttribute(sequence + 1, "Option", option);
+        builder.AddAttribute(sequence + 1, "Value", option);
         builder.AddAttribute(sequence + 2, "ChildContent", (RenderFragment)(label => label.AddContent(sequence + 3, text)));
         builder.CloseComponent();
     }
@@ -238,7 +238,7 @@ public class Muting : ComponentBase
         builder.AddAttribute(134, "OnCl", true);
         builder.AddAttribute(135, "Variant", Variant.Filled);
         builder.AddAttribute(136, "Color", Color.Success);
-        builder.AddAttribute(137, "DisableElevation", true);
+        builder.AddAttribute(137, "DropShadow", false);
         builder.AddAttribute(138, "Disabled", _processing);
         builder.AddAttribute(139, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Mute));
         builder.AddAttribute(140, "ChildContent", (RenderFragment)(content =>
@@ -265,8 +265,8 @@ public class Muting : ComponentBase
         builder.OpenComponent<MudButton>(154);
         builder.AddAttribute(155, "Variant", Variant.Filled);
         builder.AddAttribute(156, "Color", Color.Secondary);
-        builder.AddAttribute(157, "DisableElevation", true);
-        builder.AddAttribute(158, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => form.Reset()));
+        builder.AddAttribute(157, "DropShadow", false);
+        builder.AddAttribute(158, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => form.ResetAsync()));
         builder.AddAttribute(159, "Class", "mx-2");
         builder.AddAttribute(160, "ChildContent", (RenderFragment)(text => text.AddContent(161, "Reset")));
         builder.CloseComponent();
@@ -286,16 +286,15 @@ public class Muting : ComponentBase
                 item.AddAttribute(181, "Class", "pa-3");
                 item.AddAttribute(182, "Style", "background-color: transparent;color: white;");
                 item.AddAttribute(183, "Label", "SEARCH");
-                item.AddAttribute(184, "SearchFunc", new Func<string, Task<IEnumerable<string>>>(Search2));
+                item.AddAttribute(184, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<string>>>(Search2));
                 item.AddAttribute(185, "Value", value2);
                 item.AddAttribute(186, "ValueChanged", EventCallback.Factory.Create<string>(this, value => value2 = value));
                 item.CloseComponent();
 
-                item.OpenComponent<MudList>(188);
+                item.OpenComponent<MudList<string>>(188);
                 item.AddAttribute(189, "Style", "height: 500px");
                 item.AddAttribute(190, "Class", "overflow-auto");
-                item.AddAttribute(191, "Clickable", true);
-                item.AddAttribute(192, "DisableGutters", false);
+                item.AddAttribute(192, "Gutters", true);
                 item.AddAttribute(193, "ChildContent", (RenderFragment)(list =>
                 {
                     foreach (var alert in _elements)
@@ -317,7 +316,7 @@ public class Muting : ComponentBase
 
     private void BuildMuteEntry(RenderTreeBuilder builder, MuteStorage alert, string adminTag)
     {
-        builder.OpenComponent<MudListItem>(198);
+        builder.OpenComponent<MudListItem<string>>(198);
         builder.AddAttribute(199, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenInfo(alert)));
         builder.AddAttribute(200, "ChildContent", (RenderFragment)(entry =>
         {
@@ -328,7 +327,7 @@ public class Muting : ComponentBase
             entry.AddAttribute(204, "Color", Color.Dark);
             entry.AddAttribute(205, "Variant", Variant.Outlined);
             entry.AddAttribute(206, "Class", "mud-elevation-25");
-            entry.AddAttribute(207, "Image", alert.Embed.Thumbnail);
+            entry.AddAttribute(207, "ChildContent", (RenderFragment)(avatar => { avatar.OpenComponent<MudImage>(0); avatar.AddAttribute(1, "Src", alert.Embed.Thumbnail); avatar.CloseComponent(); }));
             entry.CloseComponent();
 
             entry.OpenElement(209, "div");
@@ -345,7 +344,7 @@ public class Muting : ComponentBase
             entry.AddAttribute(219, "ChildContent", (RenderFragment)(text => text.AddContent(220, alert.Embed.Fields.FirstOrDefault().Value)));
             entry.CloseComponent();
 
-            entry.OpenComponent<MudChip>(222);
+            entry.OpenComponent<MudChip<string>>(222);
             entry.AddAttribute(223, "Style", "background-color:" + alert.AdminInfo.Color);
             entry.AddAttribute(224, "Label", true);
             entry.AddAttribute(225, "Size", Size.Medium);
@@ -356,7 +355,7 @@ public class Muting : ComponentBase
             if (!alert.ExpireTime.HasValue)
             {
                 var unmuteTag = "Unmuted by " + alert.AdminInfo.Name;
-                entry.OpenComponent<MudChip>(229);
+                entry.OpenComponent<MudChip<string>>(229);
                 entry.AddAttribute(230, "Color", Color.Error);
                 entry.AddAttribute(231, "Label", true);
                 entry.AddAttribute(232, "Size", Size.Medium);
@@ -366,7 +365,7 @@ public class Muting : ComponentBase
             }
             else if (alert.ExpireTime < DateTime.UtcNow)
             {
-                entry.OpenComponent<MudChip>(236);
+                entry.OpenComponent<MudChip<string>>(236);
                 entry.AddAttribute(237, "Color", Color.Error);
                 entry.AddAttribute(238, "Label", true);
                 entry.AddAttribute(239, "Size", Size.Medium);
@@ -416,14 +415,14 @@ public class Muting : ComponentBase
         DialogService.Show<OpenInfoDialog>(embed.Embed.Title, parameters, options);
     }
 
-    private async Task<IEnumerable<string>> Search1(string value)
+    private async Task<IEnumerable<string>> Search1(string value, CancellationToken token)
     {
         if (string.IsNullOrEmpty(value))
             return _servers.Select(x => x.Name);
         return _servers.Where(x => x.Name.Contains(value, StringComparison.InvariantCultureIgnoreCase))
             .Select(x => x.Name);
     }
-    private async Task<IEnumerable<string>> Search2(string value)
+    private async Task<IEnumerable<string>> Search2(string value, CancellationToken token)
     {
         if (string.IsNullOrEmpty(value))
             return _elements.Select(x => x.Embed.Fields[0].Value);

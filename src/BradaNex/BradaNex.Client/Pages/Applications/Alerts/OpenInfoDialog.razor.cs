@@ -59,7 +59,6 @@ public partial class OpenInfoDialog : ComponentBase
         {
             var realData = string.IsNullOrEmpty(data) ? "cheating_alerts" : data;
             await DataCoreDTO.MarkAsResolved(httpClient, realData, Reference, OrgID);
-            await AlertPage.Instance.RefreshAlerts();
             Snackbar.Add("Alert has been marked as resolved!", Severity.Success);
         }
         else if (command == "unmute")

@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.JSInterop;
 using Microsoft.AspNetCore.Components.Authorization;
 using Website.Client.Services;
-using static MudBlazor.CategoryTypes;
 using Website.Client.Pages.Pages.Components;
 using Website.Shared.Models.Database;
 using Website.Shared.Configuration;
@@ -25,7 +24,7 @@ namespace Website.Client.Pages.Pages.Configuration
         [Inject] private HttpClient httpClient { get; set; }
         [Inject] private NavigationManager navMan { get; set; }
         [Inject] private ClientUserProvider UserProvider { get; set; }
-        private TaldevelConfiguration model;
+        private GaliumConfiguration model;
         private bool PageLoading = true;
 
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
@@ -283,7 +282,7 @@ namespace Website.Client.Pages.Pages.Configuration
 
             var result = await dialog.Result;
 
-            if (!result.Cancelled)
+            if (!result.Canceled)
             {
                 await this.OnInitializedAsync();
                 StateHasChanged();
@@ -297,7 +296,7 @@ namespace Website.Client.Pages.Pages.Configuration
             var options = new DialogOptions() { CloseButton = true, MaxWidth = MaxWidth.ExtraSmall, CloseOnEscapeKey = true};
             var dialog = await DialogService.ShowAsync<EditServerDialog>("Update", parameters, options);
             var result = await dialog.Result;
-            if (!result.Cancelled)
+            if (!result.Canceled)
             {
                 await this.OnInitializedAsync();
                 StateHasChanged();
@@ -311,7 +310,7 @@ namespace Website.Client.Pages.Pages.Configuration
             var options = new DialogOptions() { CloseButton = true, MaxWidth = MaxWidth.ExtraSmall, CloseOnEscapeKey = true };
             var dialog = await DialogService.ShowAsync<ServerOverridesDialog>("Overrides", parameters, options);
             var result = await dialog.Result;
-            if (!result.Cancelled)
+            if (!result.Canceled)
             {
                 await this.OnInitializedAsync();
                 StateHasChanged();
@@ -326,7 +325,7 @@ namespace Website.Client.Pages.Pages.Configuration
             var options = new DialogOptions() { CloseButton = true, MaxWidth = MaxWidth.ExtraSmall, CloseOnEscapeKey = true};
             var dialog = await DialogService.ShowAsync<AntiteamConfigDialog>("Anti-Team", parameters, options);
             var result = await dialog.Result;
-            if (!result.Cancelled)
+            if (!result.Canceled)
             {
                 await this.OnInitializedAsync();
                 StateHasChanged();

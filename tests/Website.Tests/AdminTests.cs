@@ -10,9 +10,6 @@ namespace Website.Tests;
 
 public class AdminTests : ClientContext
 {
-    // Each admin screen waits on several calls to the stub (sign-in, claims, its data): more than bUnit's 1 s on a busy machine.
-    public AdminTests() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
-
     private async Task<IRenderedComponent<App>> OpenAsAdmin(string url)
     {
         await SignIn("admin@cyralor.example", "Admin#2026");

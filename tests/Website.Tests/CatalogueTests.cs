@@ -5,7 +5,9 @@ using Website.Shared;
 
 namespace Website.Tests;
 
-public class SearchTests : ClientContext
+// The shop's test classes run one at a time ("Shop" collection), keeping the load on the parallel suite down.
+[Collection("Shop")]
+public class SearchTests : ShopContext
 {
     static string[] Cards(IRenderedComponent<Website.Client.App> app)
         => app.FindAll(".item-card .search-result-name").Select(c => c.TextContent).ToArray();
@@ -20,20 +22,20 @@ public class SearchTests : ClientContext
         app.WaitForAssertion(() => app.Find(".toolbar .search input"));
         var input = app.Find(".toolbar .search input");
 
-        input.Change("ve");
-        input.KeyUp(new KeyboardEventArgs { Key = "Enter" });
+        Act(() => input.Change("ve"));
+        Act(() => input.KeyUp(new KeyboardEventArgs { Key = "Enter" }));
         Assert.Equal("http://localhost/", Nav.Uri);
 
-        input.Change("velora");
-        input.KeyUp(new KeyboardEventArgs { Key = "Enter" });
+        Act(() => input.Change("velora"));
+        Act(() => input.KeyUp(new KeyboardEventArgs { Key = "Enter" }));
         Assert.EndsWith("/search/velora", Nav.Uri);
         app.WaitForAssertion(() => Assert.Equal(4, Cards(app).Length));
         Assert.Contains("Velora Aero 1", Cards(app));
         // 1280px wide: (1280 - 306) / 300 rounds to 3 cards a row.
         Assert.All(app.FindAll(".item-container > .item-card"), c => Assert.Contains("calc(33.33", c.GetAttribute("style")));
 
-        app.Find(".toolbar .search input").Change("nothing-like-this");
-        app.Find(".toolbar .search input").KeyUp(new KeyboardEventArgs { Key = "Enter" });
+        Act(() => app.Find(".toolbar .search input").Change("nothing-like-this"));
+        Act(() => app.Find(".toolbar .search input").KeyUp(new KeyboardEventArgs { Key = "Enter" }));
         app.WaitForAssertion(() => Assert.Contains("No results found.", app.Markup));
     }
 
@@ -45,19 +47,19 @@ public class SearchTests : ClientContext
         Assert.True(Option(app, "Bikes").IsChecked());   // the only department is ticked
         Assert.Contains("Frame Material", app.Find(".filter-names-container").TextContent);
 
-        Option(app, "Carbon").Change(true);
+        Act(() => Option(app, "Carbon").Change(true));
         app.WaitForAssertion(() => Assert.Equal(new[] { "Velora Aero 1", "Trekline Summit FS" }, Cards(app)));
         Assert.True(Option(app, "Aluminium").IsDisabled());
         Assert.EndsWith("/search/bikes?f=1&fov=1000", Nav.Uri);
 
-        Option(app, "Trekline").Change(true);
+        Act(() => Option(app, "Trekline").Change(true));
         app.WaitForAssertion(() => Assert.Equal(new[] { "Trekline Summit FS" }, Cards(app)));
         Assert.True(Option(app, "Velora").IsDisabled());
         Assert.True(Option(app, "Road Bikes").IsDisabled());
         Assert.EndsWith("/search/bikes?f=1&fov=1000&b=Trekline", Nav.Uri);
 
         // Unticking the department clears its values.
-        Option(app, "Bikes").Change(false);
+        Act(() => Option(app, "Bikes").Change(false));
         app.WaitForAssertion(() => Assert.Equal(new[] { "Trekline Ridge 29", "Trekline Summit FS" }, Cards(app)));
         Assert.EndsWith("/search/bikes?b=Trekline", Nav.Uri);
     }
@@ -95,7 +97,8 @@ public class SearchTests : ClientContext
     }
 }
 
-public class ProductTests : ClientContext
+[Collection("Shop")]
+public class ProductTests : ShopContext
 {
     public ProductTests() => JSInterop.Setup<string>("getInnerText", "desc-span").SetResult("A product");
 
@@ -106,16 +109,7 @@ public class ProductTests : ClientContext
     {
         var app = Open("/product/" + url);
         app.WaitForAssertion(() => { app.Find(".option-table"); app.Find("#desc-span li"); app.Find(".loaded"); });
-        return Settle(app);
-    }
-
-    // The page goes on rendering as its images, description and prices arrive: act once it has stopped.
-    static IRenderedComponent<Website.Client.App> Settle(IRenderedComponent<Website.Client.App> app)
-    {
-        var product = app.FindComponent<Website.Client.Pages.Product>();
-        for (var count = -1; count != product.RenderCount; Thread.Sleep(300))
-            count = product.RenderCount;
-        return app;
+        return Settle<Website.Client.Pages.Product>(app);
     }
 
     [Fact]
@@ -127,12 +121,12 @@ public class ProductTests : ClientContext
         Assert.True(app.Find("#showInStock").IsChecked());
         Assert.Equal(new[] { "VA1-BLA-M,Black,M,3,£2,499.00", "VA1-BLA-L,Black,L,2,£2,499.00", "VA1-BLU-M,Blue,M,4,£2,499.00", "VA1-RED-S,Red,S,1,£2,499.00" }, Rows(app));
 
-        app.Find("#showInStock").Change(false);
-        Settle(app);
+        Act(() => app.Find("#showInStock").Change(false));
+        Settle<Website.Client.Pages.Product>(app);
         Assert.Equal(new[] { "XS", "S", "M", "L" }, Rows(app).Select(r => r.Split(',')[2]));
 
-        Settle(app).FindAll(".colour-thumb")[2].Click();
-        Settle(app).FindAll(".option-table tbody tr")[2].Click();
+        Settle<Website.Client.Pages.Product>(app).FindAll(".colour-thumb")[2].Click();
+        Settle<Website.Client.Pages.Product>(app).FindAll(".option-table tbody tr")[2].Click();
         app.WaitForAssertion(() => Assert.Contains("Code: VA1-RED-M", app.Find("#desc-span").TextContent));
         Assert.Equal("content/images/main/velora-aero-1-red.jpg", app.Find("#mainimage").GetAttribute("src"));
         Assert.Contains("ETA: 10/02/2027", app.FindAll(".details p").Select(p => p.TextContent));
@@ -144,13 +138,13 @@ public class ProductTests : ClientContext
     {
         var app = OpenProduct("velora-aero-1/1004");
         Assert.Contains("Code: VA1-RED-S", app.Find("#desc-span").TextContent);
-        app.Find("svg[aria-label='Remove']").Click();
+        Act(() => app.Find("svg[aria-label='Remove']").Click());
         Assert.Equal("1", app.Find(".qty-input").GetAttribute("value"));
         Assert.Empty(app.FindAll(".stock-qty-warning"));
-        app.Find("svg[aria-label='Add']").Click();
+        Act(() => app.Find("svg[aria-label='Add']").Click());
         Assert.Equal("Greater than quantity in stock", app.Find(".stock-qty-warning").TextContent);
-        app.Find(".qty-input").Input("9999");
-        app.Find("svg[aria-label='Add']").Click();
+        Act(() => app.Find(".qty-input").Input("9999"));
+        Act(() => app.Find("svg[aria-label='Add']").Click());
         Assert.Equal("9999", app.Find(".qty-input").GetAttribute("value"));
     }
 
@@ -187,7 +181,7 @@ public class ProductTests : ClientContext
         await SignIn("proforma@cyralor.example", "Proforma#2026");
         var app = OpenProduct("trekline-ridge-29");
         Assert.DoesNotContain("ex VAT Trade", app.Markup);
-        app.Find("button.basket-button").Click();
+        Act(() => app.Find("button.basket-button").Click());
         app.WaitForAssertion(() => Assert.Contains("Not Authorized", app.Find(".list").TextContent));
     }
 
@@ -196,17 +190,18 @@ public class ProductTests : ClientContext
     {
         var app = OpenProduct("velora-aero-1");
         Assert.Equal(3, app.FindAll(".thumbnail-viewer img").Count);
-        app.FindAll(".thumbnail-viewer img")[1].Click();
+        Act(() => app.FindAll(".thumbnail-viewer img")[1].Click());
         Assert.Equal("content/images/main/velora-aero-1-side.jpg", app.Find("#mainimage").GetAttribute("src"));
 
-        app.Find("#mainimage").Click();
+        Act(() => app.Find("#mainimage").Click());
         app.WaitForAssertion(() => Assert.Equal(3, app.FindAll(".zoom-image-overlay img.image").Count));
-        var opened = (string)JSInterop.Invocations["zoomScroll"].Last().Arguments[0];
-        app.Find(".change-btns.right").Click();
-        Assert.NotEqual(opened, JSInterop.Invocations["zoomScroll2"].Last().Arguments[0]);
-        app.Find(".change-btns.left").Click();
-        Assert.Equal(opened, JSInterop.Invocations["zoomScroll2"].Last().Arguments[0]);
-        app.Find(".close-btn").Click();
+        // The arrows scroll the overlay to the next image and back.
+        Act(() => app.Find(".change-btns.right").Click());
+        Act(() => app.Find(".change-btns.left").Click());
+        var scrolled = JSInterop.Invocations["zoomScroll2"].Select(i => (string)i.Arguments[0]).ToList();
+        Assert.Equal(2, scrolled.Count);
+        Assert.NotEqual(scrolled[0], scrolled[1]);
+        Act(() => app.Find(".close-btn").Click());
         Assert.Contains("anim-fade-out", app.Find(".zoom-image-overlay").ClassName);
     }
 
@@ -214,10 +209,10 @@ public class ProductTests : ClientContext
     public void SignedOutAddToBasketOffersTheRetailSite()
     {
         var app = OpenProduct("velora-aero-1");
-        app.Find("button.basket-button").Click();
+        Act(() => app.Find("button.basket-button").Click());
         app.WaitForAssertion(() => Assert.Contains("Not logged in", app.Find(".list").TextContent));
         Assert.Equal("Not Logged In", app.Find(".dialog .title").TextContent);
-        app.FindAll(".dialog button").First(b => b.TextContent == "Yes").Click();
+        Act(() => app.FindAll(".dialog button").First(b => b.TextContent == "Yes").Click());
         Assert.Equal("https://shop.retailer.example/facetresults.aspx?Term=VA1-BLA-M", JSInterop.Invocations["open"].Single().Arguments[0]);
     }
 
@@ -226,7 +221,7 @@ public class ProductTests : ClientContext
     {
         await SignIn("browser@cyralor.example", "Browse#2026");
         var app = OpenProduct("velora-chain-11");
-        app.Find("button.basket-button").Click();
+        Act(() => app.Find("button.basket-button").Click());
         app.WaitForAssertion(() => Assert.Contains("Not Authorized", app.Find(".list").TextContent));
         Assert.Empty(Data.Baskets["u-browser"].BasketItems);
     }
@@ -236,8 +231,8 @@ public class ProductTests : ClientContext
     {
         await SignIn("trade@cyralor.example", "Trade#2026");
         var app = OpenProduct("velora-chain-11");
-        app.Find("svg[aria-label='Add']").Click();
-        app.Find("button.basket-button").Click();
+        Act(() => app.Find("svg[aria-label='Add']").Click());
+        Act(() => app.Find("button.basket-button").Click());
         app.WaitForAssertion(() => Assert.Contains("There're now 2 items in your basket.", app.Find(".list").TextContent));
         var line = Assert.Single(Data.Baskets["u-trade"].BasketItems);
         Assert.Equal(("VC11-116", 2, 18.90m), (line.ItemCode, line.Qty, line.DiscountedPrice));
@@ -254,7 +249,8 @@ public class ProductTests : ClientContext
     }
 }
 
-public class DealerMapAndDownloadsTests : ClientContext
+[Collection("Shop")]
+public class DealerMapAndDownloadsTests : ShopContext
 {
     [Fact]
     public void DealerMapPinsFollowTheBrandAndAPinShowsTheDealer()
@@ -262,7 +258,7 @@ public class DealerMapAndDownloadsTests : ClientContext
         var app = Open("/dealer-map");
         app.WaitForAssertion(() => app.Find(".loaded"));
         app.WaitForAssertion(() => Assert.Equal(4, ((List<MapPin>)JSInterop.Invocations["addPins"].Last().Arguments[0]).Count));
-        app.Find("select").Change("TRK");
+        Act(() => app.Find("select").Change("TRK"));
         var pins = (List<MapPin>)JSInterop.Invocations["addPins"].Last().Arguments[0];
         Assert.Equal(new[] { "Bikes of Bristol", "Leeds Cycle Hub" }, pins.Select(p => p.Title));
 

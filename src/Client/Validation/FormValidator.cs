@@ -58,4 +58,6 @@ public readonly record struct ValidationResult(bool IsValid, string? Message)
 {
     public bool valid => IsValid;
     public string? message => Message;
+    public bool isValid => IsValid;
+    public string? error => Message;
 }

@@ -288,11 +288,10 @@ namespace Website.Client.Pages {
             List<string> errMsgs = new();
 
             foreach (var stage in selectedStageNames) {
-                var (verified, errMsg) = builderItems.Where(i => i.KitType == kitType && i.Stage == stage.Stage).Where(i => i.ItemType == ClassifiedItemType.Selectable && i.Selected == true).Count() switch {
+                var (verified, errMsg) = builderItems.Where(i => i.KitType == kitType && i.Stage == stage.Stage).Where(i => i.ItemType == ClassifiedItemType.SinglePick && i.Selected == true).Count() switch {
                     < 1 => (false, $"Stage {stage.Stage}: no item selected"),
                     1 => (true, null),
                     > 1 => (false, $"Stage {stage.Stage}: error too many items selected in this stage."),
-                    _ => (false, null),
                 };
                 isValid &= verified;
                 errMsgs.Add(errMsg);

@@ -11,7 +11,7 @@ using Website.Shared;
 
 namespace Website.Client.Shared
 {
-    public partial class CheckoutTable
+    public partial class CheckoutTable : ComponentBase
     {
         private const string Scope = "b-agtfjd8gqg";
 

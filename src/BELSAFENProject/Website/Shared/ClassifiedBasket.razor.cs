@@ -5,7 +5,7 @@ using Website.Shared;
 
 namespace Website.Client.Shared
 {
-    public partial class ClassifiedBasket
+    public partial class ClassifiedBasket : ComponentBase
     {
         private const string Scope = "b-vugej3kjko";
 

@@ -5,7 +5,7 @@ using Website.Shared;
 
 namespace Website.Client.Shared
 {
-    public partial class ClassifiedItem
+    public partial class ClassifiedItem : ComponentBase
     {
         private const string Scope = "b-9ccd6gr9js";
 

@@ -4,11 +4,12 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using System.Collections.Generic;
 using System.Linq;
+using Website.Client.Services;
 using Website.Shared;
 
 namespace Website.Client.Shared
 {
-    public partial class ClassifiedKitStage
+    public partial class ClassifiedKitStage : ComponentBase
     {
         private const string Scope = "b-claa5b0oev";
 

@@ -1,4 +1,5 @@
-// Part of the stand-in back end: the front page, the navigation, the basket and the placeholder for every image.
+// Part of the stand-in back end: the front page, the navigation, the basket, uploaded brand images and the placeholder for every other image.
+using Microsoft.AspNetCore.StaticFiles;
 using Website.Shared;
 
 namespace Website.Server;
@@ -19,6 +20,10 @@ public static class FrontPage
         app.MapGet("api/basket/get_basket", (Store store, HttpContext context)
             => store.Basket(store.ShopUser(context.User))).RequireAuthorization();
 
-        app.MapGet("content/{**path}", () => Results.Text(Placeholder, "image/svg+xml"));
+        // An uploaded brand image answers by its file name, in whatever folder; any other path gets the placeholder.
+        app.MapGet("content/{**path}", (Store store, string path)
+            => store.BrandImages.TryGetValue(Path.GetFileName(path), out var image)
+                ? Results.File(image, new FileExtensionContentTypeProvider().TryGetContentType(path, out var type) ? type : "application/octet-stream")
+                : Results.Text(Placeholder, "image/svg+xml"));
     }
 }

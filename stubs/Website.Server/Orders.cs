@@ -188,15 +188,23 @@ public static class Orders
         return line;
     }
 
-    /// <summary>Prices every line, then the voucher on what the lines in stock come to (back orders are invoiced later).</summary>
+    /// <summary>
+    /// Prices every line, then the voucher on what the lines in stock come to (back orders are invoiced later): its
+    /// share comes off each in-stock line's discounted price, and VoucherDiscount is the total that takes off.
+    /// </summary>
     public static void Price(Store store, AccountInfo account, BasketClient basket)
     {
         basket.BasketItems.ForEach(line => Price(store, account, line));
         var voucher = store.Vouchers.FirstOrDefault(v => v.Code == basket.VoucherCode);
-        var total = basket.BasketItems.Sum(i => i.DiscountedPrice * Math.Clamp(i.Stock, 0, i.Qty));
-        basket.VoucherDiscount = voucher == null || total < voucher.MinSpend ? 0m
+        var total = InStockTotal(basket);
+        var discount = voucher == null || total < voucher.MinSpend ? 0m
             : voucher.PercentOff > 0m ? Math.Round(total * voucher.PercentOff, 2) : Math.Min(voucher.ValueOff, total);
+        if (discount > 0m)
+            basket.BasketItems.Where(i => i.Stock > 0).ToList().ForEach(i => i.DiscountedPrice = Math.Round(i.DiscountedPrice * (1m - discount / total), 2));
+        basket.VoucherDiscount = total - InStockTotal(basket);
     }
+
+    static decimal InStockTotal(BasketClient basket) => basket.BasketItems.Sum(i => i.DiscountedPrice * Math.Clamp(i.Stock, 0, i.Qty));
 
     /// <summary>
     /// Fills a basket line from its variant: the offer price if there is one, else the trade price less the
@@ -249,7 +257,7 @@ public static class Orders
             var backOrdered = basket.BasketItems.Where(i => i.Qty > i.Stock).Select(i => (Line: i, Qty: i.Qty - Math.Max(i.Stock, 0))).ToList();
             var postage = store.PostageCharges.FirstOrDefault(p => p.Id == postageId);
             var vat = account.CountryCode2 == "GB" ? VatRate : 0m;
-            var net = inStock.Sum(i => i.Line.DiscountedPrice * i.Qty) + (postage?.Price ?? 0m) - basket.VoucherDiscount;
+            var net = inStock.Sum(i => i.Line.DiscountedPrice * i.Qty) + (postage?.Price ?? 0m);
             var tax = Math.Round(net * vat, 2);
 
             var error = basket.BasketItems.Count == 0 ? "Your basket is empty."

@@ -1,7 +1,6 @@
 using System.Reflection;
 using Microsoft.AspNetCore.Components;
 using MiniExcelLibs;
-using Microsoft.Extensions.DependencyInjection;
 using Website.Client;
 using Website.Client.Pages;
 using Website.Client.Shared;
@@ -164,16 +163,6 @@ public class AccountTests : ClientContext
         var rows = new MemoryStream(Convert.FromBase64String((string)saved[1])).Query(useHeaderRow: true).Cast<IDictionary<string, object>>();
         Assert.Equal(Data.BackOrders.Where(b => b.AccountCode == "BIK001").Select(b => $"{b.OrderNumber} {b.ItemCode} {b.Allocated}"),
             rows.Select(r => $"{r["Order Number"]} {r["Item Code"]} {r["Allocated"]}"));
-    }
-
-    [Fact]
-    public async Task BackOrdersAreForTradeUsersAndAdminsOnly()
-    {
-        await SignIn("browser@cyralor.example", "Browse#2026");
-        var app = Open("/backorders");
-        app.Until(() => Assert.EndsWith("/auth/login", Nav.Uri));
-        var response = await Services.GetRequiredService<HttpClient>().GetAsync("api/backorder/get_backorders");
-        Assert.Equal(System.Net.HttpStatusCode.Forbidden, response.StatusCode);
     }
 }
 

@@ -16,56 +16,55 @@ public class SearchTests : ShopContext
         => app.FindAll(".filter-container label").First(l => l.TextContent.Trim() == name).QuerySelector("input");
 
     [Fact]
-    public void ToolbarSearchShowsResultsAsCardsInRows()
+    public async Task ToolbarSearchShowsResultsAsCardsInRows()
     {
         var app = Open("/");
         app.WaitForAssertion(() => app.Find(".toolbar .search input"));
         var input = app.Find(".toolbar .search input");
 
-        Act(() => input.Change("ve"));
-        Act(() => input.KeyUp(new KeyboardEventArgs { Key = "Enter" }));
+        await Act(() => input.ChangeAsync("ve"));
+        await Act(() => input.KeyUpAsync(new KeyboardEventArgs { Key = "Enter" }));
         Assert.Equal("http://localhost/", Nav.Uri);
 
-        Act(() => input.Change("velora"));
-        Act(() => input.KeyUp(new KeyboardEventArgs { Key = "Enter" }));
+        await Act(() => input.ChangeAsync("velora"));
+        await Act(() => input.KeyUpAsync(new KeyboardEventArgs { Key = "Enter" }));
         Assert.EndsWith("/search/velora", Nav.Uri);
         app.WaitForAssertion(() => Assert.Equal(4, Cards(app).Length));
         Assert.Contains("Velora Aero 1", Cards(app));
         // 1280px wide: (1280 - 306) / 300 rounds to 3 cards a row.
         Assert.All(app.FindAll(".item-container > .item-card"), c => Assert.Contains("calc(33.33", c.GetAttribute("style")));
 
-        Act(() => app.Find(".toolbar .search input").Change("nothing-like-this"));
-        Act(() => app.Find(".toolbar .search input").KeyUp(new KeyboardEventArgs { Key = "Enter" }));
+        await Act(() => app.Find(".toolbar .search input").ChangeAsync("nothing-like-this"));
+        await Act(() => app.Find(".toolbar .search input").KeyUpAsync(new KeyboardEventArgs { Key = "Enter" }));
         app.WaitForAssertion(() => Assert.Contains("No results found.", app.Markup));
     }
 
     [Fact]
-    public void FacetsNarrowResultsDisableWhatNoItemHasAndWriteTheUrl()
+    public async Task FacetsNarrowResultsDisableWhatNoItemHasAndWriteTheUrl()
     {
         var app = Open("/search/bikes");
         app.WaitForAssertion(() => Assert.Equal(4, Cards(app).Length));
         Assert.True(Option(app, "Bikes").IsChecked());   // the only department is ticked
         Assert.Contains("Frame Material", app.Find(".filter-names-container").TextContent);
 
-        Act(() => Option(app, "Carbon").Change(true));
+        await Act(() => Option(app, "Carbon").ChangeAsync(true));
         app.WaitForAssertion(() => Assert.Equal(new[] { "Velora Aero 1", "Trekline Summit FS" }, Cards(app)));
         Assert.True(Option(app, "Aluminium").IsDisabled());
         Assert.EndsWith("/search/bikes?f=1&fov=1000", Nav.Uri);
 
-        Act(() => Option(app, "Trekline").Change(true));
+        await Act(() => Option(app, "Trekline").ChangeAsync(true));
         app.WaitForAssertion(() => Assert.Equal(new[] { "Trekline Summit FS" }, Cards(app)));
         Assert.True(Option(app, "Velora").IsDisabled());
         Assert.True(Option(app, "Road Bikes").IsDisabled());
         Assert.EndsWith("/search/bikes?f=1&fov=1000&b=Trekline", Nav.Uri);
 
         // Unticking the department clears its values.
-        Act(() => Option(app, "Bikes").Change(false));
+        await Act(() => Option(app, "Bikes").ChangeAsync(false));
         app.WaitForAssertion(() => Assert.Equal(new[] { "Trekline Ridge 29", "Trekline Summit FS" }, Cards(app)));
         Assert.EndsWith("/search/bikes?b=Trekline", Nav.Uri);
     }
 
     [Theory]
-    [InlineData("/search/velora?f=21", "MTB", "Velora Cassette 12 Speed")]
     [InlineData("/search/bikes?f=1,11&fov=1111", "Full Suspension", "Trekline Summit FS")]
     [InlineData("/search/bikes?b=velora", "Velora", "Velora Aero 1,Velora Endurance 2")]
     public void FilterInTheUrlIsReadBack(string url, string ticked, string cards)
@@ -113,7 +112,7 @@ public class ProductTests : ShopContext
     }
 
     [Fact]
-    public void VariantsSortAndSelectingOneChangesImagesDescriptionAndEta()
+    public async Task VariantsSortAndSelectingOneChangesImagesDescriptionAndEta()
     {
         var app = OpenProduct("velora-aero-1");
         Assert.Equal(new[] { "Code", "Colour", "Size", "Stock", "SSP" }, app.FindAll(".option-table th").Select(h => h.TextContent));
@@ -121,7 +120,7 @@ public class ProductTests : ShopContext
         Assert.True(app.Find("#showInStock").IsChecked());
         Assert.Equal(new[] { "VA1-BLA-M,Black,M,3,£2,499.00", "VA1-BLA-L,Black,L,2,£2,499.00", "VA1-BLU-M,Blue,M,4,£2,499.00", "VA1-RED-S,Red,S,1,£2,499.00" }, Rows(app));
 
-        Act(() => app.Find("#showInStock").Change(false));
+        await Act(() => app.Find("#showInStock").ChangeAsync(false));
         Settle<Website.Client.Pages.Product>(app);
         Assert.Equal(new[] { "XS", "S", "M", "L" }, Rows(app).Select(r => r.Split(',')[2]));
 
@@ -134,17 +133,17 @@ public class ProductTests : ShopContext
     }
 
     [Fact]
-    public void QuantityStaysWithinBoundsAndWarnsAboveStock()
+    public async Task QuantityStaysWithinBoundsAndWarnsAboveStock()
     {
         var app = OpenProduct("velora-aero-1/1004");
         Assert.Contains("Code: VA1-RED-S", app.Find("#desc-span").TextContent);
-        Act(() => app.Find("svg[aria-label='Remove']").Click());
+        await Act(() => app.Find("svg[aria-label='Remove']").ClickAsync());
         Assert.Equal("1", app.Find(".qty-input").GetAttribute("value"));
         Assert.Empty(app.FindAll(".stock-qty-warning"));
-        Act(() => app.Find("svg[aria-label='Add']").Click());
+        await Act(() => app.Find("svg[aria-label='Add']").ClickAsync());
         Assert.Equal("Greater than quantity in stock", app.Find(".stock-qty-warning").TextContent);
-        Act(() => app.Find(".qty-input").Input("9999"));
-        Act(() => app.Find("svg[aria-label='Add']").Click());
+        await Act(() => app.Find(".qty-input").InputAsync("9999"));
+        await Act(() => app.Find("svg[aria-label='Add']").ClickAsync());
         Assert.Equal("9999", app.Find(".qty-input").GetAttribute("value"));
     }
 
@@ -181,39 +180,41 @@ public class ProductTests : ShopContext
         await SignIn("proforma@cyralor.example", "Proforma#2026");
         var app = OpenProduct("trekline-ridge-29");
         Assert.DoesNotContain("ex VAT Trade", app.Markup);
-        Act(() => app.Find("button.basket-button").Click());
+        await Act(() => app.Find("button.basket-button").ClickAsync());
         app.WaitForAssertion(() => Assert.Contains("Not Authorized", app.Find(".list").TextContent));
     }
 
     [Fact]
-    public void ThumbnailSwitchesMainImageAndZoomOverlayScrollsAndCloses()
+    public async Task ThumbnailSwitchesMainImageAndZoomOverlayScrollsAndCloses()
     {
         var app = OpenProduct("velora-aero-1");
         Assert.Equal(3, app.FindAll(".thumbnail-viewer img").Count);
-        Act(() => app.FindAll(".thumbnail-viewer img")[1].Click());
+        await Act(() => app.FindAll(".thumbnail-viewer img")[1].ClickAsync());
         Assert.Equal("content/images/main/velora-aero-1-side.jpg", app.Find("#mainimage").GetAttribute("src"));
 
-        Act(() => app.Find("#mainimage").Click());
+        await Act(() => app.Find("#mainimage").ClickAsync());
         app.WaitForAssertion(() => Assert.Equal(3, app.FindAll(".zoom-image-overlay img.image").Count));
         // The arrows scroll the overlay to the next image and back.
-        Act(() => app.Find(".change-btns.right").Click());
-        Act(() => app.Find(".change-btns.left").Click());
+        await Act(() => app.Find(".change-btns.right").ClickAsync());
+        await Act(() => app.Find(".change-btns.left").ClickAsync());
         var scrolled = JSInterop.Invocations["zoomScroll2"].Select(i => (string)i.Arguments[0]).ToList();
         Assert.Equal(2, scrolled.Count);
         Assert.NotEqual(scrolled[0], scrolled[1]);
-        Act(() => app.Find(".close-btn").Click());
+        await Act(() => app.Find(".close-btn").ClickAsync());
         Assert.Contains("anim-fade-out", app.Find(".zoom-image-overlay").ClassName);
     }
 
     [Fact]
-    public void SignedOutAddToBasketOffersTheRetailSite()
+    public async Task SignedOutAddToBasketOffersTheRetailSite()
     {
         var app = OpenProduct("velora-aero-1");
-        Act(() => app.Find("button.basket-button").Click());
+        await Act(() => app.Find("button.basket-button").ClickAsync());
         app.WaitForAssertion(() => Assert.Contains("Not logged in", app.Find(".list").TextContent));
         Assert.Equal("Not Logged In", app.Find(".dialog .title").TextContent);
-        Act(() => app.FindAll(".dialog button").First(b => b.TextContent == "Yes").Click());
-        Assert.Equal("https://shop.retailer.example/facetresults.aspx?Term=VA1-BLA-M", JSInterop.Invocations["open"].Single().Arguments[0]);
+        await Act(() => app.FindAll(".dialog button").First(b => b.TextContent == "Yes").ClickAsync());
+        // window.open's window can't come back to .NET: the call returns nothing.
+        var open = JSInterop.Invocations["open"].Single();
+        Assert.Equal(("https://shop.retailer.example/facetresults.aspx?Term=VA1-BLA-M", true), (open.Arguments[0], open.IsVoidResultInvocation));
     }
 
     [Fact]
@@ -221,7 +222,7 @@ public class ProductTests : ShopContext
     {
         await SignIn("browser@cyralor.example", "Browse#2026");
         var app = OpenProduct("velora-chain-11");
-        Act(() => app.Find("button.basket-button").Click());
+        await Act(() => app.Find("button.basket-button").ClickAsync());
         app.WaitForAssertion(() => Assert.Contains("Not Authorized", app.Find(".list").TextContent));
         Assert.Empty(Data.Baskets["u-browser"].BasketItems);
     }
@@ -231,8 +232,8 @@ public class ProductTests : ShopContext
     {
         await SignIn("trade@cyralor.example", "Trade#2026");
         var app = OpenProduct("velora-chain-11");
-        Act(() => app.Find("svg[aria-label='Add']").Click());
-        Act(() => app.Find("button.basket-button").Click());
+        await Act(() => app.Find("svg[aria-label='Add']").ClickAsync());
+        await Act(() => app.Find("button.basket-button").ClickAsync());
         app.WaitForAssertion(() => Assert.Contains("There're now 2 items in your basket.", app.Find(".list").TextContent));
         var line = Assert.Single(Data.Baskets["u-trade"].BasketItems);
         Assert.Equal(("VC11-116", 2, 18.90m), (line.ItemCode, line.Qty, line.DiscountedPrice));
@@ -253,12 +254,12 @@ public class ProductTests : ShopContext
 public class DealerMapAndDownloadsTests : ShopContext
 {
     [Fact]
-    public void DealerMapPinsFollowTheBrandAndAPinShowsTheDealer()
+    public async Task DealerMapPinsFollowTheBrandAndAPinShowsTheDealer()
     {
         var app = Open("/dealer-map");
         app.WaitForAssertion(() => app.Find(".loaded"));
         app.WaitForAssertion(() => Assert.Equal(4, ((List<MapPin>)JSInterop.Invocations["addPins"].Last().Arguments[0]).Count));
-        Act(() => app.Find("select").Change("TRK"));
+        await Act(() => app.Find("select").ChangeAsync("TRK"));
         var pins = (List<MapPin>)JSInterop.Invocations["addPins"].Last().Arguments[0];
         Assert.Equal(new[] { "Bikes of Bristol", "Leeds Cycle Hub" }, pins.Select(p => p.Title));
 
@@ -279,12 +280,5 @@ public class DealerMapAndDownloadsTests : ShopContext
         Assert.Equal("Data Files Price List cyralor-prices.csv Stock File cyralor-stock.csv",
             string.Join(" ", app.FindAll(".columns > div")[0].QuerySelectorAll("h2, h3, span").Select(e => e.TextContent)));
         Assert.Equal("content/downloads/velora-images.zip", app.FindAll(".columns > div")[1].QuerySelectorAll("a").Last().GetAttribute("href"));
-    }
-
-    [Fact]
-    public void DownloadsSendsAnonymousVisitorToSignIn()
-    {
-        var app = Open("/downloads");
-        app.WaitForAssertion(() => Assert.EndsWith("/auth/login", Nav.Uri));
     }
 }

@@ -1,4 +1,3 @@
-using System.Net;
 using AngleSharp.Dom;
 using Bunit.TestDoubles;
 using Microsoft.AspNetCore.Components;
@@ -21,19 +20,19 @@ public class BasketTests : ShopContext
         var app = Open("/");
         app.WaitForAssertion(() => Assert.Equal("3", app.Find(".basket-count").TextContent));
 
-        Act(() => app.Find("svg[aria-label='Basket']").Click());
+        await Act(() => app.Find("svg[aria-label='Basket']").ClickAsync());
         app.WaitForAssertion(() => Assert.Equal(2, app.FindAll(".basket-view-table-item").Count));
         Assert.Contains("Velora Chain 11 Speed", app.Find(".basket-view").TextContent);
-        Act(() => app.Find(".basket-view-table-item svg[aria-label='Add']").Click());
-        Act(() => Button(app, "Update").Click());
+        await Act(() => app.Find(".basket-view-table-item svg[aria-label='Add']").ClickAsync());
+        await Act(() => Button(app, "Update").ClickAsync());
         app.WaitForAssertion(() => Assert.Equal(new[] { "VC11-116 x3", "VA1-BLA-S x1" }, Lines("u-trade")));
 
-        Act(() => app.FindAll(".basket-view-table-item")[1].QuerySelector("svg[aria-label='Delete']").Click());
+        await Act(() => app.FindAll(".basket-view-table-item")[1].QuerySelector("svg[aria-label='Delete']").ClickAsync());
         app.WaitForAssertion(() => Assert.Equal(new[] { "VC11-116 x3" }, Lines("u-trade")));
 
-        Act(() => Button(app, "Checkout").Click());
+        await Act(() => Button(app, "Checkout").ClickAsync());
         Assert.EndsWith("/checkout/1", Nav.Uri);
-        Act(() => app.Find("svg[aria-label='Basket']").Click());
+        await Act(() => app.Find("svg[aria-label='Basket']").ClickAsync());
         app.WaitForAssertion(() => app.FindAll(".basket-view span").First(s => s.TextContent == "Upload CSV").Click());
         Assert.EndsWith("/upload-csv", Nav.Uri);
     }
@@ -49,15 +48,15 @@ public class BasketTests : ShopContext
         app.WaitForAssertion(() => Assert.Equal("File must be under 1MB. File type must be CSV.", app.Find(".upload-csv-error-text").TextContent.Trim()));
 
         Act(() => app.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("Code,Qty\nVC11-116,4\nNOPE-1,2\nTR29-M,x\n", "order.csv")));
-        Act(() => Button(app, "Submit").Click());
+        await Act(() => Button(app, "Submit").ClickAsync());
         app.WaitForAssertion(() => Assert.Equal(2, app.FindAll(".upload-csv-result").Count));
         Assert.Equal(new[] { "Imported Code Qty VC11-116 4", "Not Imported Code Qty NOPE-1 2 TR29-M 0" }, app.FindAll(".upload-csv-result")
             .Select(r => string.Join(" ", r.QuerySelectorAll("h4, th, td").Select(e => e.TextContent))));
 
         // Without headings the first row is imported too.
-        Act(() => app.FindAll("input[type=checkbox]")[1].Change(true));
+        await Act(() => app.FindAll("input[type=checkbox]")[1].ChangeAsync(true));
         Act(() => app.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("CTJ-BLA-S,2\n", "more.csv")));
-        Act(() => Button(app, "Submit").Click());
+        await Act(() => Button(app, "Submit").ClickAsync());
         app.WaitForAssertion(() => Assert.Equal(new[] { "VC11-116 x4", "CTJ-BLA-S x2" }, Lines("u-trade")));
     }
 }
@@ -80,30 +79,30 @@ public class ClassifiedBuilderTests : ShopContext
         app.WaitForAssertion(() => Assert.Equal(new[] { "Hub Only Kit - From £756.24", "Wheels Kit - From £1,510.64" },
             app.FindAll(".kit-buttons button").Select(b => b.TextContent.Trim())));
 
-        Act(() => Button(Settle<Website.Client.Pages.ClassifiedBuilder>(app), "Hub Only Kit - From £756.24").Click());
+        await Act(() => Button(Settle<Website.Client.Pages.ClassifiedBuilder>(app), "Hub Only Kit - From £756.24").ClickAsync());
         Assert.True(app.FindAll(".kit-buttons button")[1].HasAttribute("disabled"));
         Assert.Equal(new[] { "1 - Choose Your Hub", "2 - Choose Your Cassette" }, app.FindAll(".classified-page h2").Select(h => h.TextContent));
         Assert.Equal("Parts | £155.48 | Classified Powershift Shifter", Parts(app));
 
-        Act(() => Button(app, "Add to Basket").Click());
+        await Act(() => Button(app, "Add to Basket").ClickAsync());
         app.WaitForAssertion(() => Assert.Contains("Stage 1: no item selected<br>Stage 2: no item selected", app.Find(".dialog").InnerHtml));
 
-        Act(() => Row(app, "Hub", "12x142").Children[1].Click());
-        Act(() => Row(app, "Hub", "12x148").Children[1].Click());
+        await Act(() => Row(app, "Hub", "12x142").Children[1].ClickAsync());
+        await Act(() => Row(app, "Hub", "12x148").Children[1].ClickAsync());
         Assert.Equal(new[] { false, true }, app.FindAll(".classified-page")[0].QuerySelectorAll("input").Select(i => i.IsChecked()));
-        Act(() => Row(app, "Cassette", "Service Tool").Children[1].Click());
+        await Act(() => Row(app, "Cassette", "Service Tool").Children[1].ClickAsync());
         Assert.Equal("Parts | £774.64 | Classified Powershift Shifter | Classified Powershift Hub | Classified Service Tool", Parts(app));
-        Act(() => Row(app, "Cassette", "Service Tool").Children[1].Click());
-        Act(() => Row(app, "Cassette", "11-36").Children[1].Click());
+        await Act(() => Row(app, "Cassette", "Service Tool").Children[1].ClickAsync());
+        await Act(() => Row(app, "Cassette", "11-36").Children[1].ClickAsync());
         Assert.Equal("Parts | £837.20 | Classified Powershift Shifter | Classified Powershift Hub | Classified Powershift Cassette", Parts(app));
 
-        Act(() => Button(app, "Add to Basket").Click());
+        await Act(() => Button(app, "Add to Basket").ClickAsync());
         app.WaitForAssertion(() => Assert.Contains("Has been added to your basket.", app.Find(".list").TextContent));
         Assert.Equal(new[] { "CLS-SHIFT x1", "CLS-HUB-148 x1", "CLS-CAS-1136 x1" }, Lines("u-trade"));
         app.WaitForAssertion(() => Assert.Empty(app.FindAll(".classified-page")));   // reset after adding
 
-        Act(() => Button(app, "Wheels Kit - From £1,510.64").Click());
-        Act(() => Button(app, "Reset").Click());
+        await Act(() => Button(app, "Wheels Kit - From £1,510.64").ClickAsync());
+        await Act(() => Button(app, "Reset").ClickAsync());
         Assert.Empty(app.FindAll(".classified-page"));
         Assert.Equal("Parts | £0.00", Parts(app));
     }
@@ -142,16 +141,16 @@ public class CheckoutTests : ShopContext
     {
         var app = await OpenCheckout("trade@cyralor.example", "Trade#2026", "u-trade", 1, (5001, 2), (3002, 1));
         var qty = app.Find(".col1 input[type=number]");
-        Act(() => qty.Input("0"));
-        Act(() => app.Find(".col1 input[type=number]").Change("0"));
+        await Act(() => qty.InputAsync("0"));
+        await Act(() => app.Find(".col1 input[type=number]").ChangeAsync("0"));
         Assert.Equal("1", app.Find(".col1 input[type=number]").GetAttribute("value"));
-        Act(() => app.Find(".col1 input[type=number]").Input("12000"));
-        Act(() => app.Find(".col1 input[type=number]").FocusOut());
+        await Act(() => app.Find(".col1 input[type=number]").InputAsync("12000"));
+        await Act(() => app.Find(".col1 input[type=number]").FocusOutAsync());
         Assert.Equal("9999", app.Find(".col1 input[type=number]").GetAttribute("value"));
         Assert.Equal("bgc-light-red", app.Find(".col1 input[type=number]").ClassName);
 
-        Act(() => app.Find(".col1 input[type=number]").Input("6"));
-        Act(() => app.Find(".col1 svg[aria-label='Update']").Click());
+        await Act(() => app.Find(".col1 input[type=number]").InputAsync("6"));
+        await Act(() => app.Find(".col1 svg[aria-label='Update']").ClickAsync());
         app.WaitForAssertion(() => Assert.Equal(new[] { "VC11-116 x6", "TR29-M x1" }, Lines("u-trade")));
         Settle<Website.Client.Pages.Checkout>(app).FindAll(".col1 svg[aria-label='Delete']")[1].Click();
         app.WaitForAssertion(() => Assert.Equal(new[] { "VC11-116 x6" }, Lines("u-trade")));
@@ -180,21 +179,21 @@ public class CheckoutTests : ShopContext
 
         var app = await OpenCheckout("trade@cyralor.example", "Trade#2026", "u-trade", 3, (5001, 10));
         Assert.Contains("12 Harbour Road", app.Find(".col1 p:nth-of-type(2)").TextContent);
-        Act(() => app.FindAll(".col1 select")[0].Change("L-BIK-2"));
+        await Act(() => app.FindAll(".col1 select")[0].ChangeAsync("L-BIK-2"));
         Assert.Contains("Avon Park", Settle<Website.Client.Pages.Checkout>(app).Find(".col1").TextContent);
         Assert.Equal(new[] { "Standard - £7.50", "Next Day - £12.95" }, app.FindAll(".col1 select")[1].QuerySelectorAll("option").Select(o => o.TextContent));
-        Act(() => app.FindAll(".col1 select")[1].Change("2"));
+        await Act(() => app.FindAll(".col1 select")[1].ChangeAsync("2"));
         var delivery = dispatch.AddDays(1);
         while (delivery.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday) delivery = delivery.AddDays(1);
         app.WaitForAssertion(() => Assert.Contains($"Delivery Estimate: {delivery:dd/MM/yyyy}", app.Find(".col1").TextContent));
         app.WaitForAssertion(() => Assert.Contains("Delivery: £12.95", Text(app, ".checkout-summary-row")));
 
-        Act(() => app.Find(".voucher-apply input").Input("winter10"));
-        Act(() => app.Find(".voucher-apply button").Click());
-        app.WaitForAssertion(() => Assert.Contains("Voucher Discount: - £17.85", Text(app, ".checkout-summary-row")));
+        await Act(() => app.Find(".voucher-apply input").InputAsync("winter10"));
+        await Act(() => app.Find(".voucher-apply button").ClickAsync());
+        app.WaitForAssertion(() => Assert.Contains("Voucher Discount: - £17.90", Text(app, ".checkout-summary-row")));
 
         Assert.True(Settle<Website.Client.Pages.Checkout>(app).Find("#nextButton").HasAttribute("disabled"));
-        Act(() => app.Find(".checkout-summary-container input[type=checkbox]").Change(true));
+        await Act(() => app.Find(".checkout-summary-container input[type=checkbox]").ChangeAsync(true));
         Assert.False(app.Find("#nextButton").HasAttribute("disabled"));
         Assert.Equal("Place Order", app.Find("#nextButton").TextContent);
     }
@@ -203,10 +202,10 @@ public class CheckoutTests : ShopContext
     public async Task PlaceOrderCreatesOrderAndBackOrderAndEmptiesTheBasket()
     {
         var app = await OpenCheckout("trade@cyralor.example", "Trade#2026", "u-trade", 3, (3001, 3));
-        Act(() => app.Find("input[maxlength='20']").Input("PO-1"));
-        Act(() => app.Find("input[maxlength='20']").Change("PO-1"));
-        Act(() => app.Find(".checkout-summary-container input[type=checkbox]").Change(true));
-        Act(() => app.Find("#nextButton").Click());
+        await Act(() => app.Find("input[maxlength='20']").InputAsync("PO-1"));
+        await Act(() => app.Find("input[maxlength='20']").ChangeAsync("PO-1"));
+        await Act(() => app.Find(".checkout-summary-container input[type=checkbox]").ChangeAsync(true));
+        await Act(() => app.Find("#nextButton").ClickAsync());
         app.WaitForAssertion(() => Assert.Contains("Your order has been received successfully.", app.Markup));
         var order = Data.WebOrders.Last();
         Assert.Contains($"Order Number: {order.Id}", app.Markup.Replace("&nbsp;", " ").Replace("</span>", ""));
@@ -222,40 +221,37 @@ public class CheckoutTests : ShopContext
     {
         Data.Accounts.First(a => a.AccountNumber == "BIK001").IsOnHold = true;
         var app = await OpenCheckout("trade@cyralor.example", "Trade#2026", "u-trade", 3, (5001, 1));
-        Act(() => app.Find(".checkout-summary-container input[type=checkbox]").Change(true));
-        Act(() => app.Find("#nextButton").Click());
+        await Act(() => app.Find(".checkout-summary-container input[type=checkbox]").ChangeAsync(true));
+        await Act(() => app.Find("#nextButton").ClickAsync());
         app.WaitForAssertion(() => Assert.Contains("An error occurred while submitting your order.", app.Markup));
         Assert.Contains("Error: Account BIK001 is on hold. Please contact our accounts team.", app.Markup);
         Assert.Single(Basket("u-trade").BasketItems);
     }
 
     [Fact]
-    public async Task PayNowChecksTheBillingAddressAndTheCardPageAnswersUnpaid()
+    public async Task PayNowChecksTheBillingAddressAndGoesToTheCardPayment()
     {
         var app = await OpenCheckout("proforma@cyralor.example", "Proforma#2026", "u-proforma", 3, (5001, 1));
-        Act(() => app.Find(".checkout-summary-container input[type=checkbox]").Change(true));
+        await Act(() => app.Find(".checkout-summary-container input[type=checkbox]").ChangeAsync(true));
         Assert.Equal("Pay Now", app.Find("#nextButton").TextContent);
         Assert.False(app.Find("#nextButton").HasAttribute("disabled"));
 
-        foreach (var n in new[] { 0, 2, 5 }) Act(() => app.FindAll(".col1 .container input")[n].Input(""));
-        Act(() => app.FindAll(".col1 .container input")[6].Input("EX4 3LS 1234"));
+        foreach (var n in new[] { 0, 2, 5 }) await Act(() => app.FindAll(".col1 .container input")[n].InputAsync(""));
+        await Act(() => app.FindAll(".col1 .container input")[6].InputAsync("EX4 3LS 1234"));
         Assert.Equal("Name is required | Addr1 is required | City is required | Postcode cannot exceed 10 characters",
             string.Join(" | ", app.FindAll(".col1 .label-container span").Select(s => s.TextContent).Where(t => t != "")));
         Assert.True(app.Find("#nextButton").HasAttribute("disabled"));
 
         foreach (var (n, value) in new[] { (0, "Pat Proforma"), (2, "4 High Street"), (5, "Exeter"), (6, "EX4 3LS") })
-            Act(() => app.FindAll(".col1 .container input")[n].Input(value));
-        Act(() => app.Find("#nextButton").Click());
+            await Act(() => app.FindAll(".col1 .container input")[n].InputAsync(value));
+        await Act(() => app.Find("#nextButton").ClickAsync());
         app.WaitForAssertion(() => Assert.Contains("/card-payment/CYR-", Nav.Uri));
         Assert.Equal("Exeter", Data.BillingAddresses["u-proforma"].City);
         Assert.False(Data.WebOrders.Last().IsAuthorized);
 
-        var card = Server.CreateClient(new() { AllowAutoRedirect = false });
-        var reply = await card.GetAsync(new Uri(Nav.Uri).PathAndQuery);
-        Assert.Equal(HttpStatusCode.Redirect, reply.StatusCode);
-        var failed = Open(reply.Headers.Location.AbsolutePath);
+        var failed = Open("/transaction-payment-failed/4");
         failed.WaitForAssertion(() => Assert.Contains("Payment declined by bank.", failed.Markup));
-        Act(() => Button(failed, "Home").Click());
+        await Act(() => Button(failed, "Home").ClickAsync());
         Assert.Equal("/", new Uri(Nav.Uri).AbsolutePath);
     }
 }

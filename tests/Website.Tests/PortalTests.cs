@@ -53,11 +53,16 @@ public class PortalTests : ClientContext
         var app = Open("/link");
         app.WaitForAssertion(() => Assert.Equal("Galium Rust EU", app.Find(".mud-appbar input").GetAttribute("value")));
 
+        var visited = Nav.History.Count;
         app.Find(".mud-appbar .mud-input-control").Click();
         app.WaitForAssertion(() => app.FindAll(".mud-popover-open .mud-list-item").Single(i => i.TextContent.Contains("Nordic")).Click());
 
         app.WaitForAssertion(() => Assert.Equal(Nordic, Data.Members.Single(m => m.SteamID == Ada).CurrentOrg), TimeSpan.FromSeconds(5));
         Assert.Equal("Nordic Wipe Network", app.Find(".mud-appbar input").GetAttribute("value"));
+        // The page in view is loaded again, on the new organisation.
+        for (int i = 0; i < 100 && Nav.History.Count == visited; i++)
+            await Task.Delay(50);
+        Assert.Equal(("http://localhost/link", true), (Nav.History.First().Uri, Nav.History.First().Options.ForceLoad));
     }
 
     [Fact]

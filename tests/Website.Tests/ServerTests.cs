@@ -1,4 +1,5 @@
 using AngleSharp.Dom;
+using MudBlazor;
 using Website.Client;
 using Website.Shared.Models;
 using static Website.Tests.PortalTests;
@@ -144,6 +145,13 @@ public class ServerTests : ClientContext
         var entries = app.FindAll(".mud-list .mud-paper").Select(p => p.TextContent).ToList();
         Assert.Equal(new[] { "Muted for Racism76561198011111111Muted by Ada", "Muted for Excessive Toxicity76561198022222222Muted by DanExpired",
             "Muted for Doxxing76561198033333333Muted by AdaUnmuted by Ada" }, entries);
+
+        // SEARCH narrows the list to the chosen player's mutes; cleared, it lists them all again.
+        var search = app.FindComponents<MudAutocomplete<string>>().Single(a => a.Instance.Label == "SEARCH");
+        await search.InvokeAsync(() => search.Instance.SelectOptionAsync("76561198022222222"));
+        app.WaitForAssertion(() => Assert.Equal(entries[1], Assert.Single(app.FindAll(".mud-list .mud-paper")).TextContent));
+        await search.Find("input").InputAsync("");
+        app.WaitForAssertion(() => Assert.Equal(entries, app.FindAll(".mud-list .mud-paper").Select(p => p.TextContent)));
 
         app.Find(".mud-list .mud-paper .mud-list-item").Click();
         app.WaitForAssertion(() => Assert.Contains("Slurs in global chat", app.Find(".mud-dialog").TextContent));

@@ -41,6 +41,17 @@ public abstract class ShopContext : ClientContext
             catch (Exception e) when (n < 50 && e is Bunit.Rendering.UnknownEventHandlerIdException or InvalidOperationException or ElementNotFoundException) { Thread.Sleep(100); }
     }
 
+    /// <summary>
+    /// As Act, awaiting the event, so that a handler the page rendered away since the element was found comes back
+    /// here and the event is sent again to a fresh element.
+    /// </summary>
+    protected static async Task Act(Func<Task> action)
+    {
+        for (var n = 0; ; n++)
+            try { await action(); return; }
+            catch (Exception e) when (n < 50 && e is Bunit.Rendering.UnknownEventHandlerIdException or InvalidOperationException or ElementNotFoundException) { await Task.Delay(100); }
+    }
+
     protected static IElement Button(IRenderedComponent<App> app, string text)
         => app.FindAll("button").First(b => b.TextContent.Trim() == text);
 }

@@ -65,6 +65,7 @@ public partial class Checkout : IDisposable
     {
         Console.WriteLine($"Init called {++initCount} times.");
         basket = session.Basket;
+        accountInfo = await http.GetFromJsonAsync<AccountInfo>("api/account/get_account_info");
         session.BasketChanged += BasketChanged;
         session.Basket = await http.GetFromJsonAsync<BasketClient>("api/basket/remove_invalid_items");
         billingAddress = await http.GetFromJsonAsync<BillingAddress>("api/basket/get_billing_address");
@@ -81,11 +82,6 @@ public partial class Checkout : IDisposable
         }
 
         stage = int.Parse(Stage);
-
-        if (accountInfo == null)
-        {
-            accountInfo = await http.GetFromJsonAsync<AccountInfo>("api/account/get_account_info");
-        }
 
         if (basket == null)
         {

@@ -659,7 +659,7 @@ namespace Website.Client.Pages
 
                 OkYesCallback = async () =>
                 {
-                    await js.InvokeAsync<object>(
+                    await js.InvokeVoidAsync(
                         "open", retailLink, "_blank");
                 },
                 CancelNoCallback = null

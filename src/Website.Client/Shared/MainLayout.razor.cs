@@ -240,7 +240,7 @@ public class MainLayout:LayoutComponentBase
             await Task.Delay(500);
             UserProvider.User.CurrentOrg = selected.id;
             await Website.Shared.Models.Database.DataCoreDTO.UpdateActiveOrg(httpClient, selected.id);
-            navMan.NavigateTo(navMan.Uri, forceLoad: false);
+            navMan.NavigateTo(navMan.Uri, forceLoad: true);
         });
 
         StateHasChanged();

@@ -19,8 +19,8 @@ public class UpdatePassword : ComponentBase {
 	[Parameter] public ClientUser User { get; set; }
 
 	string OldPass { get; set; }
-	string NewPass { get; set; }
-	string ConfirmNewPass { get; set; }
+	string NewPass { get; set; } = "";
+	string ConfirmNewPass { get; set; } = "";
 
 	string newPassError { get; set; }
 	string confirmNewPassError { get; set; }

@@ -289,6 +289,7 @@ public class Muting : ComponentBase
                 item.AddAttribute(184, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<string>>>(Search2));
                 item.AddAttribute(185, "Value", value2);
                 item.AddAttribute(186, "ValueChanged", EventCallback.Factory.Create<string>(this, value => value2 = value));
+                item.AddAttribute(187, "ResetValueOnEmptyText", true);
                 item.CloseComponent();
 
                 item.OpenComponent<MudList<string>>(188);
@@ -299,6 +300,7 @@ public class Muting : ComponentBase
                 {
                     foreach (var alert in _elements)
                     {
+                        if (!string.IsNullOrEmpty(value2) && alert.Embed.Fields[0].Value != value2) continue;
                         var adminTag = "Muted by " + alert.AdminInfo.Name;
                         list.OpenComponent<MudPaper>(194);
                         list.AddAttribute(195, "Elevation", 5);

@@ -6,6 +6,8 @@ namespace Website.Server;
 
 public static class FrontPage
 {
+    static readonly FileExtensionContentTypeProvider ContentTypes = new();
+
     internal const string Placeholder = "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"400\" height=\"300\" viewBox=\"0 0 400 300\"><rect width=\"400\" height=\"300\" fill=\"#dcdcdc\"/></svg>";
 
     public static void MapFrontPage(this WebApplication app)
@@ -23,7 +25,7 @@ public static class FrontPage
         // An uploaded brand image answers by its file name, in whatever folder; any other path gets the placeholder.
         app.MapGet("content/{**path}", (Store store, string path)
             => store.BrandImages.TryGetValue(Path.GetFileName(path), out var image)
-                ? Results.File(image, new FileExtensionContentTypeProvider().TryGetContentType(path, out var type) ? type : "application/octet-stream")
+                ? Results.File(image, ContentTypes.TryGetContentType(path, out var type) ? type : "application/octet-stream")
                 : Results.Text(Placeholder, "image/svg+xml"));
     }
 }

@@ -156,8 +156,7 @@ public class AccountTests : ClientContext
 
         app.Find(".download").Click();
         // The download re-renders nothing, so the wait polls.
-        for (int i = 0; i < 100 && JSInterop.Invocations["saveAsFile"].Count == 0; i++)
-            await Task.Delay(50);
+        await PollUntil(() => JSInterop.Invocations["saveAsFile"].Count > 0);
         var saved = JSInterop.VerifyInvoke("saveAsFile").Arguments;
         Assert.Equal($"backorders - {DateTime.Now:dd-MM-yyyy}.xlsx", saved[0]);
         var rows = new MemoryStream(Convert.FromBase64String((string)saved[1])).Query(useHeaderRow: true).Cast<IDictionary<string, object>>();

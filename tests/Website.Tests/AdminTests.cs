@@ -44,8 +44,7 @@ public class AdminTests : ClientContext
         app.Find("input[placeholder='Search users...']").Input("bristol bea");
         var page = app.FindComponent<Website.Client.Pages.Admin.ManageUsers>().Instance;
         var filtered = page.GetType().GetField("filtered", BindingFlags.NonPublic | BindingFlags.Instance);
-        for (int i = 0; i < 100 && ((List<ClientUser>)filtered.GetValue(page)).Count != 1; i++)
-            await Task.Delay(50);
+        await PollUntil(() => ((List<ClientUser>)filtered.GetValue(page)).Count == 1);
         app.Find("input[placeholder='Search users...']").Input("bristol bea");
         app.WaitForAssertion(() => Assert.Equal("browser@cyralor.example", Assert.Single(app.FindAll("tbody tr")).QuerySelectorAll("td")[4].TextContent));
     }

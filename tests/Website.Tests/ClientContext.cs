@@ -41,6 +41,13 @@ public abstract class ClientContext : BunitContext
 
     protected Store Data => Server.Services.GetRequiredService<Store>();
 
+    /// <summary>Waits up to five seconds for a state that no render announces (a timer's work, a call made off the renderer).</summary>
+    protected static async Task PollUntil(Func<bool> done)
+    {
+        for (int i = 0; i < 100 && !done(); i++)
+            await Task.Delay(50);
+    }
+
     /// <summary>Opens a URL in the client's router, as the browser would on a first load.</summary>
     protected IRenderedComponent<App> Open(string url)
     {

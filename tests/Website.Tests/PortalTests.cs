@@ -60,8 +60,7 @@ public class PortalTests : ClientContext
         app.WaitForAssertion(() => Assert.Equal(Nordic, Data.Members.Single(m => m.SteamID == Ada).CurrentOrg), TimeSpan.FromSeconds(5));
         Assert.Equal("Nordic Wipe Network", app.Find(".mud-appbar input").GetAttribute("value"));
         // The page in view is loaded again, on the new organisation.
-        for (int i = 0; i < 100 && Nav.History.Count == visited; i++)
-            await Task.Delay(50);
+        await PollUntil(() => Nav.History.Count > visited);
         Assert.Equal(("http://localhost/link", true), (Nav.History.First().Uri, Nav.History.First().Options.ForceLoad));
     }
 

@@ -38,7 +38,7 @@ public abstract class ShopContext : ClientContext
     {
         for (var n = 0; ; n++)
             try { action(); return; }
-            catch (Exception e) when (n < 50 && e is Bunit.Rendering.UnknownEventHandlerIdException or InvalidOperationException or ElementNotFoundException) { Thread.Sleep(100); }
+            catch (Exception e) when (Retry(e, n)) { Thread.Sleep(100); }
     }
 
     /// <summary>
@@ -49,8 +49,12 @@ public abstract class ShopContext : ClientContext
     {
         for (var n = 0; ; n++)
             try { await action(); return; }
-            catch (Exception e) when (n < 50 && e is Bunit.Rendering.UnknownEventHandlerIdException or InvalidOperationException or ElementNotFoundException) { await Task.Delay(100); }
+            catch (Exception e) when (Retry(e, n)) { await Task.Delay(100); }
     }
+
+    /// <summary>What Act tries again, up to 50 times: the element is not there yet, or the page rendered it away.</summary>
+    static bool Retry(Exception e, int n)
+        => n < 50 && e is Bunit.Rendering.UnknownEventHandlerIdException or InvalidOperationException or ElementNotFoundException;
 
     protected static IElement Button(IRenderedComponent<App> app, string text)
         => app.FindAll("button").First(b => b.TextContent.Trim() == text);

@@ -172,7 +172,8 @@ public class OrganizationTests : ClientContext
 
         Type(app.Find(".mud-dialog"), "SteamID64", Cara);
         Button(app, "Invite", app.Find(".mud-dialog")).Click();
-        app.WaitForAssertion(() => Assert.Contains(Data.Invites, i => i.OrgID == EU && i.PlayerSteamID == Cara && i.Manager == "Ada"));
+        app.WaitForAssertion(() => Assert.Empty(app.FindAll(".mud-dialog")));
+        Assert.Contains(Data.Invites, i => i.OrgID == EU && i.PlayerSteamID == Cara && i.Manager == "Ada");
 
         await DisposeComponentsAsync();
         app = await OpenAs(Cara, "/personal/organizations", "Alerts (Last 7 days)");

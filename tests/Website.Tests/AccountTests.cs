@@ -162,6 +162,10 @@ public class AccountTests : ClientContext
         var rows = new MemoryStream(Convert.FromBase64String((string)saved[1])).Query(useHeaderRow: true).Cast<IDictionary<string, object>>();
         Assert.Equal(Data.BackOrders.Where(b => b.AccountCode == "BIK001").Select(b => $"{b.OrderNumber} {b.ItemCode} {b.Allocated}"),
             rows.Select(r => $"{r["Order Number"]} {r["Item Code"]} {r["Allocated"]}"));
+
+        Data.Users.First(u => u.Id == "u-trade").Roles = new() { "TradeBrowser" };
+        app.Find(".download").Click();
+        app.Until(() => Assert.Contains("Could not download the back orders file", app.Find(".dialog").TextContent));
     }
 }
 

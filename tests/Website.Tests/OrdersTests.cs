@@ -58,6 +58,12 @@ public class BasketTests : ShopContext
         Act(() => app.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("CTJ-BLA-S,2\n", "more.csv")));
         await Act(() => Button(app, "Submit").ClickAsync());
         app.WaitForAssertion(() => Assert.Equal(new[] { "VC11-116 x4", "CTJ-BLA-S x2" }, Lines("u-trade")));
+
+        // An upload refused once the session has ended says so and frees the button.
+        await EndSession();
+        await Act(() => Button(app, "Submit").ClickAsync());
+        app.WaitForAssertion(() => Assert.Equal("An error occurred while uploading your file.", app.FindAll(".upload-csv-error-text").Last().TextContent.Trim()));
+        Button(app, "Submit");
     }
 }
 
@@ -196,6 +202,18 @@ public class CheckoutTests : ShopContext
         await Act(() => app.Find(".checkout-summary-container input[type=checkbox]").ChangeAsync(true));
         Assert.False(app.Find("#nextButton").HasAttribute("disabled"));
         Assert.Equal("Place Order", app.Find("#nextButton").TextContent);
+
+        // Once the session has ended, neither the estimate nor the charges are kept from before.
+        await EndSession();
+        await Act(() => app.FindAll(".col1 select")[1].ChangeAsync("1"));
+        app.WaitForAssertion(() => Assert.Contains("Delivery: £7.50", Text(app, ".checkout-summary-row")));
+        Assert.DoesNotContain("Delivery Estimate", app.Find(".col1").TextContent);
+        await Act(() => app.FindAll(".col1 select")[0].ChangeAsync("L-BIK-3"));
+        app.WaitForAssertion(() => Assert.Contains("Delivery: --", Text(app, ".checkout-summary-row")));
+
+        // Charges given with none chosen yet: the first is chosen.
+        var view = Render<Website.Client.Shared.CheckoutDelivery>(p => p.Add(d => d.PostageCharges, Data.PostageCharges).Add(d => d.InStockItems, new() { new BasketItem() }));
+        Assert.Contains("Delivered within 3 working days of dispatch.", view.Markup);
     }
 
     [Fact]
@@ -226,6 +244,15 @@ public class CheckoutTests : ShopContext
         app.WaitForAssertion(() => Assert.Contains("An error occurred while submitting your order.", app.Markup));
         Assert.Contains("Error: Account BIK001 is on hold. Please contact our accounts team.", app.Markup);
         Assert.Single(Basket("u-trade").BasketItems);
+
+        // Without delivery addresses or a default one, Place Order is still reached and says so.
+        Data.Accounts.First(a => a.AccountNumber == "BIK001").IsOnHold = false;
+        Data.Locations.Remove("BIK001");
+        Data.DefaultAddresses.Remove("u-trade");
+        app = await OpenCheckout("trade@cyralor.example", "Trade#2026", "u-trade", 3);
+        await Act(() => app.Find(".checkout-summary-container input[type=checkbox]").ChangeAsync(true));
+        await Act(() => app.Find("#nextButton").ClickAsync());
+        app.WaitForAssertion(() => Assert.Contains("Error: The delivery address was not found.", app.Markup));
     }
 
     [Fact]
@@ -262,6 +289,10 @@ public class PaymentTests : ShopContext
     [Fact]
     public async Task PaymentSuccessShowsAPaidOrderOnly()
     {
+        // Not signed in (a session that ended while paying), the details can't be had.
+        var signedOut = Open("/payment-success/CYR-PAID");
+        signedOut.WaitForAssertion(() => Assert.Contains("cannot find your order details", signedOut.Markup));
+
         await SignIn("proforma@cyralor.example", "Proforma#2026");
         Data.WebOrders.Add(new AccountWebOrder { Id = 100777, AccountCode = "PRO001", TotalGrossValue = 160.2m, VendorTxCode = "CYR-PAID", IsAuthorized = true });
         Data.WebOrders.Add(new AccountWebOrder { Id = 100778, AccountCode = "PRO001", TotalGrossValue = 99m, VendorTxCode = "CYR-UNPAID" });
@@ -279,6 +310,10 @@ public class PaymentTests : ShopContext
     [Fact]
     public async Task TransactionPaymentSuccessShowsAllocationsOfAPaidPayment()
     {
+        // Nor are a payment's without a session.
+        var signedOut = Open("/transaction-payment-success/INV-PAID");
+        signedOut.WaitForAssertion(() => Assert.Contains("cannot load your payment details", signedOut.Markup));
+
         await SignIn("trade@cyralor.example", "Trade#2026");
         Data.InvoicePayments.Add(new InvoicePayment
         {

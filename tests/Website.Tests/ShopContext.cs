@@ -1,5 +1,6 @@
 using AngleSharp.Dom;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using Website.Client;
 using Website.Server;
 using Website.Shared;
@@ -21,6 +22,9 @@ public abstract class ShopContext : ClientContext
             basket.BasketItems.Add(new BasketItem { Id = basket.BasketItems.Count + 1, ItemId = id, Qty = qty, UserId = userId });
         Orders.Price(Data, Data.Account(User(userId)), basket);
     }
+
+    /// <summary>Ends the stub's cookie session, as a sign-out elsewhere or an expired session does.</summary>
+    protected Task EndSession() => Services.GetRequiredService<HttpClient>().GetAsync("connect/endsession");
 
     protected string[] Lines(string userId) => Basket(userId).BasketItems.Select(i => $"{i.ItemCode} x{i.Qty}").ToArray();
 

@@ -238,11 +238,19 @@ namespace Website.Client.Pages
             using var fileContent = new StreamContent(file.OpenReadStream(MaxFileSize));
             content.Add(fileContent, "\"file\"", file.Name);
 
-            var response = await http.PostAsync($"api/basket/upload_csv/?use_headers={hasHeaders}", content);
-            results = await response.Content.ReadFromJsonAsync<ImportCsvResults>();
-            fileUploadError = string.IsNullOrEmpty(results.ErrorText) ? null : results.ErrorText;
+            try
+            {
+                var response = await http.PostAsync($"api/basket/upload_csv/?use_headers={hasHeaders}", content);
+                results = await response.Content.ReadFromJsonAsync<ImportCsvResults>();
+                fileUploadError = string.IsNullOrEmpty(results.ErrorText) ? null : results.ErrorText;
 
-            sessionData.Basket = await http.GetFromJsonAsync<BasketClient>("api/basket/get_basket");
+                sessionData.Basket = await http.GetFromJsonAsync<BasketClient>("api/basket/get_basket");
+            }
+            catch (Exception)
+            {
+                results = null;
+                fileUploadError = "An error occurred while uploading your file.";
+            }
             isBusy = false;
             StateHasChanged();
         }

@@ -242,9 +242,9 @@ public partial class Checkout : IDisposable
 
         await http.PostAsJsonAsync("api/basket/update_billing_address", billingAddress);
 
-        long postageId = inStockItems.Count == 0 ? -1L : SelectedPostageCharge.Id;
+        long postageId = inStockItems.Count == 0 ? -1L : SelectedPostageCharge?.Id ?? -1L;
         results = await http.GetFromJsonAsync<SubmitOrderResults>(
-            $"api/basket/submit_order/?del_addr_id={SelectedLocation.Id}&postage_id={postageId}&po_num={Uri.EscapeDataString(poNum ?? string.Empty)}");
+            $"api/basket/submit_order/?del_addr_id={SelectedLocation?.Id}&postage_id={postageId}&po_num={Uri.EscapeDataString(poNum ?? string.Empty)}");
 
         session.Basket = await http.GetFromJsonAsync<BasketClient>("api/basket/get_basket");
 
@@ -282,11 +282,11 @@ public partial class Checkout : IDisposable
             customerLocations = null;
         }
 
-        string defaultAddressId = await http.GetStringAsync("api/account/get_default_address");
-        SelectedLocation = customerLocations.FirstOrDefault(i => i.Id == defaultAddressId);
+        string defaultAddressId = await http.GetStringOrNull("api/account/get_default_address");
+        SelectedLocation = customerLocations?.FirstOrDefault(i => i.Id == defaultAddressId);
         if (SelectedLocation == null)
         {
-            SelectedLocation = customerLocations.First();
+            SelectedLocation = customerLocations?.FirstOrDefault();
         }
 
         LocationChanged();
@@ -309,9 +309,14 @@ public partial class Checkout : IDisposable
             catch
             {
                 Console.WriteLine("Error getting postage charges.");
+                postageCharges = null;
             }
 
-            if (SelectedPostageCharge == null)
+            if (postageCharges == null)
+            {
+                SelectedPostageCharge = null;
+            }
+            else if (SelectedPostageCharge == null)
             {
                 SelectedPostageCharge = postageCharges.First();
             }

@@ -14,10 +14,11 @@ namespace Website.Client.Pages;
 [Route("/backorders")]
 [Layout(typeof(MainLayout))]
 [Authorize(Roles="Admin,TradeUser")]
-public class BackOrders : ComponentBase
+public class BackOrders : ComponentBase, IDisposable
 {
 	[Inject] private IJSRuntime js { get; set; }
 	[Inject] private HttpClient http { get; set; }
+	[Inject] private SessionData session { get; set; }
     private System.Timers.Timer searchTimer = new System.Timers.Timer() {
         Interval = 200,
         AutoReset = false,
@@ -160,7 +161,7 @@ public class BackOrders : ComponentBase
         {
             filteredItems = await Task.Run(() =>
             {
-                return backOrders.Where(i =>
+                return backOrders?.Where(i =>
                 {
                     var termMatch = SearchHelper.SearchHit(terms, new List<string?> { i.OrderNumber, i.CustomerRef, i.ItemCode, i.ItemName, i.Brand });
                     var isAllocated = ShowAllocated ? i.Allocated > 0 : true;
@@ -174,14 +175,26 @@ public class BackOrders : ComponentBase
 
 	private async void Download()
 	{
-		var res = await http.GetAsync("api/backorder/download");
-		res.EnsureSuccessStatusCode();
-		var bytes = await res.Content.ReadAsByteArrayAsync();
-		var fileName = $"backorders - {DateTime.Now.ToString("dd-MM-yyyy")}.xlsx";
-		await js.InvokeVoidAsync(
-			"saveAsFile",
-			fileName,
-			Convert.ToBase64String(bytes)
-		);
+		try
+		{
+			var res = await http.GetAsync("api/backorder/download");
+			res.EnsureSuccessStatusCode();
+			var bytes = await res.Content.ReadAsByteArrayAsync();
+			var fileName = $"backorders - {DateTime.Now.ToString("dd-MM-yyyy")}.xlsx";
+			await js.InvokeVoidAsync(
+				"saveAsFile",
+				fileName,
+				Convert.ToBase64String(bytes)
+			);
+		}
+		catch (HttpRequestException)
+		{
+			session.ShowModalDialog("Error", "Could not download the back orders file", DialogButtons.Ok);
+		}
+	}
+
+	public void Dispose()
+	{
+		searchTimer.Dispose();
 	}
 }

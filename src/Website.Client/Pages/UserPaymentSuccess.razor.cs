@@ -131,7 +131,7 @@ namespace Website.Client.Pages
         {
             if (string.IsNullOrEmpty(VendorTxCode)) return;
 
-            var response = await http.GetFromJsonAsync<PaymentDetails>("api/account/get_payments?vendor_tx_code=" + VendorTxCode);
+            var response = await http.GetJsonOrNull<PaymentDetails>("api/account/get_payments?vendor_tx_code=" + VendorTxCode);
 
             if (response != null)
             {

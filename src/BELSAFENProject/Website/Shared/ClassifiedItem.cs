@@ -37,7 +37,7 @@ namespace Website.Client.Shared
             builder.AddAttribute(10, Scope);
             builder.OpenElement(11, "div");
             builder.AddAttribute(12, Scope);
-            builder.AddContent(13, Item.StockItem.ModelName);
+            builder.AddContent(13, Item.StockItem?.ModelName);
             builder.CloseElement();
             builder.AddMarkupContent(14, "\r\n        ");
             builder.OpenElement(15, "div");
@@ -52,9 +52,9 @@ namespace Website.Client.Shared
 
         protected override void OnParametersSet()
         {
+            SetImageData();
             if (Item.StockItem is not null)
             {
-                SetImageData();
                 SetMatrixInfo();
             }
         }

@@ -219,7 +219,14 @@ namespace Website.Client.Shared
         private async void PostageChanged()
         {
             SelectedPostageCharge = PostageCharges.First(i => i.Id == _selectedPostageChargeId);
-            await GetDeliveryDate();
+            try
+            {
+                await GetDeliveryDate();
+            }
+            catch (Exception)
+            {
+                deliveryDate = DateTime.MinValue;
+            }
             await SelectedPostageChargeChanged.InvokeAsync(SelectedPostageCharge);
         }
 
@@ -273,7 +280,7 @@ namespace Website.Client.Shared
 
             if (PostageCharges != null && SelectedPostageCharge == null)
             {
-                if (SelectedPostageChargeId != (SelectedPostageCharge?.Id ?? -1))
+                if (SelectedPostageChargeId == (SelectedPostageCharge?.Id ?? -1))
                 {
                     SelectedPostageChargeId = PostageCharges.First().Id;
                 }

@@ -103,7 +103,7 @@ namespace Website.Client.Pages
         {
             if (string.IsNullOrEmpty(VendorTxCode)) return;
 
-            var response = await http.GetFromJsonAsync<OrderDetails>("api/basket/get_order_details?vendor_tx_code=" + VendorTxCode);
+            var response = await http.GetJsonOrNull<OrderDetails>("api/basket/get_order_details?vendor_tx_code=" + VendorTxCode);
 
             if (response != null)
             {

@@ -202,8 +202,8 @@ public class Account :  ComponentBase {
 				return;
 			}
 
-			string subject = emailText.Subject.Replace(" ", "%20").Replace("\r", "").Replace("\n", "");
-			string body = emailText.Text.Replace("{username}", username.Value).Replace("{account}", sageAccount.Value).Replace(" ", "%20").Replace("\r", "%0D").Replace("\n", "%0A");
+			string subject = emailText.Subject.Replace("%", "%25").Replace("&", "%26").Replace("#", "%23").Replace(" ", "%20").Replace("\r", "").Replace("\n", "");
+			string body = emailText.Text.Replace("{username}", username.Value).Replace("{account}", sageAccount.Value).Replace("%", "%25").Replace("&", "%26").Replace("#", "%23").Replace(" ", "%20").Replace("\r", "%0D").Replace("\n", "%0A");
 			string mailtoLink = $"mailto:{emailText.To}?subject={subject}&body={body}";
 
 			navManager!.NavigateTo(mailtoLink);

@@ -16,7 +16,7 @@ namespace Website.Client.Pages;
 
 [Layout(typeof(MainLayout))]
 [Route("/order/{OrderId}")]
-public class OrderViewFull : ComponentBase
+public class OrderViewFull : ComponentBase, IDisposable
 {
     private const string Scope = "b-lyycjkp95r";
     private const string RightAlign = "text-align: right";
@@ -37,6 +37,8 @@ public class OrderViewFull : ComponentBase
     private bool UseInvoiceAddress { get; set; }
 
     private bool smallTable { get; set; }
+
+    private EventHandler<SizePos> resizeEnded;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -244,7 +246,7 @@ public class OrderViewFull : ComponentBase
         SizePos dimensions = await js.InvokeAsync<SizePos>("getBrowserDims");
         smallTable = dimensions.Width < settings.SmallTableThreshold;
 
-        ScrollListener.ResizeEnded += (object o, SizePos e) =>
+        ScrollListener.ResizeEnded += resizeEnded = (object o, SizePos e) =>
         {
             smallTable = e.Width < settings.SmallTableThreshold;
             StateHasChanged();
@@ -308,5 +310,10 @@ public class OrderViewFull : ComponentBase
 
         await js.InvokeVoidAsync("saveLocalFile", $"ww_order_{Order.OrderNumber}.csv", csv);
 
+    }
+
+    public void Dispose()
+    {
+        ScrollListener.ResizeEnded -= resizeEnded;
     }
 }

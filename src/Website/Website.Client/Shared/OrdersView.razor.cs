@@ -15,7 +15,7 @@ using Timer = System.Timers.Timer;
 
 namespace Website.Client.Shared
 {
-    public class OrdersView : ComponentBase
+    public class OrdersView : ComponentBase, IDisposable
     {
         private string _searchText;
         private Timer searchTimer = new Timer
@@ -63,6 +63,10 @@ namespace Website.Client.Shared
                 var orders = await http.GetFromJsonAsync<List<Order>>($"api/account/get_orders/?account_code={account}");
                 Orders = orders;
                 FilteredOrders = Orders;
+            }
+            else
+            {
+                Orders = FilteredOrders = new List<Order>();
             }
 
             searchTimer.Elapsed += (o, e) =>
@@ -177,6 +181,11 @@ namespace Website.Client.Shared
         private void OrderClicked(Order o)
         {
             nav.NavigateTo($"/order/{o.OrderId}");
+        }
+
+        public void Dispose()
+        {
+            searchTimer.Dispose();
         }
     }
 }

@@ -36,6 +36,7 @@ namespace Website.Client.Shared
         decimal basketTotal = 0;
         decimal basketTotalDisplay = 0;
         System.Timers.Timer basketTimer;
+        EventHandler mainMenuOpened;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -239,7 +240,7 @@ namespace Website.Client.Shared
             basketTotal = basketItems.Sum(i => i.DiscountedPrice * i.Qty);
             basketTotalDisplay = basketTotal;
 
-            sessionData.MainMenuOpened += (o, e) => Close();
+            sessionData.MainMenuOpened += mainMenuOpened = (o, e) => Close();
             sessionData.BasketChanged += BasketChanged;
         }
 
@@ -258,6 +259,7 @@ namespace Website.Client.Shared
         public void Dispose()
         {
             sessionData.BasketChanged -= BasketChanged;
+            sessionData.MainMenuOpened -= mainMenuOpened;
             basketTimer.Dispose();
         }
 
@@ -385,7 +387,7 @@ namespace Website.Client.Shared
             {
                 tempQuantities[bi.ItemId] = 1;
             }
-            else if (tempQuantities[bi.ItemId] > 9999) tempQuantities[bi.ItemId] = 9999;
+            else if (tempQuantities[bi.ItemId] > 2000) tempQuantities[bi.ItemId] = 2000;
         }
     }
 }

@@ -14,7 +14,7 @@ using Timer = System.Timers.Timer;
 
 namespace Website.Client.Shared
 {
-    public class WebOrdersView : ComponentBase
+    public class WebOrdersView : ComponentBase, IDisposable
     {
         private string _searchText = string.Empty;
         
@@ -156,7 +156,7 @@ namespace Website.Client.Shared
                     i.Date.ToString("dd/MM/yyyy"),
                     i.CustomerOrderNumber,
                     i.TotalGrossValue.ToString(),
-                    i.IsCompleted ? "Completed" : i.IsImported ? "Sent to Warehouse" : "Received",
+                    GetStatus(i),
                 })).ToList()
                 );
             }
@@ -167,6 +167,11 @@ namespace Website.Client.Shared
         private void OrderClicked(WebOrder o)
         {
             nav.NavigateTo($"/web-order/{o.Id}");
+        }
+
+        public void Dispose()
+        {
+            searchTimer.Dispose();
         }
     }
 }

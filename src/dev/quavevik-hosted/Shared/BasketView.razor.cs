@@ -323,7 +323,14 @@ namespace Website.Client.Shared
                 updatedItemIds.ForEach(i => itemIdString += i.ToString() + ",");
                 updatedItemIds.ForEach(i => qtyString += tempQuantities[i].ToString() + ",");
 
-                sessionData.Basket = await http.GetFromJsonAsync<BasketClient>("api/basket/update_basket_qty/?item_id_list=" + itemIdString + "&qty_list=" + qtyString);
+                try
+                {
+                    sessionData.Basket = await http.GetFromJsonAsync<BasketClient>("api/basket/update_basket_qty/?item_id_list=" + itemIdString + "&qty_list=" + qtyString);
+                }
+                catch (HttpRequestException)
+                {
+                    sessionData.ShowNotifiction("Error", "The basket could not be updated.");
+                }
             }
 
             isBusy = false;

@@ -36,6 +36,7 @@ namespace Website.Client.Shared
         decimal basketTotal = 0;
         decimal basketTotalDisplay = 0;
         System.Timers.Timer basketTimer;
+        EventHandler mainMenuOpened;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -239,7 +240,7 @@ namespace Website.Client.Shared
             basketTotal = basketItems.Sum(i => i.DiscountedPrice * i.Qty);
             basketTotalDisplay = basketTotal;
 
-            sessionData.MainMenuOpened += (o, e) => Close();
+            sessionData.MainMenuOpened += mainMenuOpened = (o, e) => Close();
             sessionData.BasketChanged += BasketChanged;
         }
 
@@ -258,6 +259,7 @@ namespace Website.Client.Shared
         public void Dispose()
         {
             sessionData.BasketChanged -= BasketChanged;
+            sessionData.MainMenuOpened -= mainMenuOpened;
             basketTimer.Dispose();
         }
 
@@ -321,7 +323,14 @@ namespace Website.Client.Shared
                 updatedItemIds.ForEach(i => itemIdString += i.ToString() + ",");
                 updatedItemIds.ForEach(i => qtyString += tempQuantities[i].ToString() + ",");
 
-                sessionData.Basket = await http.GetFromJsonAsync<BasketClient>("api/basket/update_basket_qty/?item_id_list=" + itemIdString + "&qty_list=" + qtyString);
+                try
+                {
+                    sessionData.Basket = await http.GetFromJsonAsync<BasketClient>("api/basket/update_basket_qty/?item_id_list=" + itemIdString + "&qty_list=" + qtyString);
+                }
+                catch (HttpRequestException)
+                {
+                    sessionData.ShowNotifiction("Error", "The basket could not be updated.");
+                }
             }
 
             isBusy = false;
@@ -385,7 +394,7 @@ namespace Website.Client.Shared
             {
                 tempQuantities[bi.ItemId] = 1;
             }
-            else if (tempQuantities[bi.ItemId] > 9999) tempQuantities[bi.ItemId] = 9999;
+            else if (tempQuantities[bi.ItemId] > 2000) tempQuantities[bi.ItemId] = 2000;
         }
     }
 }

@@ -205,7 +205,7 @@ using Website.Client.Validation;
 #line hidden
 #nullable disable
             ));
-            __builder.AddAttribute(40, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateBinder(this, __value => Image = __value, Image));
+            __builder.AddAttribute(40, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateBinder(this, __value => { Image = __value; PropsHaveChanged(); }, Image));
             __builder.SetUpdatesAttributeName("value");
             __builder.AddAttribute(41, "b-6dtmkpn382");
 #nullable restore
@@ -288,7 +288,7 @@ using Website.Client.Validation;
             __builder.CloseComponent();
 #nullable restore
 #line 77 "C:\Dev\Website\Blob2Blazor\Website.Client\Shared\CarouselItemEditor.razor"
-             if (!string.IsNullOrEmpty(Item.Image))
+             if (!string.IsNullOrEmpty(Image))
             {
 
 #line default
@@ -336,7 +336,7 @@ using Website.Client.Validation;
 #line hidden
 #nullable disable
             ));
-            __builder.AddAttribute(71, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateBinder(this, __value => Enabled = __value, Enabled));
+            __builder.AddAttribute(71, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateBinder(this, __value => { Enabled = __value; PropsHaveChanged(); }, Enabled));
             __builder.SetUpdatesAttributeName("checked");
             __builder.AddAttribute(72, "b-6dtmkpn382");
             __builder.CloseElement();

@@ -229,5 +229,15 @@ public class AdminTests : ClientContext
         app.WaitForAssertion(() => Assert.Contains("Upload Complete", app.Find(".dialog").TextContent));
         Assert.Equal(new[] { "logo.png", "banner.jpg" }, app.FindAll(".dialog .upload-results tbody tr").Select(r => r.QuerySelector("td").TextContent));
         Assert.Equal(4, Data.BrandImages["logo.png"].Length);
+
+        // A file too large to read is taken again once it can be read; an upload the server refuses shows its failure.
+        var upload = (int size, string name) => app.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[size], name, contentType: "image/png"));
+        upload(5 * 1024 * 1024 + 1, "hero.png");
+        app.WaitForAssertion(() => Assert.Contains("CantCopy", app.Find(".dialog").TextContent));
+        upload(4, "hero.png");
+        app.WaitForAssertion(() => Assert.True(Data.BrandImages.ContainsKey("hero.png")));
+        Data.UserByEmail("admin@cyralor.example").Roles.Clear();
+        upload(4, "badge.png");
+        app.WaitForAssertion(() => Assert.Contains("Cannot upload files", app.Markup));
     }
 }

@@ -69,10 +69,12 @@ public class UploadFiles : ComponentBase {
 				await Task.Delay(1);
 
 				// Have we already successfully uploaded this file?
-				if(uploadResults.SingleOrDefault(i => i.FileName == file.Name) != null) {
+				if(uploadResults.SingleOrDefault(i => i.FileName == file.Name && i.Uploaded) != null) {
 					// Skip
 					continue;
 				}
+				// A failed attempt is tried again: its result is replaced by this one's
+				uploadResults.RemoveAll(i => i.FileName == file.Name);
 
 				try {
 					StreamContent fileContent = new StreamContent(file.OpenReadStream(maxFileSize));
@@ -102,6 +104,7 @@ public class UploadFiles : ComponentBase {
 			if(upload) {
 				// For now we'll do a sincle post request
 				HttpResponseMessage resp = await http.PostAsync(Endpoint, content);
+				resp.EnsureSuccessStatusCode();
 
 				// We have a potential for errors even with successful status
 				// codes as the results only downloaded later
@@ -119,6 +122,9 @@ public class UploadFiles : ComponentBase {
 				OkYesCallback: () => {
 					DialogClosed.InvokeAsync();
 				});
+		}
+		catch(Exception) {
+			sd.ShowNotifiction("Cannot upload files", "An error occurred when uploading the files");
 		}
 		finally {
 			content.Dispose();

@@ -259,6 +259,7 @@ public class VoucherEditor : ComponentBase
         ValidateModelCode(Voucher.ModelCode ?? "");
         ValidateModelCodeSingle(Voucher.ModelCodeSingle ?? "");
         ValidateMinSpend(Voucher.MinSpend.ToString());
+        ValidateMinQuantity(Voucher.MinQuantity.ToString());
         ValidateDiscountAmount(Voucher.DiscountAmount.ToString());
         ValidateUseLimit(Voucher.UseLimit.ToString());
         SetAllValid();
@@ -275,6 +276,7 @@ public class VoucherEditor : ComponentBase
                           valids.ModelCode &&
                           valids.ModelCodeSingle &&
                           valids.MinSpend &&
+                          valids.MinQuantity &&
                           valids.DiscountAmount &&
                           valids.UseLimit;
     }

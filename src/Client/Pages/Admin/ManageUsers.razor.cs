@@ -343,6 +343,7 @@ namespace Website.Client.Pages.Admin
         public void Dispose()
         {
             searchTimer.Elapsed -= DoSearch;
+            searchTimer.Dispose();
         }
 
         private void UpdateUserInfo(ClientUser storedUser, ClientUser newUser)

@@ -165,7 +165,7 @@ namespace Website.Client.Pages.Admin
                 builder.CloseElement();
 
                 builder.OpenElement(206, "textarea");
-                builder.AddAttribute(207, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, e => { selectedBpi.HasChanged = true; }));
+                builder.AddAttribute(207, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => { selectedBpi.HasChanged = true; }));
                 builder.AddAttribute(208, "value", BindConverter.FormatValue(selectedBpi.Html));
                 builder.AddAttribute(209, "onchange", EventCallback.Factory.CreateBinder<string>(this, value => selectedBpi.Html = value, selectedBpi.Html));
                 builder.SetUpdatesAttributeName("value");
@@ -187,8 +187,8 @@ namespace Website.Client.Pages.Admin
             brandPageInfos = data.BrandPageInfos;
             // add one new entry with default values for the first brand which is not already in brandPageInfos
             var newBrand = brandInfos.Where(i => brandPageInfos.FirstOrDefault(j => j.Brand == i.Brand) == null).FirstOrDefault()?.Brand;
-            brandPageInfos.Add(new BrandPageInfo { Brand = newBrand, Html="<h1>"+newBrand+"</h1>", HasChanged = true, ShowDeals = true, ShowLatest = true, ShowPopular = true  });
-            selectedBpi = brandPageInfos.Last();
+            if (newBrand != null) brandPageInfos.Add(new BrandPageInfo { Brand = newBrand, Html="<h1>"+newBrand+"</h1>", HasChanged = true, ShowDeals = true, ShowLatest = true, ShowPopular = true  });
+            selectedBpi = brandPageInfos.LastOrDefault();
             StateHasChanged();
         }
 

@@ -47,7 +47,7 @@ namespace Website.Client.Pages.Admin
             var good = new List<ImportUser>();
             var bad = new List<ImportUser>();
 
-            foreach (var line in tabDelimited.Split("\r\n"))
+            foreach (var line in tabDelimited.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None))
             {
                 var cells = line.Split("\t");
                 Array.Resize(ref cells, 9);

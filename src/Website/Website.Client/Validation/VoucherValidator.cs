@@ -42,6 +42,14 @@ namespace Website.Client.Validation
                         }, "Not a valid decimal"),
                     }
                 },
+                { "MinQuantity", new()
+                    {
+                        new FuncValidator(value =>
+                        {
+                            return int.TryParse(value, out var i);
+                        }, "Not a valid integer"),
+                    }
+                },
                 { "DiscountAmount", new()
                     {
                         new FuncValidator(value =>

@@ -227,12 +227,19 @@ public class EditUser : ComponentBase
 
     private async void UpdateUser()
     {
-        var result = await http.PostAsJsonAsync<EditUserOptions>("api/admin/update_user_options", options);
-        if (!result.IsSuccessStatusCode)
+        try
+        {
+            var result = await http.PostAsJsonAsync<EditUserOptions>("api/admin/update_user_options", options);
+            if (!result.IsSuccessStatusCode)
+            {
+                session.ShowNotifiction("Error", "An error occurred when updating the user");
+                return;
+            }
+            nav.NavigateTo("admin/manage-users");
+        }
+        catch (HttpRequestException)
         {
             session.ShowNotifiction("Error", "An error occurred when updating the user");
-            return;
         }
-        nav.NavigateTo("admin/manage-users");
     }
 }

@@ -33,11 +33,11 @@ public class SteamSummariesProvider
             return;
         }
 
-        var message = new HttpRequestMessage();
+        using var message = new HttpRequestMessage();
         message.Method = HttpMethod.Post;
         message.RequestUri = new Uri("./api/SteamSummaries/batch", UriKind.Relative);
         message.Content = new StringContent(JsonSerializer.Serialize(steamIDs), Encoding.UTF8, "application/json");
-        var response = await _client.SendAsync(message).ConfigureAwait(false);
+        using var response = await _client.SendAsync(message).ConfigureAwait(false);
 
         response.EnsureSuccessStatusCode();
 

@@ -25,6 +25,8 @@ public class ReportAddDialog : ComponentBase
 
     [Parameter]
     public List<StashItem> StashItems { get; set; }
+    [Parameter]
+    public List<Filter> Filters { get; set; }
     [CascadingParameter] private MudDialogInstance MudDialog { get; set; }
     [Inject] private ISnackbar Snackbar { get; set; }
     [Inject] private HttpClient httpClient { get; set; }
@@ -140,21 +142,25 @@ public class ReportAddDialog : ComponentBase
 
     private async Task AddItem()
     {
-        if (_value == null)
+        if (filter != FilterType.Proxy && string.IsNullOrEmpty(value))
         {
-            Snackbar.Add("You need to select an item to add", Severity.Error);
+            Snackbar.Add("You need to input a filter value for that option!", Severity.Error);
             return;
         }
 
-        Snackbar.Add("Item has been added!", Severity.Success);
+        _processing = true;
+        Filters.Add(new Filter { Value = value, Type = filter });
         await Configuration.Configuration._instance.UpdateConfig(false);
         await Configuration.Configuration._instance.UpdateState();
+        Snackbar.Add("Filter has been added!", Severity.Success);
        MudDialog.Close(DialogResult.Ok(true));
     }
 
     private void Clear()
     {
         _value = null;
+        value = null;
+        filter = FilterType.Reports;
         StateHasChanged();
     }
 

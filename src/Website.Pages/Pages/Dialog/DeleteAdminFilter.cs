@@ -71,7 +71,7 @@ namespace Website.Client.Pages.Pages.Components
 
         private void Cancel()
         {
-            MudDialog.Close(DialogResult.Ok(true));
+            MudDialog.Cancel();
         }
     }
 }

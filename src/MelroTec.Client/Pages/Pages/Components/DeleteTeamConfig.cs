@@ -35,7 +35,7 @@ namespace Website.Client.Pages.Pages.Components
             MudDialog.Close(DialogResult.Ok(true));
         }
 
-        private void Cancel() => MudDialog.Close(DialogResult.Ok(true));
+        private void Cancel() => MudDialog.Cancel();
 
     }
 }

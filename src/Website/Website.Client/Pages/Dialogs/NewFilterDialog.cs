@@ -93,6 +93,7 @@ namespace Website.Client.Pages.Pages.Components
                 Snackbar.Add("Name cannot be blank!", Severity.Error);
                 return;
             }
+            _processing = true;
             Filters.Add(new AdminFilter
             {
                 Id = Guid.NewGuid(),
@@ -108,7 +109,7 @@ namespace Website.Client.Pages.Pages.Components
         }
 
 
-        void Cancel() => MudDialog.Close(DialogResult.Ok(true));
+        void Cancel() => MudDialog.Cancel();
 
         [Inject]
         ISnackbar Snackbar { get; set; }

@@ -24,7 +24,7 @@ public class AddAgreementDialog : ComponentBase
     BasicOrganization Organization;
     BanList banList;
     Organization ActiveOrg;
-    List<BanList> banLists;
+    List<BanList> banLists = new();
 
     protected override async Task OnInitializedAsync()
     {
@@ -50,7 +50,11 @@ public class AddAgreementDialog : ComponentBase
             Snackbar.Add("You have not selected an organization.", Severity.Error);
             return;
         }
-        model.DataSharingConfig.SharingAgreements.Add(Organization.id, Agreement);
+        if (!model.DataSharingConfig.SharingAgreements.TryAdd(Organization.id, Agreement))
+        {
+            Snackbar.Add("You already have an agreement with that organization.", Severity.Error);
+            return;
+        }
         MudDialog.Close(DialogResult.Ok(true));
     }
 

@@ -162,13 +162,14 @@ namespace Website.Client.Pages.Pages.Components {
 		}
 
         private async Task Save() {
+			_processing = true;
 			await Website.Client.Pages.Pages.Configuration.Configuration._instance.UpdateConfig(true);
 			await Website.Client.Pages.Pages.Configuration.Configuration._instance.UpdateState();
 			MudDialog.Close(DialogResult.Ok(true));
 		}
 
 		private void Cancel() {
-			MudDialog.Close(DialogResult.Ok(true));
+			MudDialog.Cancel();
 		}
 	}
 }

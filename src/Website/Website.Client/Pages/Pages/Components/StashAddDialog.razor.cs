@@ -43,6 +43,7 @@ namespace Website.Client.Pages.Pages.Components
                 return;
             }
 
+            _processing = true;
             _item.Item = _value.shortname;
             StashItems.Add(_item);
             Snackbar.Add("Item has been added!", Severity.Success);

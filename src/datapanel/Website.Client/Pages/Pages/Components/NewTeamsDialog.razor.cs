@@ -74,6 +74,7 @@ public class NewTeamsDialog : ComponentBase {
             return;
         }
 
+        _processing = true;
         var newConfig = new AntiTeamConfig() {
             Id           = Guid.NewGuid(),
             ConfigName   = value,
@@ -86,7 +87,7 @@ public class NewTeamsDialog : ComponentBase {
         MudDialog.Close(DialogResult.Ok(true));
     }
 
-    void Cancel() => MudDialog.Close(DialogResult.Ok(true));
+    void Cancel() => MudDialog.Cancel();
 
     [Inject] private ISnackbar   Snackbar   { get; set; }
     [Inject] private HttpClient  httpClient { get; set; }

@@ -208,6 +208,7 @@ public class FilterAddDialog : ComponentBase
             return;
         }
         
+        _processing = true;
         Filters.Add(new Filter()
         {
             Value = value,
@@ -223,7 +224,7 @@ public class FilterAddDialog : ComponentBase
 
     private void Cancel()
     {
-        MudDialog.Close(DialogResult.Ok(true));
+        MudDialog.Cancel();
     }
 
     

@@ -115,6 +115,6 @@ public class FilterServersDialog : ComponentBase
 
     private void Cancel()
     {
-        MudDialog.Close(DialogResult.Ok(true));
+        MudDialog.Cancel();
     }
 }

@@ -147,6 +147,10 @@ public class OrganizationTests : ClientContext
         Drag(app, "Ada", 2);
         app.WaitForAssertion(() => Assert.Equal(new[] { "Ada", "Ben", "Dan", "" }, Zones(app)));
         Assert.Equal("Owner", Data.Membership(EU, Ada).Place);
+
+        Drag(app, "Dan", 0);
+        app.WaitForAssertion(() => Assert.Contains("Error: Dan cannot be moved to Owner!", app.Markup));
+        Assert.Equal(new[] { "Ada", "Ben", "Dan", "" }, Zones(app));
     }
 
     [Fact]

@@ -100,10 +100,16 @@ public class PortalTests : ClientContext
     }
 
     [Fact]
-    public async Task LinkShowsTheMembersDiscordNameAndSteamId()
+    public async Task LinkShowsTheMembersDiscordNameAndSteamIdOrAsksToLinkThem()
     {
         await SignInMember(Ada);
         var app = Open("/link");
         app.WaitForAssertion(() => Assert.Contains("Your Discord Acccount ada#0001 is Linked to SteamID 76561198000000001", app.Find("h2").TextContent));
+
+        await DisposeComponentsAsync();
+        Data.Members.Single(m => m.SteamID == Ben).DiscordName = null;
+        await SignInMember(Ben);
+        app = Open("/link");
+        app.WaitForAssertion(() => Assert.Contains("Link Your Steam and Discord Accounts", app.Find("h2").TextContent));
     }
 }

@@ -167,7 +167,7 @@ public class ServerTests : ClientContext
     public async Task StashSettingsRenderForAMemberOfAnOrganisationAndSendOthersToOrganizations()
     {
         var app = await OpenAs(Ada, "/management/stashsettings", "Proxy Settings");
-        Assert.Equal("content/items180/ammo.grenadelauncher.buckshot.png", app.Find(".mud-main-content .mud-container img").GetAttribute("src"));
+        Assert.Equal("content/items180/wood.png", app.Find(".mud-main-content .mud-container img").GetAttribute("src"));
 
         await DisposeComponentsAsync();
         await SignInMember("76561198000000005");

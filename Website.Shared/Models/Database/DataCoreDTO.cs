@@ -48,8 +48,8 @@ namespace Website.Shared.Models.Database
             => http.GetFromJsonAsync<List<DropItem>>($"api/portal/organizations/{orgId}/members");
 
         /// <summary>Moves a member to another place; the server refuses to move the owner or to make another.</summary>
-        public static Task UpdateGroup(HttpClient http, Guid orgId, string steamId, string group)
-            => http.PutAsJsonAsync($"api/portal/organizations/{orgId}/members/{steamId}", group);
+        public static async Task UpdateGroup(HttpClient http, Guid orgId, string steamId, string group)
+            => (await http.PutAsJsonAsync($"api/portal/organizations/{orgId}/members/{steamId}", group)).EnsureSuccessStatusCode();
 
         public static async Task RemoveUser(HttpClient http, Guid orgId, string steamId)
             => (await http.DeleteAsync($"api/portal/organizations/{orgId}/members/{steamId}")).EnsureSuccessStatusCode();

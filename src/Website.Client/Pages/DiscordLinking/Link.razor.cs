@@ -24,7 +24,7 @@ public class Link : ComponentBase
         builder.AddAttribute(1, "Style", "text-align: center; display: flex; justify-content: center; align-content: center; flex-direction: column");
         builder.AddAttribute(2, "ChildContent", (RenderFragment)(container =>
         {
-            if (UserProvider == null)
+            if (string.IsNullOrEmpty(UserProvider.DiscordName))
             {
                 container.OpenComponent<MudText>(3);
                 container.AddAttribute(4, "Typo", Typo.h2);

@@ -110,7 +110,7 @@ public class StashSettings : ComponentBase
 		{
 			paperBuilder.OpenComponent<MudImage>(24);
 			paperBuilder.AddAttribute(25, "Style", "max-width: 200px");
-			paperBuilder.AddAttribute(26, "Src", Configuration["RustItemImagesUrl"] + "ammo.grenadelauncher.buckshot.png");
+			paperBuilder.AddAttribute(26, "Src", Configuration["RustItemImagesUrl"] + item.Shortname + ".png");
 			paperBuilder.CloseComponent();
 			paperBuilder.AddMarkupContent(27, "\r\n    \r\n                        ");
 

@@ -140,7 +140,7 @@ namespace Website.Client.Pages.Personal
                     actions.AddAttribute(56, "id", "fileInput112");
                     actions.AddAttribute(57, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, UploadFiles));
                     actions.AddAttribute(58, "hidden", true);
-                    actions.AddAttribute(59, "multiple", true);
+                    actions.AddAttribute(59, "multiple", false);
                     actions.AddAttribute(60, "accept", ".jpg, .jpeg, .png, .gif");
                     actions.CloseComponent();
 
@@ -284,17 +284,25 @@ namespace Website.Client.Pages.Personal
 
         private async void UploadFiles(InputFileChangeEventArgs e)
         {
-            if (e.File.Size / 1000000 > 8)
+            if (e.File.Size > 8 * 1000000)
             {
                 Snackbar.Add("Files cannot be more than 8mb", Severity.Error);
                 return;
             }
 
-            using (var ms = new MemoryStream())
+            try
             {
-                await e.File.OpenReadStream(e.File.Size).CopyToAsync(ms);
-                var bytes = ms.ToArray();
-                AvatarImageURL = await DataCoreDTO.UpdateClientProfilePicture(httpClient, bytes);
+                using (var ms = new MemoryStream())
+                {
+                    await e.File.OpenReadStream(e.File.Size).CopyToAsync(ms);
+                    var bytes = ms.ToArray();
+                    AvatarImageURL = await DataCoreDTO.UpdateClientProfilePicture(httpClient, bytes);
+                }
+            }
+            catch (Exception)
+            {
+                Snackbar.Add("The picture could not be uploaded", Severity.Error);
+                return;
             }
 
             StateHasChanged();

@@ -182,9 +182,10 @@ namespace Website.Client.Pages.MiscTools
         {
 
 
-            List<string> allLines = (await (await httpClient.GetAsync(Configuration["RustEntitiesUrl"])).Content.ReadAsStringAsync()).Split('\n').ToList();
+            var response = await httpClient.GetAsync(Configuration["RustEntitiesUrl"]);
+            List<string> allLines = response.IsSuccessStatusCode ? (await response.Content.ReadAsStringAsync()).Split('\n').ToList() : new List<string>();
 
-            allLines.RemoveRange(0, 4);
+            allLines.RemoveRange(0, Math.Min(4, allLines.Count));
 
             Page.Clear();
             foreach (var line in allLines)

@@ -368,9 +368,16 @@ public class Permission : ComponentBase
         {
             return;
         }
-        await DataCoreDTO.UpdateGroup(httpClient, _organization.id, dropItem.Item.ID, dropItem.DropzoneIdentifier);
+        try
+        {
+            await DataCoreDTO.UpdateGroup(httpClient, _organization.id, dropItem.Item.ID, dropItem.DropzoneIdentifier);
+            dropItem.Item.Place = dropItem.DropzoneIdentifier;
+        }
+        catch (HttpRequestException)
+        {
+            Snackbar.Add($"Error: {dropItem.Item.Name} cannot be moved to {dropItem.DropzoneIdentifier}!", Severity.Error);
+        }
         _roles = await DataCoreDTO.GetOrganizationUsers(httpClient, UserProvider.User.CurrentOrg);
-        dropItem.Item.Place = dropItem.DropzoneIdentifier;
         StateHasChanged();
     }
 }

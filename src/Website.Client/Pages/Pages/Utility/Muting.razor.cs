@@ -38,6 +38,7 @@ public class Muting : ComponentBase
     [Inject] private ISnackbar Snackbar { get; set; }
     private bool PageLoading = true;
     public string reason = "Muted for Racism";
+    public string customReason = "";
     public string playerSteam = "";
     public string notes = "";
     DateTime? date = DateTime.UtcNow.Date;
@@ -214,8 +215,8 @@ public class Muting : ComponentBase
             fields.AddAttribute(122, "Style", "background-color: transparent;color: white");
             fields.AddAttribute(123, "Label", reason);
             fields.AddAttribute(124, "Disabled", reason != "Custom");
-            fields.AddAttribute(125, "Value", reason);
-            fields.AddAttribute(126, "ValueChanged", EventCallback.Factory.Create<string>(this, value => reason = value));
+            fields.AddAttribute(125, "Value", reason == "Custom" ? customReason : reason);
+            fields.AddAttribute(126, "ValueChanged", EventCallback.Factory.Create<string>(this, value => customReason = value));
             fields.CloseComponent();
 
             fields.CloseElement();
@@ -449,7 +450,7 @@ public class Muting : ComponentBase
 
         var data = new MuteData
         {
-            Reason = reason, Notes = notes, SteamID = playerSteam, ExpireTime = deadline
+            Reason = reason == "Custom" ? customReason : reason, Notes = notes, SteamID = playerSteam, ExpireTime = deadline
         };
 
         var guid = Guid.Empty;
@@ -457,13 +458,20 @@ public class Muting : ComponentBase
         if (server != null)
             guid = server.ServerID;
         
-        var res = await DataCoreDTO.AddMute(httpClient, data, ActiveOrg.id,guid);
-
-        foreach (KeyValuePair<int, string> re in res)
+        try
         {
-            Snackbar.Add(re.Value,MudBlazor.Severity.Success);
+            var res = await DataCoreDTO.AddMute(httpClient, data, ActiveOrg.id,guid);
+
+            foreach (KeyValuePair<int, string> re in res)
+            {
+                Snackbar.Add(re.Value,MudBlazor.Severity.Success);
+            }
+            _elements = await DataCoreDTO.GetMutes(httpClient, ActiveOrg.id);
         }
-        _elements = await DataCoreDTO.GetMutes(httpClient, ActiveOrg.id);
+        catch (HttpRequestException)
+        {
+            Snackbar.Add("The mute could not be saved!", Severity.Error);
+        }
         _processing = false;
     }
 

@@ -246,7 +246,7 @@ namespace Website.Client.Pages.MiscTools
                 var number = splitted.Length > 1 ? int.Parse(splitted[1]) : 1;
                 var realItem = Manifest.FirstOrDefault(i => i.Shortname == shortname);
                 if (realItem == null)
-                    return;
+                    continue;
                 ItemsToCraft.Add(realItem);
                 ItemsNumber[realItem.Id] = number;
             }

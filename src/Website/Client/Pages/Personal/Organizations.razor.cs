@@ -313,6 +313,8 @@ public class Organizations : ComponentBase
         _organizations = await DataCoreDTO.GetOrganizations(httpClient, true);
 
         DailyAlerts.Clear();
+        GraphChart.Clear();
+        GraphOptions.Clear();
         for (int x = 0; x < _organizations.Count; x++)
 		{
             Organization org = _organizations[x];

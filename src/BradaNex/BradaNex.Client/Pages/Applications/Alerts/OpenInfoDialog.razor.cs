@@ -112,8 +112,8 @@ public partial class OpenInfoDialog : ComponentBase
 
                 link = link.Replace(tag.Value + link2.Value, $"[{index}]");
                 links.Add((tag.Value[1..(tag.Value.Length - 1)] + " " , url));
+                index++;
             }
-            index++;
         }
 
         for (int i = 0; i < links.Count; i++)

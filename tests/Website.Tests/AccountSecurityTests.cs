@@ -81,6 +81,9 @@ public class AccountSecurityTests : ClientContext
     {
         var app = Open("/auth/reset-password?user=u-wheels&type=reset");
         app.Until(() => Assert.Contains("One or more parameters are missing or invalid", app.Find(".dialog").TextContent));
+
+        app = Open("/auth/reset-password?user=u-nobody&token=AB12&type=reset");
+        app.Until(() => Assert.Contains("One or more parameters are missing or invalid", app.Find(".dialog").TextContent));
     }
 
     [Fact]

@@ -130,6 +130,13 @@ public class ProductTests : ShopContext
         Assert.Equal("content/images/main/velora-aero-1-red.jpg", app.Find("#mainimage").GetAttribute("src"));
         Assert.Contains("ETA: 10/02/2027", app.FindAll(".details p").Select(p => p.TextContent));
         Assert.DoesNotContain("ex VAT Trade", app.Markup);
+
+        // After a product with nothing in stock, the next product offers the filter again.
+        Nav.NavigateTo("/product/velora-endurance-2");
+        app.WaitForAssertion(() => Assert.Contains("Endurance 2", app.Find(".details h2").TextContent));
+        Settle<Website.Client.Pages.Product>(app);
+        Nav.NavigateTo("/product/velora-aero-1");
+        app.WaitForAssertion(() => Assert.True(app.Find("#showInStock").IsChecked()));
     }
 
     [Fact]
@@ -242,10 +249,11 @@ public class ProductTests : ShopContext
     [Fact]
     public void AlsoBoughtAndAlsoInRangeRows()
     {
+        Data.Products.Single(p => p.Url == "corvex-team-jersey").Brand = null;
         var app = OpenProduct("velora-aero-1");
         app.WaitForAssertion(() => Assert.Equal(2, app.FindAll("h2.heading").Count));
         var rows = app.FindAll("h2.heading").Select(h => h.TextContent + ": " + string.Join(", ", h.NextElementSibling.QuerySelectorAll("h1").Select(n => n.TextContent)));
-        Assert.Equal(new[] { "Customer's Also Bought: Velora Chain 11 Speed, Corvex Team Jersey", "Also In Range: Velora Endurance 2" }, rows);
+        Assert.Equal(new[] { "Customer's Also Bought: Velora Chain 11 Speed, Team Jersey", "Also In Range: Velora Endurance 2" }, rows);
         Assert.Equal("product/velora-chain-11/", app.Find("a.item").GetAttribute("href"));
     }
 }

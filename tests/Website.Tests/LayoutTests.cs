@@ -78,6 +78,13 @@ public class LayoutTests : ClientContext
         Assert.True(yes);
         Assert.Contains("fade-out-anim", app.Find(".dialog").ParentElement.ClassName);
 
+        // A dialog that Ok opens is shown as the first one closes.
+        app.InvokeAsync(() => session.ShowModalDialog("Saved", "Saved.", DialogButtons.Ok, () => session.ShowModalDialog("Next", "Next step", DialogButtons.Ok)));
+        app.WaitForAssertion(() => Assert.Contains("Saved.", app.Markup));
+        app.Find("#ok-btn").Click();
+        Assert.DoesNotContain("fade-out-anim", app.Find(".dialog").ParentElement.ClassName);
+        Assert.Contains("Next step", app.Find(".dialog").TextContent);
+
         app.InvokeAsync(() => session.ShowNotifiction("Item Added To Basket", "There's now 1 item in your basket."));
         app.WaitForAssertion(() => Assert.Contains("There's now 1 item in your basket.", app.Markup));
     }

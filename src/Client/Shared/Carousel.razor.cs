@@ -6,7 +6,7 @@ using Microsoft.AspNetCore.Components.Web;
 
 namespace Website.Client.Shared;
 
-public class Carousel : ComponentBase
+public class Carousel : ComponentBase, IDisposable
 {
     const string ScopeId = "b-nnqlmeomp9";
 
@@ -183,6 +183,9 @@ public class Carousel : ComponentBase
     System.Timers.Timer animTimer;
     System.Timers.Timer flipTimer;
 
-
-
+    public void Dispose()
+    {
+        flipTimer.Dispose();
+        animTimer.Dispose();
+    }
 }

@@ -10,7 +10,7 @@ using Website.Client.Services;
 
 namespace Website.Client.Shared
 {
-    public class VirtualizeRows<TItem> : ComponentBase
+    public class VirtualizeRows<TItem> : ComponentBase, IDisposable
     {
         private ElementReference contentElement;
         private int rowsToSkip;
@@ -24,6 +24,9 @@ namespace Website.Client.Shared
         private int rowsToShow = 3;
         private int itemsPerRow = 5;
         private int itemHeight = 405;
+
+        private EventHandler<SizePos> scrolled;
+        private EventHandler<SizePos> resized;
 
         [Parameter] public RenderFragment<TItem> ChildContent { get; set; }
         [Parameter] public string TagName { get; set; } = "div";
@@ -41,8 +44,8 @@ namespace Website.Client.Shared
 
             CalcRenderParams();
 
-            ScrollListener.ScrollAny += (object o, SizePos e) => UserScrolled(e);
-            ScrollListener.ResizeEnded += (object o, SizePos e) => UserResized(e);
+            ScrollListener.ScrollAny += scrolled = (object o, SizePos e) => UserScrolled(e);
+            ScrollListener.ResizeEnded += resized = (object o, SizePos e) => UserResized(e);
         }
 
         protected override async Task OnParametersSetAsync()
@@ -90,6 +93,12 @@ namespace Website.Client.Shared
 
             CalcRenderParams();
             StateHasChanged();
+        }
+
+        public void Dispose()
+        {
+            ScrollListener.ScrollAny -= scrolled;
+            ScrollListener.ResizeEnded -= resized;
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)

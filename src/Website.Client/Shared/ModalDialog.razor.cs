@@ -6,7 +6,7 @@ using Website.Client.Services;
 
 namespace Website.Client.Shared
 {
-    public class ModalDialog : ComponentBase
+    public class ModalDialog : ComponentBase, IDisposable
     {
         private const string CssScope = "b-0gpgrbf7ze";
 
@@ -18,6 +18,7 @@ namespace Website.Client.Shared
         private bool showDialog;
         private bool closing;
         private System.Timers.Timer timer;
+        private EventHandler<DialogInfo> shown;
 
         public ModalDialog()
         {
@@ -98,9 +99,11 @@ namespace Website.Client.Shared
 
         protected override void OnInitialized()
         {
-            session.ModalDialogShown += (o, e) =>
+            session.ModalDialogShown += shown = (o, e) =>
             {
                 DialogInfo = e;
+                timer.Stop();
+                closing = false;
                 showDialog = true;
                 StateHasChanged();
             };
@@ -190,6 +193,12 @@ namespace Website.Client.Shared
             }
 
             return (DialogInfo.Buttons & DialogButtons.No) == DialogButtons.No;
+        }
+
+        public void Dispose()
+        {
+            session.ModalDialogShown -= shown;
+            timer.Dispose();
         }
 
     }

@@ -41,6 +41,7 @@ namespace Website.Client.Shared
             set
             {
                 showInStockOnly = value;
+                filterChanged = true;
                 Filter();
             }
         }
@@ -342,9 +343,9 @@ namespace Website.Client.Shared
                 showInStockOnly = true;
             }
             // If we don't have any in stock items don't show the in stock only checkbox.
+            hideInStockOnly = stockItemsInCount <= 0;
             if (stockItemsInCount <= 0)
             {
-                hideInStockOnly = true;
                 showInStockOnly = false;
             }
         }
@@ -358,6 +359,7 @@ namespace Website.Client.Shared
         {
             selectedColour = colour;
             showInStockOnly = false;
+            filterChanged = true;
             Filter();
         }
 

@@ -23,7 +23,7 @@ namespace Website.Client.Shared
                 imgFile = $"content/images/thumb/{Item.MainImage}";
                 imgClass = "image";
             }
-            name = Item.ModelName.Contains(Item.Brand) ? Item.ModelName : $"{Item.Brand} {Item.ModelName}";
+            name = Item?.Brand is null || Item.ModelName.Contains(Item.Brand) ? Item?.ModelName : $"{Item.Brand} {Item.ModelName}";
         }
     }
 }

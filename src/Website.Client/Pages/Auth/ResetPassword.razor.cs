@@ -163,7 +163,10 @@ public partial class ResetPassword : ComponentBase
 
     protected override async Task OnParametersSetAsync()
     {
-        user = await http.GetFromJsonAsync<ClientUser>($"api/account/get_user_info?id={userId}");
+        var response = await http.GetAsync($"api/account/get_user_info?id={userId}");
+        user = response.IsSuccessStatusCode ? await response.Content.ReadFromJsonAsync<ClientUser>() : null;
+        if (user == null)
+            session.ShowModalDialog("Error", $"One or more parameters are missing or invalid", DialogButtons.Ok, null, null);
     }
 
     private async Task Submit()

@@ -5,7 +5,7 @@ using Website.Shared;
 
 namespace Website.Client.Pages
 {
-    public partial class DealerMap : IPageTitle
+    public partial class DealerMap : IPageTitle, IDisposable
     {
         [Inject] PublicHttp pubHttp {get; set;} = null!;
         [Inject] IJSRuntime js {get; set;} = null!;
@@ -27,12 +27,13 @@ namespace Website.Client.Pages
         string? selectedDealerWebLink;
         List<string>? selectedDealerCodes;
         private bool loading = true;
+        private EventHandler<string> pinClicked;
 
         protected override async Task OnInitializedAsync()
         {
             DealerMapInfos = await pubHttp.Client.GetFromJsonAsync<List<DealerMapInfo>>("api/dealer_map");
             DealerCodeInfos = await pubHttp.Client.GetFromJsonAsync<List<DealerCodeInfo>>("api/dealer_map/dealer_codes");
-            Client.Services.ScrollListener.MapPinClicked += (o, e) => MapPinClicked(e);
+            Client.Services.ScrollListener.MapPinClicked += pinClicked = (o, e) => MapPinClicked(e);
             await SetPinsAsync();
             loading = false;
             StateHasChanged();
@@ -44,6 +45,11 @@ namespace Website.Client.Pages
             {
                 await js.InvokeVoidAsync("loadMap");
             }
+        }
+
+        public void Dispose()
+        {
+            Client.Services.ScrollListener.MapPinClicked -= pinClicked;
         }
 
         private void MapPinClicked(string id)

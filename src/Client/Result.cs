@@ -270,6 +270,7 @@ public static class HttpExtensions
             }
             else
             {
+                response.Dispose();
                 return new Result<HttpResponseMessage>(new Exception($"Get from {url} failed."));
             }
         }

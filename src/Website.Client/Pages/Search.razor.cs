@@ -54,6 +54,7 @@ public class Search : ComponentBase, IDisposable
     private List<StockItemSR>? filteredItems = null;
     private FacetPackage? facetPackage;
     private string prevSt = "";
+    private string? prevTitle = "";
     private List<FilterOption>? brandOptions;
     private SizePos browserSize = null!;
     private bool filterVisible = false;
@@ -215,13 +216,14 @@ public class Search : ComponentBase, IDisposable
             || authstate.User.IsInRole("TradeUser") 
             || authstate.User.IsInRole("TradeBrowser"); 
 
-        if (SearchText != prevSt)
+        if (SearchText != prevSt || Title != prevTitle)
         {
             await DoSearchAsync();
             ProcessQueryString();
             await FilterItemsAsync();
         }
         prevSt = SearchText!;
+        prevTitle = Title;
 
         loading = false;
         StateHasChanged();

@@ -7,7 +7,7 @@ using Website.Client.Services;
 using Website.Shared.Util;
 
 namespace Website.Client.Shared;
-public class Toolbar : ComponentBase {
+public class Toolbar : ComponentBase, IDisposable {
 	[Inject] NavigationManager nav { get; set; }
 	[Inject] Settings settings { get; set; }
 	[Inject] IJSRuntime js { get; set; }
@@ -16,6 +16,7 @@ public class Toolbar : ComponentBase {
 	private bool navSmallVisible = false;
 	private bool basketVisible = false;
 	private string searchText;
+	private EventHandler<SizePos> resized;
 
 	protected override void BuildRenderTree(RenderTreeBuilder builder) {
 		builder.OpenElement(0, "div");
@@ -106,11 +107,15 @@ public class Toolbar : ComponentBase {
 			}
 
 			// Re-render if the width crosses the threshold
-			ScrollListener.ResizeEnded += (o, e) => {
+			ScrollListener.ResizeEnded += resized = (o, e) => {
 				isNavSmall = e.Width < settings.NavMenuThreshold;
 				StateHasChanged();
 			};
 		}
+	}
+
+	public void Dispose() {
+		ScrollListener.ResizeEnded -= resized;
 	}
 
 	private void ToggleShowSmallMenu() {

@@ -164,7 +164,7 @@ public partial class Login : ComponentBase
 
     public async Task KeyUp(KeyboardEventArgs e)
     {
-        if (e.Key == "Enter" || e.Key == "Return")
+        if ((e.Key == "Enter" || e.Key == "Return") && allValid)
         {
             await Post();
         }

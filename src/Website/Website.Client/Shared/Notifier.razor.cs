@@ -10,12 +10,13 @@ using Website.Client.Services;
 using Timer = System.Timers.Timer;
 
 namespace Website.Client.Shared {
-    public class Notifier : ComponentBase {
+    public class Notifier : ComponentBase, IDisposable {
         private Queue<NotificationInfo> notifications = new();
         private bool removedItem = false;
 
         private Timer timer;
         private Timer animTimer;
+        private EventHandler<NotificationInfo> shown;
         public Notifier() {
             timer = new Timer(3000);
             timer.AutoReset = true;
@@ -56,7 +57,7 @@ namespace Website.Client.Shared {
         }
 
         protected override async Task OnInitializedAsync() {
-            session.NotificationShown += (o, e) => {
+            session.NotificationShown += shown = (o, e) => {
                 if (notifications.Count() == 0) {
                     timer.Start();
 
@@ -64,6 +65,11 @@ namespace Website.Client.Shared {
                 notifications.Enqueue(e);
                 this.StateHasChanged();
             };
+        }
+        public void Dispose() {
+            session.NotificationShown -= shown;
+            timer.Dispose();
+            animTimer.Dispose();
         }
         [Inject] HtmlHelpers htmlHelpers { get; set; }
         [Inject] SessionData session { get; set; }

@@ -77,6 +77,7 @@ namespace Website.Client.Shared {
         }
 
         public async ValueTask DisposeAsync() {
+            animTimer.Dispose();
             if (module is not null) {
                 await (await module).DisposeAsync();
             }

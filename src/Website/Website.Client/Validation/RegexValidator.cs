@@ -25,7 +25,7 @@ namespace Website.Client.Validation
 
                 return new(success, success ? null : message);
             }
-            catch
+            catch (ArgumentNullException)
             {
                 throw new Exception("Value must be of type string");
             }

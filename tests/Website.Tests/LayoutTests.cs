@@ -71,12 +71,6 @@ public class LayoutTests : ClientContext
         app.WaitForAssertion(() => app.Find(".mud-drawer--closed"));
 
         var session = Services.GetRequiredService<SessionData>();
-        bool yes = false;
-        app.InvokeAsync(() => session.ShowModalDialog("Delete user", "<b>Are you sure?</b>", DialogButtons.Yes | DialogButtons.No, () => yes = true));
-        app.WaitForAssertion(() => Assert.Contains("Are you sure?", app.Markup));
-        app.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click();
-        Assert.True(yes);
-        Assert.Contains("fade-out-anim", app.Find(".dialog").ParentElement.ClassName);
 
         // A dialog that Ok opens is shown as the first one closes.
         app.InvokeAsync(() => session.ShowModalDialog("Saved", "Saved.", DialogButtons.Ok, () => session.ShowModalDialog("Next", "Next step", DialogButtons.Ok)));
@@ -84,6 +78,13 @@ public class LayoutTests : ClientContext
         app.Find("#ok-btn").Click();
         Assert.DoesNotContain("fade-out-anim", app.Find(".dialog").ParentElement.ClassName);
         Assert.Contains("Next step", app.Find(".dialog").TextContent);
+
+        bool yes = false;
+        app.InvokeAsync(() => session.ShowModalDialog("Delete user", "<b>Are you sure?</b>", DialogButtons.Yes | DialogButtons.No, () => yes = true));
+        app.WaitForAssertion(() => Assert.Contains("Are you sure?", app.Markup));
+        app.FindAll("button").First(b => b.TextContent.Trim() == "Yes").Click();
+        Assert.True(yes);
+        Assert.Contains("fade-out-anim", app.Find(".dialog").ParentElement.ClassName);
 
         app.InvokeAsync(() => session.ShowNotifiction("Item Added To Basket", "There's now 1 item in your basket."));
         app.WaitForAssertion(() => Assert.Contains("There's now 1 item in your basket.", app.Markup));

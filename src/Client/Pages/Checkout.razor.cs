@@ -143,6 +143,7 @@ public partial class Checkout : IDisposable
     {
         await GetPostageCharges();
         CalcVat();
+        StateHasChanged();
     }
 
     private void CalcVat()

@@ -185,7 +185,11 @@ public class CheckoutTests : ShopContext
 
         var app = await OpenCheckout("trade@cyralor.example", "Trade#2026", "u-trade", 3, (5001, 10));
         Assert.Contains("12 Harbour Road", app.Find(".col1 p:nth-of-type(2)").TextContent);
+        // The page renders once for the change and once more when the new address's charges are in.
+        var checkout = app.FindComponent<Website.Client.Pages.Checkout>();
+        var renders = checkout.RenderCount;
         await Act(() => app.FindAll(".col1 select")[0].ChangeAsync("L-BIK-2"));
+        checkout.WaitForState(() => checkout.RenderCount >= renders + 2);
         Assert.Contains("Avon Park", Settle<Website.Client.Pages.Checkout>(app).Find(".col1").TextContent);
         Assert.Equal(new[] { "Standard - £7.50", "Next Day - £12.95" }, app.FindAll(".col1 select")[1].QuerySelectorAll("option").Select(o => o.TextContent));
         await Act(() => app.FindAll(".col1 select")[1].ChangeAsync("2"));

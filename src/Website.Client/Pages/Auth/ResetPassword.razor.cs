@@ -163,8 +163,7 @@ public partial class ResetPassword : ComponentBase
 
     protected override async Task OnParametersSetAsync()
     {
-        var response = await http.GetAsync($"api/account/get_user_info?id={userId}");
-        user = response.IsSuccessStatusCode ? await response.Content.ReadFromJsonAsync<ClientUser>() : null;
+        user = await http.GetJsonOrNull<ClientUser>($"api/account/get_user_info?id={userId}");
         if (user == null)
             session.ShowModalDialog("Error", $"One or more parameters are missing or invalid", DialogButtons.Ok, null, null);
     }

@@ -182,8 +182,7 @@ namespace Website.Client.Pages.MiscTools
         {
 
 
-            var response = await httpClient.GetAsync(Configuration["RustEntitiesUrl"]);
-            List<string> allLines = response.IsSuccessStatusCode ? (await response.Content.ReadAsStringAsync()).Split('\n').ToList() : new List<string>();
+            List<string> allLines = (await httpClient.GetStringOrNull(Configuration["RustEntitiesUrl"]) ?? "").Split('\n').ToList();
 
             allLines.RemoveRange(0, Math.Min(4, allLines.Count));
 

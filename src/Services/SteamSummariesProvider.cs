@@ -18,17 +18,17 @@ public class SteamSummariesProvider
 
     public async Task RequestBatch(List<string> steamIDs)
     {
-        bool needRequest = true;
+        bool allCached = true;
         foreach (string steamID in steamIDs)
         {
             ulong steamIDulong = UInt64.Parse(steamID);
             if (!SteamSummaries.ContainsKey(steamIDulong))
             {
-                needRequest = false;
+                allCached = false;
             }
         }
 
-        if (needRequest)
+        if (allCached)
         {
             return;
         }

@@ -155,10 +155,10 @@ namespace Website.Client.Pages.Pages.Components {
 		private async Task DeleteTeamConfig() {
 			MudDialog.Close(DialogResult.Ok(true));
 			var options = new DialogOptions { CloseOnEscapeKey = true };
-			var p = new DialogParameters();
-			p.Add("Config", config);
-			p.Add("Configs", configs);
-			await DialogService.ShowAsync<DeleteTeamConfig>("Delete Config", p, options);
+			var parameters = new DialogParameters();
+			parameters.Add("Config", config);
+			parameters.Add("Configs", configs);
+			await DialogService.ShowAsync<DeleteTeamConfig>("Delete Config", parameters, options);
 		}
 
         private async Task Save() {

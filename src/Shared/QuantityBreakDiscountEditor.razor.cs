@@ -27,10 +27,8 @@ namespace Website.Client.Shared
 
         protected override async Task OnInitializedAsync()
         {
-            var pg = await http.GetFromJsonAsync<List<ProductGroup>>("api/admin/get_product_groups/");
-            prodGroups = pg;
-            var d = await http.GetFromJsonAsync<List<QuantityBreakDiscount>>("api/admin/get_quantity_break_discounts/");
-            discounts = d;
+            prodGroups = await http.GetFromJsonAsync<List<ProductGroup>>("api/admin/get_product_groups/");
+            discounts = await http.GetFromJsonAsync<List<QuantityBreakDiscount>>("api/admin/get_quantity_break_discounts/");
             filteredProdGroups = prodGroups;
             filteredDiscounts = discounts;
         }

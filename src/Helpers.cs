@@ -82,14 +82,12 @@ public static class Helpers
 
         MemoryMarshal.TryWrite(buffer, ref guid);
 
-        int bytesWritten, status;
+        int bytesConsumed, bytesWritten;
 
-        Base64.EncodeToUtf8(buffer, writeBuffer, out bytesWritten, out status);
+        Base64.EncodeToUtf8(buffer, writeBuffer, out bytesConsumed, out bytesWritten);
 
         for (int i = 0; i < 22; i++)
         {
-            status = i;
-
             byte newByte;
             switch (writeBuffer[i])
             {
@@ -104,7 +102,7 @@ public static class Helpers
                     break;
             }
 
-            writeBuffer[status] = newByte;
+            writeBuffer[i] = newByte;
         }
 
         return Encoding.UTF8.GetString(writeBuffer.Slice(0, 22));

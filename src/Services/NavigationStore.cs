@@ -19,8 +19,7 @@ namespace Website.Client.Services
         {
             if (NavItems == null)
             {
-                var items = await http.GetFromJsonAsync<List<NavItem>>("api/search/get_navigation");
-                NavItems = items;
+                NavItems = await http.GetFromJsonAsync<List<NavItem>>("api/search/get_navigation");
             }
             return NavItems;
         }

@@ -86,7 +86,7 @@ public class Navigation : ComponentBase
 
                         builder.OpenComponent<NavigationGroup>(30);
                         builder.AddAttribute(31, "Header", ni);
-                        builder.AddAttribute(32, "NavItems", (IEnumerable<NavItem>)groupItems);
+                        builder.AddAttribute(32, "NavItems", groupItems);
                         builder.AddAttribute(33, "NavMenuItemClicked", EventCallback.Factory.Create<NavItem>(this, NavItemClick));
                         builder.AddAttribute(34, "IsSmall", false);
                         builder.CloseComponent();

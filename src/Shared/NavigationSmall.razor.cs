@@ -82,7 +82,7 @@ public class NavigationSmall : ComponentBase
 
                     builder.OpenComponent<NavigationGroup>(28);
                     builder.AddAttribute(29, "Header", ni);
-                    builder.AddAttribute(30, "NavItems", (IEnumerable<NavItem>)groupItems);
+                    builder.AddAttribute(30, "NavItems", groupItems);
                     builder.AddAttribute(31, "NavMenuItemClicked", EventCallback.Factory.Create<NavItem>(this, NavItemClicked));
                     builder.AddAttribute(32, "IsSmall", true);
                     builder.CloseComponent();

@@ -72,8 +72,7 @@ namespace Website.Client.Shared {
         }
 
         private async Task SetAttributes() {
-            float lh = await (await Module).InvokeAsync<float>("setAttributes", divId, spanIds[0]);
-            lineHeight = lh;
+            lineHeight = await (await Module).InvokeAsync<float>("setAttributes", divId, spanIds[0]);
         }
 
         public async ValueTask DisposeAsync() {

@@ -17,7 +17,7 @@ public class TabControl : ComponentBase {
 		builder.AddAttribute(1, "class", HeaderStyle);
 		foreach(TabPage tp in tabPages) {
 			builder.OpenElement(2, "button");
-			builder.AddAttribute(3, "class", (object)tp == (object?)activePage ? "tabs-active" : string.Empty);
+			builder.AddAttribute(3, "class", tp == activePage ? "tabs-active" : string.Empty);
 			builder.AddAttribute(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => HeaderClicked(tp)));
 			builder.AddContent(5, tp.Header);
 			builder.CloseElement();

@@ -12,7 +12,7 @@ namespace Website.Client.Services
 
         public static int threshold = 400;
         public static int lastPos = 0;
-        public static int c = 0;
+        public static int scrollCount = 0;
 
         // Called by JS
         [JSInvokable]
@@ -27,13 +27,13 @@ namespace Website.Client.Services
                 ScrollUp?.Invoke(null, (int)sizePos.Top);
             }
 
-            if (c % 128 == 0)
+            if (scrollCount % 128 == 0)
             {
                 ScrollAny?.Invoke(null, sizePos);
-                c = -1;
+                scrollCount = -1;
             }
             lastPos = (int)sizePos.Top;
-            c++;
+            scrollCount++;
         }
 
         // Called by JS

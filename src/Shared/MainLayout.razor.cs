@@ -36,7 +36,7 @@ public class MainLayout:LayoutComponentBase
     #region Variables
     bool DarkModeToggle=true;
     bool _drawerOpen = true;
-    string virus = @"<svg id=""Layer_2"" data-name=""Layer 2"" xmlns=""http://www.w3.org/2000/svg"" viewBox=""0 0 365 349""><title>logo2</title><path d=""M359,226,323.28,361.41C310,411.73,348,461,400,461h0l35.37-136.27c13-50-24.74-98.73-76.37-98.73Z"" transform=""translate(-96 -112)""/><path d=""M240,205H368a93,93,0,0,0,93-93H199.41a39.29,39.29,0,0,0-38,29.44L96,394H293l24-95H216Z"" transform=""translate(-96 -112)""/></svg>";
+    string logo = @"<svg id=""Layer_2"" data-name=""Layer 2"" xmlns=""http://www.w3.org/2000/svg"" viewBox=""0 0 365 349""><title>logo2</title><path d=""M359,226,323.28,361.41C310,411.73,348,461,400,461h0l35.37-136.27c13-50-24.74-98.73-76.37-98.73Z"" transform=""translate(-96 -112)""/><path d=""M240,205H368a93,93,0,0,0,93-93H199.41a39.29,39.29,0,0,0-38,29.44L96,394H293l24-95H216Z"" transform=""translate(-96 -112)""/></svg>";
     public Organization selected = new Organization();
     public List<Organization> organizations = new();
     private string test="None Selected";
@@ -101,7 +101,7 @@ public class MainLayout:LayoutComponentBase
         appBar.AddAttribute(14, "ChildContent", (RenderFragment)(hidden =>
         {
             hidden.OpenComponent<MudIcon>(15);
-            hidden.AddAttribute(16, "Icon", virus);
+            hidden.AddAttribute(16, "Icon", logo);
             hidden.AddAttribute(17, "Size", Size.Large);
             hidden.CloseComponent();
         }));

@@ -7,7 +7,7 @@ namespace Website.Client.Shared
     using global::System.Threading.Tasks;
     using global::Microsoft.AspNetCore.Components;
 #nullable restore
-#line 1 "zzzzzzzzzzzzzzzzzzzzzz.razor"
+#line 1 "_Imports.razor"
 using Website.Shared
 
 #line default
@@ -15,34 +15,34 @@ using Website.Shared
 #nullable disable
     ;
 #nullable restore
-#line 2 "zzzzzzzzzzzzzzzzzzzzzz.razor"
+#line 2 "_Imports.razor"
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
-#line 3 "zzzzzzzzzzzzzzzzzzzzzz.razor"
+#line 3 "_Imports.razor"
 using System.Net.Http.Json;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
-#line 4 "zzzzzzzzzzzzzzzzzzzzzz.razor"
+#line 4 "_Imports.razor"
 using System.Text.Json;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
-#line 5 "zzzzzzzzzzzzzzzzzzzzzz.razor"
+#line 5 "_Imports.razor"
 using Website.Client;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
-#line 6 "zzzzzzzzzzzzzzzzzzzzzz.razor"
+#line 6 "_Imports.razor"
 using Website.Shared;
 
 #line 1 "C:\Dev\Website\Blob2Blazor\Website.Client\Shared\CarouselItemEditor.razor"
@@ -515,7 +515,7 @@ namespace Website.Client.Shared
     using global::System.Threading.Tasks;
     using global::Microsoft.AspNetCore.Components;
 #nullable restore
-#line 1 "zzzzzzzzzzzzzzzzzzzzzz.razor"
+#line 1 "_Imports.razor"
 using Website.Shared
 
 #line default
@@ -523,34 +523,34 @@ using Website.Shared
 #nullable disable
     ;
 #nullable restore
-#line 2 "zzzzzzzzzzzzzzzzzzzzzz.razor"
+#line 2 "_Imports.razor"
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
-#line 3 "zzzzzzzzzzzzzzzzzzzzzz.razor"
+#line 3 "_Imports.razor"
 using System.Net.Http.Json;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
-#line 4 "zzzzzzzzzzzzzzzzzzzzzz.razor"
+#line 4 "_Imports.razor"
 using System.Text.Json;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
-#line 5 "zzzzzzzzzzzzzzzzzzzzzz.razor"
+#line 5 "_Imports.razor"
 using Website.Client;
 
 #line default
 #line hidden
 #nullable disable
 #nullable restore
-#line 6 "zzzzzzzzzzzzzzzzzzzzzz.razor"
+#line 6 "_Imports.razor"
 using Website.Shared;
 
 #line 1 "C:\Dev\Website\Blob2Blazor\Website.Client\Shared\CarouselItemSmall.razor"

@@ -17,8 +17,8 @@ namespace Website.Client.Pages.Pages.Utility;
 [Route("/tools/muting")]
 public class Muting : ComponentBase
 {
-    private string value1;
-    private string value2;
+    private string serverName;
+    private string muteFilter;
     public static Muting Instance;
     [Inject]
     private NavigationManager navMan { get; set; }
@@ -181,9 +181,9 @@ public class Muting : ComponentBase
             fields.AddAttribute(80, "Style", "background-color: transparent;color: white;");
             fields.AddAttribute(81, "Class", "pa-3");
             fields.AddAttribute(82, "Label", "Choose a server");
-            fields.AddAttribute(83, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<string>>>(Search1));
-            fields.AddAttribute(84, "Value", value1);
-            fields.AddAttribute(85, "ValueChanged", EventCallback.Factory.Create<string>(this, value => value1 = value));
+            fields.AddAttribute(83, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<string>>>(SearchServers));
+            fields.AddAttribute(84, "Value", serverName);
+            fields.AddAttribute(85, "ValueChanged", EventCallback.Factory.Create<string>(this, value => serverName = value));
             fields.CloseComponent();
 
             fields.AddMarkupContent(86, "<div class=\"d-flex\" Style=\"height:30px;\"></div>");
@@ -287,9 +287,9 @@ public class Muting : ComponentBase
                 item.AddAttribute(181, "Class", "pa-3");
                 item.AddAttribute(182, "Style", "background-color: transparent;color: white;");
                 item.AddAttribute(183, "Label", "SEARCH");
-                item.AddAttribute(184, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<string>>>(Search2));
-                item.AddAttribute(185, "Value", value2);
-                item.AddAttribute(186, "ValueChanged", EventCallback.Factory.Create<string>(this, value => value2 = value));
+                item.AddAttribute(184, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<string>>>(SearchMutes));
+                item.AddAttribute(185, "Value", muteFilter);
+                item.AddAttribute(186, "ValueChanged", EventCallback.Factory.Create<string>(this, value => muteFilter = value));
                 item.AddAttribute(187, "ResetValueOnEmptyText", true);
                 item.CloseComponent();
 
@@ -301,7 +301,7 @@ public class Muting : ComponentBase
                 {
                     foreach (var alert in _elements)
                     {
-                        if (!string.IsNullOrEmpty(value2) && alert.Embed.Fields[0].Value != value2) continue;
+                        if (!string.IsNullOrEmpty(muteFilter) && alert.Embed.Fields[0].Value != muteFilter) continue;
                         var adminTag = "Muted by " + alert.AdminInfo.Name;
                         list.OpenComponent<MudPaper>(194);
                         list.AddAttribute(195, "Elevation", 5);
@@ -411,21 +411,21 @@ public class Muting : ComponentBase
         _elements = await DataCoreDTO.GetMutes(httpClient, ActiveOrg.id);
         StateHasChanged();
     }
-    private void OpenInfo(MuteStorage embed)
+    private void OpenInfo(MuteStorage mute)
     {
         var options = new DialogOptions { CloseOnEscapeKey = true };
-        var parameters = new DialogParameters{{"packet",embed.Embed},{"Reference",embed._id},{"OrgID",ActiveOrg.id},{"Cheating",false}};
-        DialogService.Show<OpenInfoDialog>(embed.Embed.Title, parameters, options);
+        var parameters = new DialogParameters{{"packet",mute.Embed},{"Reference",mute._id},{"OrgID",ActiveOrg.id},{"Cheating",false}};
+        DialogService.Show<OpenInfoDialog>(mute.Embed.Title, parameters, options);
     }
 
-    private async Task<IEnumerable<string>> Search1(string value, CancellationToken token)
+    private async Task<IEnumerable<string>> SearchServers(string value, CancellationToken token)
     {
         if (string.IsNullOrEmpty(value))
             return _servers.Select(x => x.Name);
         return _servers.Where(x => x.Name.Contains(value, StringComparison.InvariantCultureIgnoreCase))
             .Select(x => x.Name);
     }
-    private async Task<IEnumerable<string>> Search2(string value, CancellationToken token)
+    private async Task<IEnumerable<string>> SearchMutes(string value, CancellationToken token)
     {
         if (string.IsNullOrEmpty(value))
             return _elements.Select(x => x.Embed.Fields[0].Value);
@@ -454,17 +454,17 @@ public class Muting : ComponentBase
         };
 
         var guid = Guid.Empty;
-        var server = _servers.Where(x => x.Name == value1).FirstOrDefault();
+        var server = _servers.Where(x => x.Name == serverName).FirstOrDefault();
         if (server != null)
             guid = server.ServerID;
         
         try
         {
-            var res = await DataCoreDTO.AddMute(httpClient, data, ActiveOrg.id,guid);
+            var messages = await DataCoreDTO.AddMute(httpClient, data, ActiveOrg.id,guid);
 
-            foreach (KeyValuePair<int, string> re in res)
+            foreach (KeyValuePair<int, string> message in messages)
             {
-                Snackbar.Add(re.Value,MudBlazor.Severity.Success);
+                Snackbar.Add(message.Value,MudBlazor.Severity.Success);
             }
             _elements = await DataCoreDTO.GetMutes(httpClient, ActiveOrg.id);
         }

@@ -142,7 +142,7 @@ public class Muting : ComponentBase
             fields.AddAttribute(45, "Style", "background-color: transparent;color: white");
             fields.AddAttribute(46, "Label", "Input a steamID");
             fields.AddAttribute(47, "RequiredError", "A steamID is required!");
-            fields.AddAttribute(48, "Validation", (object)new Func<string, IEnumerable<string>>(VerifySteamID));
+            fields.AddAttribute(48, "Validation", new Func<string, IEnumerable<string>>(VerifySteamID));
             fields.AddAttribute(49, "Required", true);
             fields.AddAttribute(50, "Text", playerSteam);
             fields.AddAttribute(51, "TextChanged", EventCallback.Factory.Create<string>(this, value => playerSteam = value));
@@ -493,7 +493,7 @@ public class Muting : ComponentBase
         {
             yield return "That is not a valid SteamID!";
         }
-        if (!ulong.TryParse(id, out var I))
+        if (!ulong.TryParse(id, out _))
         {
             yield return "That is not a valid SteamID!";
         }

@@ -62,8 +62,7 @@ public class Organizations : ComponentBase
     {
         builder.AddMarkupContent(0, "<link href=\"~/site.css\" rel=\"stylesheet\">\r\n");
         builder.OpenComponent<AuthorizeView>(1);
-        RenderFragment<AuthenticationState> authorized = context => RenderAuthorized;
-        builder.AddAttribute(2, "Authorized", authorized);
+        builder.AddAttribute(2, "Authorized", (RenderFragment<AuthenticationState>)(context => RenderAuthorized));
         builder.CloseComponent();
     }
 
@@ -99,7 +98,7 @@ public class Organizations : ComponentBase
         {
             builder.OpenComponent<MudBadge>(16);
             builder.AddAttribute(17, "Style", "position: absolute; right: 175px;margin-top: -43px !important;");
-            builder.AddAttribute(18, "Content", (object)_invites.Count);
+            builder.AddAttribute(18, "Content", _invites.Count);
             builder.AddAttribute(19, "Color", Color.Error);
             builder.AddAttribute(20, "Overlap", true);
             builder.AddAttribute(21, "Class", "mx-6 my-4");
@@ -249,7 +248,7 @@ public class Organizations : ComponentBase
         {
             int index = Graphs[organization.id];
             container.OpenComponent<ApexChart<DashboardGraph>>(0);
-            container.AddAttribute(1, "Height", (object)390);
+            container.AddAttribute(1, "Height", 390);
             container.AddAttribute(2, "Options", GraphOptions[index]);
             container.AddAttribute(3, "Title", "Alerts (Last 7 days)");
             container.AddAttribute(4, "ChildContent", (RenderFragment)(chart =>
@@ -269,7 +268,7 @@ public class Organizations : ComponentBase
     void RenderAlertSeries(RenderTreeBuilder builder, int sequence, List<DashboardGraph> items, string name, Func<DashboardGraph, decimal> value)
     {
         builder.OpenComponent<ApexPointSeries<DashboardGraph>>(sequence);
-        builder.AddAttribute(sequence + 1, "Items", (IEnumerable<DashboardGraph>)items);
+        builder.AddAttribute(sequence + 1, "Items", items);
         builder.AddAttribute(sequence + 2, "SeriesType", SeriesType.Area);
         builder.AddAttribute(sequence + 3, "Name", name);
         builder.AddAttribute(sequence + 4, "XValue", new Func<DashboardGraph, object>(e => e.Time));

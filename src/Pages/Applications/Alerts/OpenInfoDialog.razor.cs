@@ -72,8 +72,8 @@ public partial class OpenInfoDialog : ComponentBase
     }
 
     Regex regex = new Regex(@"([+[\s\S]+?]+?\(+[\s\S]+?\))");
-    Regex subRegex1 = new Regex(@"\[.+?\]");
-    Regex subRegex2 = new Regex(@"\(.+?\)");
+    Regex linkTextRegex = new Regex(@"\[.+?\]");
+    Regex linkUrlRegex = new Regex(@"\(.+?\)");
 
 
     List<(string, string)> links = new List<(string, string)>();
@@ -100,17 +100,17 @@ public partial class OpenInfoDialog : ComponentBase
 
             if (link.Contains(v) && match.Value.Length > 2)
             {
-                var tag = subRegex1.Matches(v).Last();
-                var link2 = subRegex2.Matches(v).Last();
+                var tag = linkTextRegex.Matches(v).Last();
+                var urlMatch = linkUrlRegex.Matches(v).Last();
 
-                if (tag.Value.Length <= 2 || link2.Value.Length <= 2)
+                if (tag.Value.Length <= 2 || urlMatch.Value.Length <= 2)
                     continue;
 
-                var url = link2.Value[1..(link2.Value.Length - 1)];
+                var url = urlMatch.Value[1..(urlMatch.Value.Length - 1)];
                 if (!IsWebUrl(url))
                     continue;
 
-                link = link.Replace(tag.Value + link2.Value, $"[{index}]");
+                link = link.Replace(tag.Value + urlMatch.Value, $"[{index}]");
                 links.Add((tag.Value[1..(tag.Value.Length - 1)] + " " , url));
                 index++;
             }

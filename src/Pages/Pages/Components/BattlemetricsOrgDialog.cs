@@ -27,7 +27,7 @@ namespace Website.Client.Pages.Pages.Components
         [Parameter]
         public Organization Organization { get; set; }
 
-        private List<BattlemetricsOrg> Organzations;
+        private List<BattlemetricsOrg> BattlemetricsOrgs;
         private BattlemetricsOrg BattlemetricsOrg;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -45,7 +45,7 @@ namespace Website.Client.Pages.Pages.Components
                     content.CloseComponent();
                     return;
                 }
-                if (Organzations == null || Organzations.Count == 0)
+                if (BattlemetricsOrgs == null || BattlemetricsOrgs.Count == 0)
                 {
                     content.OpenComponent<MudText>(7);
                     content.AddAttribute(8, "Typo", Typo.h6);
@@ -64,7 +64,7 @@ namespace Website.Client.Pages.Pages.Components
                 content.AddAttribute(19, "ValueChanged", EventCallback.Factory.Create<BattlemetricsOrg>(this, value => { BattlemetricsOrg = value; }));
                 content.AddAttribute(20, "ChildContent", (RenderFragment)(items =>
                 {
-                    foreach (var org in Organzations)
+                    foreach (var org in BattlemetricsOrgs)
                     {
                         items.OpenComponent<MudSelectItem<BattlemetricsOrg>>(21);
                         items.AddAttribute(22, "Value", org);
@@ -104,8 +104,8 @@ namespace Website.Client.Pages.Pages.Components
         }
         protected override async Task OnInitializedAsync()
         {
-            Organzations = await DataCoreDTO.GetBattlemetricsOrgs(httpClient, Organization.id);
-            foreach (var org in Organzations)
+            BattlemetricsOrgs = await DataCoreDTO.GetBattlemetricsOrgs(httpClient, Organization.id);
+            foreach (var org in BattlemetricsOrgs)
             {
                 if (Organization.bm_id == org.ID)
                 {
@@ -119,12 +119,12 @@ namespace Website.Client.Pages.Pages.Components
 
         }
 
-        private static string GetFilterName(BattlemetricsOrg list)
+        private static string GetOrgName(BattlemetricsOrg org)
         {
-            return list.name;
+            return org.name;
         }
         bool PageLoading = true;
-        private Func<BattlemetricsOrg, string> converter = GetFilterName;
+        private Func<BattlemetricsOrg, string> converter = GetOrgName;
 
     }
 }

@@ -82,7 +82,7 @@ public class Permission : ComponentBase
         #region Invite User Button
 
         __builder.OpenComponent<MudBlazor.MudButton>(26);
-        __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(27, "OnClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object) this, new Action(OpeninviteOrgItem))));
+        __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(27, "OnClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.EventCallback<Microsoft.AspNetCore.Components.Web.MouseEventArgs>>(Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object) this, new Action(OpenInviteUserItem))));
         __builder.AddAttribute(28, "Style", "position: absolute; right: 188px;margin-top: -43px;");
         __builder.AddAttribute(29, "Variant", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Variant>(MudBlazor.Variant.Filled));
         __builder.AddAttribute(30, "Size", (object) Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<MudBlazor.Size>(MudBlazor.Size.Medium));
@@ -350,7 +350,7 @@ public class Permission : ComponentBase
     /// <summary>
     /// Opens the invite user dialog
     /// </summary>
-    private void OpeninviteOrgItem()
+    private void OpenInviteUserItem()
     {
         //We are defining the options for the dialog
         var options = new DialogOptions { CloseOnEscapeKey = true };

@@ -76,7 +76,7 @@ namespace Website.Client.Shared
             menu.AddAttribute(1, "Href", href);
             menu.AddAttribute(2, "Icon", icon);
             menu.AddAttribute(3, "Match", href == "/" ? NavLinkMatch.All : NavLinkMatch.Prefix);
-            menu.AddAttribute(4, "ChildContent", (RenderFragment)(text_ => text_.AddContent(5, text)));
+            menu.AddAttribute(4, "ChildContent", (RenderFragment)(content => content.AddContent(5, text)));
             menu.CloseComponent();
         }
     }

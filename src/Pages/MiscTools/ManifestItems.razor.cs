@@ -227,14 +227,14 @@ namespace Website.Client.Pages.MiscTools
              
 
 
-            RustManifestDTO man = await client.GetFromJsonAsync<RustManifestDTO>("./api/manifest/latest");
+            RustManifestDTO manifest = await client.GetFromJsonAsync<RustManifestDTO>("./api/manifest/latest");
 
-            if (man != null)
+            if (manifest != null)
             {
-                if (man.Items != null)
+                if (manifest.Items != null)
                 {
 
-                    list.AddRange(man.Items);
+                    list.AddRange(manifest.Items);
 
                 }
             }

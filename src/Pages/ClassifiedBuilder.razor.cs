@@ -209,37 +209,37 @@ namespace Website.Client.Pages {
         }
 
         private (decimal, decimal, decimal, decimal) CalcPrices() {
-            var hubTP = builderItems
+            var hubRP = builderItems
                 .Where(i => i.KitType == ClassifiedKitType.Personal && i.ItemType == ClassifiedItemType.Mandatory)
                 .Sum(i => i.StockItem.RetailPrice) +
                 builderItems
                 .Where(i => i.KitType == ClassifiedKitType.Personal && i.ItemType != ClassifiedItemType.Mandatory)
                 .GroupBy(i => i.Stage, (k, g) => g.OrderBy(j => j.StockItem.RetailPrice).First())
                 .Sum(i => i.StockItem.RetailPrice);
-            var hubRP = builderItems
+            var hubTP = builderItems
                 .Where(i => i.KitType == ClassifiedKitType.Personal && i.ItemType == ClassifiedItemType.Mandatory)
                 .Sum(i => i.StockItem.TradePrice) +
                 builderItems
                 .Where(i => i.KitType == ClassifiedKitType.Personal && i.ItemType != ClassifiedItemType.Mandatory)
                 .GroupBy(i => i.Stage, (k, g) => g.OrderBy(j => j.StockItem.TradePrice).First())
                 .Sum(i => i.StockItem.TradePrice);
-            var wheelsTP = builderItems
+            var wheelsRP = builderItems
                 .Where(i => i.KitType == ClassifiedKitType.Professional && i.ItemType == ClassifiedItemType.Mandatory)
                 .Sum(i => i.StockItem.RetailPrice) +
                 builderItems
                 .Where(i => i.KitType == ClassifiedKitType.Professional && i.ItemType != ClassifiedItemType.Mandatory)
                 .GroupBy(i => i.Stage, (k, g) => g.OrderBy(j => j.StockItem.RetailPrice).First())
                 .Sum(i => i.StockItem.RetailPrice); 
-            var wheelsRP = builderItems
+            var wheelsTP = builderItems
                 .Where(i => i.KitType == ClassifiedKitType.Professional && i.ItemType == ClassifiedItemType.Mandatory)
                 .Sum(i => i.StockItem.TradePrice) +
                 builderItems
                 .Where(i => i.KitType == ClassifiedKitType.Professional && i.ItemType != ClassifiedItemType.Mandatory)
                 .GroupBy(i => i.Stage, (k, g) => g.OrderBy(j => j.StockItem.TradePrice).First())
                 .Sum(i => i.StockItem.TradePrice); 
-            var cap = Math.Round(hubRP * (1 - productGroupDiscount), 2);
-            wheelsRP = Math.Round(wheelsRP * (1 - productGroupDiscount), 2);
-            return (cap, hubTP, wheelsRP, wheelsTP);
+            hubTP = Math.Round(hubTP * (1 - productGroupDiscount), 2);
+            wheelsTP = Math.Round(wheelsTP * (1 - productGroupDiscount), 2);
+            return (hubTP, hubRP, wheelsTP, wheelsRP);
         }
 
         private void CalcBasketPrice() {

@@ -188,11 +188,11 @@ public class Account :  ComponentBase {
     }
 
 	private async Task SendAddressChangeEmailAsync() {
-		var authState = (await authenticationStateProvider!.GetAuthenticationStateAsync()).User;
+		var user = (await authenticationStateProvider!.GetAuthenticationStateAsync()).User;
 		
-		if (authState.Identity!.IsAuthenticated) {
-			var username = (from c in authState.Claims where c.Type == "name" select c).FirstOrDefault();
-			var sageAccount = (from c in authState.Claims where c.Type == "sageaccount" select c).FirstOrDefault();
+		if (user.Identity!.IsAuthenticated) {
+			var username = (from c in user.Claims where c.Type == "name" select c).FirstOrDefault();
+			var sageAccount = (from c in user.Claims where c.Type == "sageaccount" select c).FirstOrDefault();
 			if (username == null || sageAccount == null)
 				return;
 

@@ -143,8 +143,7 @@ public class BackOrders : ComponentBase, IDisposable
 
     protected override async Task OnParametersSetAsync()
     {
-        List<BackOrder>? res = await http.GetFromJsonAsync<List<BackOrder>>("api/backorder/get_backorders");
-        backOrders = res;
+        backOrders = await http.GetFromJsonAsync<List<BackOrder>>("api/backorder/get_backorders");
         filteredItems = backOrders;
         loading = false;
         StateHasChanged();

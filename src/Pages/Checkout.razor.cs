@@ -99,8 +99,6 @@ public partial class Checkout : IDisposable
         bool hasOutOfStock = outOfStockItems.Count > 0;
         bool hasItems = hasInStock | hasOutOfStock;
         bool isProforma = accountInfo?.IsProforma ?? false;
-        bool accepted = termsAccepted;
-        bool addressValid = billingAddressValid;
 
         (prevButtonMsg, prevButtonEnabled, nextButtonMsg, nextButtonEnabled) = stage switch
         {
@@ -108,10 +106,10 @@ public partial class Checkout : IDisposable
             1 => ("Back", false, "Backorders", false),
             2 when hasItems => ("Back", true, "Delivery Options", true),
             2 => ("Back", true, "Delivery Options", false),
-            3 when hasItems && isProforma && addressValid && accepted => ("Back", true, "Pay Now", true),
-            3 when hasItems && isProforma && addressValid => ("Back", true, "Pay Now", false),
+            3 when hasItems && isProforma && billingAddressValid && termsAccepted => ("Back", true, "Pay Now", true),
+            3 when hasItems && isProforma && billingAddressValid => ("Back", true, "Pay Now", false),
             3 when hasItems && isProforma => ("Back", true, "Pay Now", false),
-            3 when hasItems && accepted => ("Back", true, "Place Order", true),
+            3 when hasItems && termsAccepted => ("Back", true, "Place Order", true),
             3 => ("Back", true, "Place Order", false),
             _ => throw new Exception("Invalid state error")
         };

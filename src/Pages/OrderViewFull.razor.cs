@@ -260,8 +260,7 @@ public class OrderViewFull : ComponentBase, IDisposable
         if (result.OrderId > -1)
         {
             Order = result;
-            var orderLines = await http.GetFromJsonAsync<List<OrderLine>>($"api/account/get_order_lines/?order_id={OrderId}");
-            OrderLines = orderLines;
+            OrderLines = await http.GetFromJsonAsync<List<OrderLine>>($"api/account/get_order_lines/?order_id={OrderId}");
 
             List<string> addressLines = new List<string>()
             {

@@ -96,8 +96,7 @@ namespace Website.Client.Shared
 
             if(sageAccount != null)
             {
-                var locations = await http.GetFromJsonAsync<List<CustomerLocation>>("api/account/get_customer_locations/?account_code=" + sageAccount);
-                customerLocations = locations;
+                customerLocations = await http.GetFromJsonAsync<List<CustomerLocation>>("api/account/get_customer_locations/?account_code=" + sageAccount);
             }
 
             var response = await http.GetAsync("api/account/get_default_address");

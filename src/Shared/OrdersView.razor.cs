@@ -60,8 +60,7 @@ namespace Website.Client.Shared
             var account = user.Claims.FirstOrDefault(i => i.Type == "sageaccount")?.Value;
             if (account != null)
             {
-                var orders = await http.GetFromJsonAsync<List<Order>>($"api/account/get_orders/?account_code={account}");
-                Orders = orders;
+                Orders = await http.GetFromJsonAsync<List<Order>>($"api/account/get_orders/?account_code={account}");
                 FilteredOrders = Orders;
             }
             else

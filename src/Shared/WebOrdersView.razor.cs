@@ -102,8 +102,7 @@ namespace Website.Client.Shared
 
         protected override async Task OnInitializedAsync()
         {
-            var orders = await http.GetFromJsonAsync<List<WebOrder>>("api/account/get_web_orders");
-            WebOrders = orders;
+            WebOrders = await http.GetFromJsonAsync<List<WebOrder>>("api/account/get_web_orders");
             FilteredOrders = WebOrders;
 
             searchTimer.Elapsed += (o, e) =>

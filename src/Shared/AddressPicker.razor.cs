@@ -73,7 +73,7 @@ namespace Website.Client.Shared
                     builder.OpenElement(16, "input");
                     builder.AddAttribute(17, "type", "checkbox");
                     builder.AddAttribute(18, "checked", BindConverter.FormatValue(cl.IsDefault));
-                    builder.AddAttribute(19, "onchange", EventCallback.Factory.CreateBinder(this, new Action<bool>(value => cl.IsDefault |= value), cl.IsDefault));
+                    builder.AddAttribute(19, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => cl.IsDefault |= value, cl.IsDefault));
                     builder.SetUpdatesAttributeName("checked");
                     builder.CloseElement();
                     builder.AddContent(20, " Default Address");

@@ -74,9 +74,9 @@ namespace Website.Client.Shared
             builder.AddMarkupContent(83, "<div style=\"flex-grow: 1\" b-r723izli4z></div>\r\n            ");
             builder.AddMarkupContent(84, "<span b-r723izli4z>Basket Total:&nbsp;</span>\r\n            ");
             builder.OpenComponent<NumberSpinner>(85);
-            builder.AddAttribute(86, "Number", (object)basketTotalDisplay);
-            builder.AddAttribute(87, "NumberPrefix", (object)"£");
-            builder.AddAttribute(88, "NumberFormat", (object)"#,##0.00");
+            builder.AddAttribute(86, "Number", basketTotalDisplay);
+            builder.AddAttribute(87, "NumberPrefix", "£");
+            builder.AddAttribute(88, "NumberFormat", "#,##0.00");
             builder.CloseComponent();
             builder.CloseElement();
             builder.AddMarkupContent(89, "\r\n\r\n        ");
@@ -85,10 +85,10 @@ namespace Website.Client.Shared
             builder.AddAttribute(91, "class", "basket-view-controls");
             builder.AddAttribute(92, CssScope);
             builder.OpenComponent<Icon>(93);
-            builder.AddAttribute(94, "Name", (object)Icons.Upload);
-            builder.AddAttribute(95, "Focusable", (object)true);
-            builder.AddAttribute(96, "Fill", (object)"var(--dark-grey)");
-            builder.AddAttribute(97, "Class", (object)"hover-pointer");
+            builder.AddAttribute(94, "Name", Icons.Upload);
+            builder.AddAttribute(95, "Focusable", true);
+            builder.AddAttribute(96, "Fill", "var(--dark-grey)");
+            builder.AddAttribute(97, "Class", "hover-pointer");
             builder.AddAttribute(98, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, e => UploadCsv()));
             builder.CloseComponent();
             builder.AddMarkupContent(99, "\r\n            ");
@@ -109,16 +109,16 @@ namespace Website.Client.Shared
             if (basketItems.Count > 0)
             {
                 builder.OpenComponent<BusyButton>(111);
-                builder.AddAttribute(112, "Text", (object)"Update");
-                builder.AddAttribute(113, "ButtonStyle", (object)"bgc-blue");
-                builder.AddAttribute(114, "IsBusy", (object)isBusy);
+                builder.AddAttribute(112, "Text", "Update");
+                builder.AddAttribute(113, "ButtonStyle", "bgc-blue");
+                builder.AddAttribute(114, "IsBusy", isBusy);
                 builder.AddAttribute(115, "Click", EventCallback.Factory.Create(this, UpdateBasket));
                 builder.CloseComponent();
                 builder.AddMarkupContent(116, "\r\n                ");
                 builder.OpenComponent<BusyButton>(117);
-                builder.AddAttribute(118, "Text", (object)"Checkout");
-                builder.AddAttribute(119, "ButtonStyle", (object)"bgc-green");
-                builder.AddAttribute(120, "IsBusy", (object)isBusy);
+                builder.AddAttribute(118, "Text", "Checkout");
+                builder.AddAttribute(119, "ButtonStyle", "bgc-green");
+                builder.AddAttribute(120, "IsBusy", isBusy);
                 builder.AddAttribute(121, "Click", EventCallback.Factory.Create(this, Checkout));
                 builder.CloseComponent();
             }
@@ -180,10 +180,10 @@ namespace Website.Client.Shared
             builder.AddAttribute(48, CssScope);
 
             builder.OpenComponent<Icon>(49);
-            builder.AddAttribute(50, "Name", (object)Icons.Remove);
-            builder.AddAttribute(51, "Fill", (object)"var(--dark-grey)");
-            builder.AddAttribute(52, "Focusable", (object)true);
-            builder.AddAttribute(53, "Class", (object)"hover-pointer hover-blue");
+            builder.AddAttribute(50, "Name", Icons.Remove);
+            builder.AddAttribute(51, "Fill", "var(--dark-grey)");
+            builder.AddAttribute(52, "Focusable", true);
+            builder.AddAttribute(53, "Class", "hover-pointer hover-blue");
             builder.AddAttribute(54, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, e => ReduceItemQty(bi.ItemId)));
             builder.CloseComponent();
             builder.AddMarkupContent(55, "\r\n                                    ");
@@ -202,19 +202,19 @@ namespace Website.Client.Shared
             builder.AddMarkupContent(65, "\r\n                                    ");
 
             builder.OpenComponent<Icon>(66);
-            builder.AddAttribute(67, "Name", (object)Icons.Add);
-            builder.AddAttribute(68, "Fill", (object)"var(--dark-grey)");
-            builder.AddAttribute(69, "Focusable", (object)true);
-            builder.AddAttribute(70, "Class", (object)"hover-pointer hover-blue");
+            builder.AddAttribute(67, "Name", Icons.Add);
+            builder.AddAttribute(68, "Fill", "var(--dark-grey)");
+            builder.AddAttribute(69, "Focusable", true);
+            builder.AddAttribute(70, "Class", "hover-pointer hover-blue");
             builder.AddAttribute(71, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, e => IncreaseItemQty(bi.ItemId)));
             builder.CloseComponent();
             builder.AddMarkupContent(72, "\r\n                                    ");
 
             builder.OpenComponent<Icon>(73);
-            builder.AddAttribute(74, "Name", (object)Icons.Delete);
-            builder.AddAttribute(75, "Fill", (object)"var(--dark-grey)");
-            builder.AddAttribute(76, "Focusable", (object)true);
-            builder.AddAttribute(77, "Class", (object)"hover-pointer hover-blue");
+            builder.AddAttribute(74, "Name", Icons.Delete);
+            builder.AddAttribute(75, "Fill", "var(--dark-grey)");
+            builder.AddAttribute(76, "Focusable", true);
+            builder.AddAttribute(77, "Class", "hover-pointer hover-blue");
             builder.AddAttribute(78, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, e => DeleteFromBasket(bi)));
             builder.CloseComponent();
 

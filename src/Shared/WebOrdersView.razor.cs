@@ -49,7 +49,7 @@ namespace Website.Client.Shared
             builder.AddAttribute(2, "type", "text");
             builder.AddAttribute(3, "placeholder", "search web orders");
             builder.AddAttribute(4, "value", BindConverter.FormatValue(SearchText));
-            builder.AddAttribute(5, "oninput", EventCallback.Factory.CreateBinder(this, new Action<string>(value => SearchText = value), SearchText));
+            builder.AddAttribute(5, "oninput", EventCallback.Factory.CreateBinder(this, (string value) => SearchText = value, SearchText));
             builder.SetUpdatesAttributeName("value");
             builder.CloseElement();
             builder.AddMarkupContent(6, "\n    ");
@@ -73,7 +73,7 @@ namespace Website.Client.Shared
                 builder.AddAttribute(14, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OrderClicked(order)));
 
                 builder.OpenElement(15, "td");
-                builder.AddContent(16, (object)order.Id);
+                builder.AddContent(16, order.Id);
                 builder.CloseElement();
 
                 builder.OpenElement(17, "td");

@@ -137,7 +137,7 @@ public class Search : ComponentBase, IDisposable
                     __builder.AddContent(36, actualTitle);
                     __builder.CloseElement();
                 }
-                __Blazor.Website.Client.Pages.Search.TypeInference.CreateVirtualize_0<Website.Shared.StockItemSR>(__builder, 37, 38, filteredItems, 39, itemsPerRow, 40, (Microsoft.AspNetCore.Components.RenderFragment<Website.Shared.StockItemSR>)((Website.Shared.StockItemSR context) => (__builder2) => {
+                __Blazor.Website.Client.Pages.Search.TypeInference.CreateVirtualizeRows_0<Website.Shared.StockItemSR>(__builder, 37, 38, filteredItems, 39, itemsPerRow, 40, (Microsoft.AspNetCore.Components.RenderFragment<Website.Shared.StockItemSR>)((Website.Shared.StockItemSR context) => (__builder2) => {
                     __builder2.OpenComponent<Website.Client.Shared.ItemCard>(41);
                         __builder2.AddAttribute(42, "StockItem", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Website.Shared.StockItemSR>(context));
                         __builder2.AddAttribute(43, "Authorized", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(authorized));

@@ -249,14 +249,14 @@ public class Search : ComponentBase, IDisposable
             .Select(i => new FilterOption { Name = i, IsChecked = false })
             .ToList();
 
-        SelectSingleFacet(0);
-        SelectSingleFacet(1);
+        SelectSingleFacet(FacetType.Department);
+        SelectSingleFacet(FacetType.Category);
     }
 
-    private void SelectSingleFacet (long facetType)
+    private void SelectSingleFacet (FacetType facetType)
     {
         var options = facetPackage!.Facets!
-                     .Where(i => (long)i.FacetType == facetType);
+                     .Where(i => i.FacetType == facetType);
         if (options.Count() == 1)
             options.First().IsChecked = true;
     }
@@ -427,7 +427,7 @@ public class Search : ComponentBase, IDisposable
             .Where(i => i.IsChecked == true).ToList());
         var activeBrand = brandOptions!.FirstOrDefault(i => i.IsChecked == true);
         var activeDiscipline = await Task.Run(() => facetPackage.Facets!
-            .FirstOrDefault(i => i.IsChecked == true && (int)i.FacetType == 2));
+            .FirstOrDefault(i => i.IsChecked == true && i.FacetType == FacetType.Discipline));
 
 
 
@@ -522,7 +522,7 @@ public class Search : ComponentBase, IDisposable
         FilterOption activeBrand, Facet? activeDiscipline)
     {
         var deptMatch = false;
-        if (activeFacets.Where(i => i.FacetType == 0).Count() == 0)
+        if (activeFacets.Where(i => i.FacetType == FacetType.Department).Count() == 0)
         {
             deptMatch = true;
         }
@@ -534,7 +534,7 @@ public class Search : ComponentBase, IDisposable
             {
                 var optionGroup = facetPackage!.FacetOptionNames!.First(i => i.Id == option.FacetOptionNameId);
                 var facet = facetPackage!.Facets!.First(i => i.Id == optionGroup.FacetParentId);
-                if (facet.FacetType == 0)
+                if (facet.FacetType == FacetType.Department)
                 {
                     if (si.DeptFacetOptionName0ID == optionGroup.Id)
                         hasOptionForGroup &= si.DeptFacetOptionValue0ID == option.Id;
@@ -550,7 +550,7 @@ public class Search : ComponentBase, IDisposable
         }
 
         var catMatch = false;
-        if (activeFacets.Where(i => (int)i.FacetType == 1).Count() == 0)
+        if (activeFacets.Where(i => i.FacetType == FacetType.Category).Count() == 0)
         {
             catMatch = true;
         }
@@ -562,7 +562,7 @@ public class Search : ComponentBase, IDisposable
             {
                 var optionGroup = facetPackage!.FacetOptionNames!.First(i => i.Id == option.FacetOptionNameId);
                 var facet = facetPackage!.Facets!.First(i => i.Id == optionGroup.FacetParentId);
-                if ((int)facet.FacetType == 1)
+                if (facet.FacetType == FacetType.Category)
                 {
                     if (si.CatFacetOptionName0ID == optionGroup.Id)
                         hasOptionForGroup &= si.CatFacetOptionValue0ID == option.Id;

@@ -13,8 +13,8 @@ using System.Linq;
 namespace Website.Client.Pages
 {
     [Layout(typeof(MainLayout))]
-    [Route($"/product/{{Url}}")]
-    [Route($"/product/{{Url}}/{{ItemId}}")]
+    [Route("/product/{Url}")]
+    [Route("/product/{Url}/{ItemId}")]
     public class Product : ComponentBase
     {
         private const string CssScope = "b-i2vczgf3ij";

@@ -59,8 +59,8 @@ public class EmailEditor : ComponentBase
     {
         Email = value;
         var validation = validator.Validate("Email", value);
-        emailValid = validation.valid;
-        emailError = validation.message;
+        emailValid = validation.IsValid;
+        emailError = validation.Message;
     }
     private async Task Submit()
     {

@@ -372,8 +372,7 @@ namespace Website.Client.Pages
                 if (user.IsInRole(nameof(CurrentUserRole.Admin)) ||
                     user.IsInRole(nameof(CurrentUserRole.TradeUser)))
                 {
-                    var accountInfo = await http.GetFromJsonAsync<AccountInfo>("api/account/get_account_info");
-                    this.accountInfo = accountInfo;
+                    accountInfo = await http.GetFromJsonAsync<AccountInfo>("api/account/get_account_info");
                 }
                 else
                 {
@@ -455,9 +454,8 @@ namespace Website.Client.Pages
             selectedItemImages = await GetStockItemImagesAsync(SelectedItem.StockItemID);
             selectedDescription = await GetDescriptionAsync(SelectedItem.StockItemID);
 
-            var discount = await http.GetJsonOrNull<ProductGroupDiscount>(
+            productGroupDiscount = await http.GetJsonOrNull<ProductGroupDiscount>(
                 $"api/account/get_product_group_discount?product_group_id={SelectedItem.ProductGroupID}");
-            this.productGroupDiscount = discount;
 
             var quantityBreakDiscounts =  
                 await http.GetJsonResult<List<QuantityBreakDiscount>>(

@@ -24,18 +24,15 @@ namespace Website.Client.Services
         {
             if (_facets == null || _facets.Count == 0)
             {
-                List<Facet> facets = await http.GetFromJsonAsync<List<Facet>>("api/search/get_facets")!;
-                _facets = facets;
+                _facets = await http.GetFromJsonAsync<List<Facet>>("api/search/get_facets")!;
             }
             if (_facetOptionNames == null || _facetOptionNames.Count == 0)
             {
-                List<FacetOptionName> facetOptionNames = await http.GetFromJsonAsync<List<FacetOptionName>>("api/search/get_facet_option_names")!;
-                _facetOptionNames = facetOptionNames;
+                _facetOptionNames = await http.GetFromJsonAsync<List<FacetOptionName>>("api/search/get_facet_option_names")!;
             }
             if (_facetOptionValues == null || _facetOptionValues.Count == 0)
             {
-                List<FacetOptionValue> facetOptionValues = await http.GetFromJsonAsync<List<FacetOptionValue>>("api/search/get_facet_option_values")!;
-                _facetOptionValues = facetOptionValues;
+                _facetOptionValues = await http.GetFromJsonAsync<List<FacetOptionValue>>("api/search/get_facet_option_values")!;
             }
             Downloaded?.Invoke(this, null!);
         }

@@ -55,8 +55,7 @@ public class BrandPageHighlights : ComponentBase
     {
         if (!String.IsNullOrEmpty(ApiCall))
         {
-            var items = await http.GetFromJsonAsync<List<StockItemSR>>(ApiCall);
-            Items = items;
+            Items = await http.GetFromJsonAsync<List<StockItemSR>>(ApiCall);
         }
 
         var state = await asp.GetAuthenticationStateAsync();

@@ -129,8 +129,7 @@ public class Carousel : ComponentBase, IDisposable
 
     protected override async Task OnParametersSetAsync()
     {
-        var res = await http.GetFromJsonAsync<List<CarouselItem>>("api/front_page/get_carousel_items");
-        Items = res;
+        Items = await http.GetFromJsonAsync<List<CarouselItem>>("api/front_page/get_carousel_items");
 
         await Preload();
 

@@ -28,8 +28,7 @@ namespace Website.Client.Shared
             await js.InvokeVoidAsync("resetScroll", id);
             if (QueryUrl != prevQueryUrl)
             {                
-                var response = await client.GetFromJsonAsync<List<StockItemSR>>(QueryUrl);
-                Items = response;
+                Items = await client.GetFromJsonAsync<List<StockItemSR>>(QueryUrl);
             }
             prevQueryUrl = QueryUrl;
         }

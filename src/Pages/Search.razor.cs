@@ -306,14 +306,14 @@ public class Search : ComponentBase, IDisposable
         var entries = query.Count;
         if (entries == 0)
             return;
-        if (query.TryGetValue("b", out var queryVal0))
-            brand = Convert.ToString(queryVal0)!;
-        if (query.TryGetValue("f", out var queryVal1))
-            facets = ExtractIds(Convert.ToString(queryVal1)!);
-        if (query.TryGetValue("fon", out var queryVal2))
-            options = ExtractIds(Convert.ToString(queryVal2)!);
-        if (query.TryGetValue("fov", out var queryVal3))
-            values = ExtractIds(Convert.ToString(queryVal3)!);
+        if (query.TryGetValue("b", out var brandParam))
+            brand = Convert.ToString(brandParam)!;
+        if (query.TryGetValue("f", out var facetsParam))
+            facets = ExtractIds(Convert.ToString(facetsParam)!);
+        if (query.TryGetValue("fon", out var optionsParam))
+            options = ExtractIds(Convert.ToString(optionsParam)!);
+        if (query.TryGetValue("fov", out var valuesParam))
+            values = ExtractIds(Convert.ToString(valuesParam)!);
 
         foreach (var brandOption in brandOptions!)
             brandOption.IsChecked = brandOption.Name.ToLower() == brand.ToLower();

@@ -119,8 +119,8 @@ namespace Website.Client.Shared
 
             var result = validator.Validate(nameof(BillingAddress.Name), value);
 
-            validName = result.isValid;
-            errorName = result.error;
+            validName = result.IsValid;
+            errorName = result.Message;
         }
 
 
@@ -130,8 +130,8 @@ namespace Website.Client.Shared
 
             var result = validator.Validate(nameof(BillingAddress.Company), value);
 
-            validCompany = result.isValid;
-            errorCompany = result.error;
+            validCompany = result.IsValid;
+            errorCompany = result.Message;
         }
 
 
@@ -141,8 +141,8 @@ namespace Website.Client.Shared
 
             var result = validator.Validate(nameof(BillingAddress.Addr1), value);
 
-            validAddr1 = result.isValid;
-            errorAddr1 = result.error;
+            validAddr1 = result.IsValid;
+            errorAddr1 = result.Message;
 
         }
 
@@ -153,8 +153,8 @@ namespace Website.Client.Shared
 
             var result = validator.Validate(nameof(BillingAddress.Addr2), value);
 
-            validAddr2 = result.isValid;
-            errorAddr2 = result.error;
+            validAddr2 = result.IsValid;
+            errorAddr2 = result.Message;
         }
 
 
@@ -164,8 +164,8 @@ namespace Website.Client.Shared
 
             var result = validator.Validate(nameof(BillingAddress.Addr3), value);
 
-            validAddr3 = result.isValid;
-            errorAddr3 = result.error;
+            validAddr3 = result.IsValid;
+            errorAddr3 = result.Message;
         }
 
 
@@ -175,8 +175,8 @@ namespace Website.Client.Shared
 
             var result = validator.Validate(nameof(BillingAddress.City), value);
 
-            validCity = result.isValid;
-            errorCity = result.error;
+            validCity = result.IsValid;
+            errorCity = result.Message;
         }
 
 
@@ -186,8 +186,8 @@ namespace Website.Client.Shared
 
             var result = validator.Validate(nameof(BillingAddress.PostCode), value);
 
-            validPostCode = result.isValid;
-            errorPostCode = result.error;
+            validPostCode = result.IsValid;
+            errorPostCode = result.Message;
         }
     }
 }

@@ -53,11 +53,5 @@ public class FormValidator
     }
 }
 
-/// <summary>The outcome of <see cref="FormValidator.Validate"/>: callers deconstruct it or read it by either pair of names.</summary>
-public readonly record struct ValidationResult(bool IsValid, string? Message)
-{
-    public bool valid => IsValid;
-    public string? message => Message;
-    public bool isValid => IsValid;
-    public string? error => Message;
-}
+/// <summary>The outcome of <see cref="FormValidator.Validate"/>: callers deconstruct it or read its IsValid and Message.</summary>
+public readonly record struct ValidationResult(bool IsValid, string? Message);

@@ -248,12 +248,12 @@ namespace Website.Client.Pages {
         }
 
         private async Task<(List<ClassifiedBuilderItem>, List<ClassifiedBuilderStageName>, AccountInfo)> GetItems() {
-            var res = await client.GetJsonResult<List<ClassifiedBuilderItem>>("api/classified_builder/get_items");
-            var builderItems = res.Match(i => i, e => new List<ClassifiedBuilderItem>());
-            var res2 = await client.GetJsonResult<List<ClassifiedBuilderStageName>>("api/classified_builder/get_stage_names");
-            var stageNames = res2.Match(i => i, e => new List<ClassifiedBuilderStageName>());
-            var res3 = await client.GetJsonResult<AccountInfo>("api/account/get_account_info");
-            AccountInfo? accountInfo = res3.Match(i => i, e => null);
+            var itemsResult = await client.GetJsonResult<List<ClassifiedBuilderItem>>("api/classified_builder/get_items");
+            var builderItems = itemsResult.Match(i => i, e => new List<ClassifiedBuilderItem>());
+            var stageNamesResult = await client.GetJsonResult<List<ClassifiedBuilderStageName>>("api/classified_builder/get_stage_names");
+            var stageNames = stageNamesResult.Match(i => i, e => new List<ClassifiedBuilderStageName>());
+            var accountInfoResult = await client.GetJsonResult<AccountInfo>("api/account/get_account_info");
+            AccountInfo? accountInfo = accountInfoResult.Match(i => i, e => null);
 
             return (builderItems, stageNames, accountInfo);
         }

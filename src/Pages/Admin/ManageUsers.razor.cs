@@ -222,8 +222,7 @@ namespace Website.Client.Pages.Admin
 
         protected override async Task OnParametersSetAsync()
         {
-            var info = await http.GetFromJsonAsync<List<ClientUser>>("api/admin/get_all_users");
-            this.users = info;
+            this.users = await http.GetFromJsonAsync<List<ClientUser>>("api/admin/get_all_users");
             filtered = users;
             this.searchText = "";
         }
